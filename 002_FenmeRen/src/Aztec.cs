@@ -315,7 +315,7 @@ namespace FenmeRen {
         }
         private void InitializeBarcodeGraphics() {
         }
-        Image _image = null;
+        System.Drawing.Image _image = null;
 
     #region print setting code
         internal override string MyToString() {

@@ -17,7 +17,7 @@ namespace FenmeRen
         #region Private Varaibles
 
         private BarcodeProfessional myBarcode = null;
-        private Image _image = null;
+        private System.Drawing.Image _image = null;
 
         /// <summary>
         /// These statics are shared by every BarCode instance. Setting Font on any instance

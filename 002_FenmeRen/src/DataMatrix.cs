@@ -19,7 +19,7 @@ namespace FenmeRen
         /// settings from one call carry into the next.
         /// </summary>
         private BarcodeProfessional myBarcode = null;
-        private Image _image = null;
+        private System.Drawing.Image _image = null;
 
         /// <summary>
         /// Draw.

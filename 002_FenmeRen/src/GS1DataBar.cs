@@ -141,7 +141,7 @@ namespace FenmeRen
         /// <summary>
         /// The most recent image from Draw, reused for the rotated drawing cases.
         /// </summary>
-        Image _image;
+        System.Drawing.Image _image;
         Neodynamic.SDK.Barcode.BarcodeProfessional myBarcode;
         /// <summary>
         /// Bar height is a fixed multiple of Narrow for each symbology; for example,

@@ -34,7 +34,7 @@ namespace FenmeRen
         /// Static 1x1 bitmap and its Graphics exist only to provide a Graphics object outside any
         /// paint event. Both stay null if the static constructor fails.
         /// </summary>
-        internal static readonly Image _fakeImage;
+        internal static readonly System.Drawing.Image _fakeImage;
         internal static readonly Graphics _graphics;
 
         /// <summary>

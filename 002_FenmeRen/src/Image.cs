@@ -157,7 +157,7 @@ namespace FenmeRen
                             InverseCurrentImage();
                         }
 
-                        if (ditherType != DitherType.DithertypeNone)
+                        if (ditherType != DitherType.Default)
                         {
                             Gray2bp();
                         }
@@ -309,7 +309,7 @@ namespace FenmeRen
                     }
                     // Both images are stretched to the full rectangle, so the rectangle, not the
                     // bitmap, sets the on-screen size.
-                    if (ditherType != DitherType.DithertypeNone)
+                    if (ditherType != DitherType.Default)
                     {
                         g.DrawImage(bp, BoundRect);
                     }

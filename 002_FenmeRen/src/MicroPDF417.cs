@@ -14,7 +14,7 @@ namespace FenmeRen
     public class MicroPdf417 : Graphic
     {
         private BarcodeProfessional myBarcode = null;
-        private Image _image = null;
+        private System.Drawing.Image _image = null;
         /// <summary>
         /// Maps Mode to the engine's version value; Mode must be 0 to 33. Indices 0 to 22 map to 1
         /// to 23, 23 to 32 map to 25 to 34, and 33 maps to 24.

@@ -59,7 +59,7 @@ namespace FenmeRen {
         /// This is the SDK encoder used for the preview and for validity checks.
         /// </summary>
         private BarcodeProfessional myBarcode = null;
-        private Image _image = null;
+        private System.Drawing.Image _image = null;
 
         #endregion
 

@@ -376,7 +376,7 @@ namespace FenmeRen
         /// </summary>
         internal override string MyToString(float x, float y)
         {
-            if (PrintJob.printerLanguage == QLabel.PrinterLanguage.PL_TSPL)
+            if (PrintJob.printerLanguage == PrinterLanguage.EZPL)
                 return Name + (x + _XInPixel) + "," + (y + _YInPixel) + "," + (x + _XInPixel + _WidthInPixel - 1) + "," + (y + _YInPixel + _HeightInPixel - 1) + "," + _VStrokeInPixel + "," + _HStrokeInPixel;
             return "X" + (x + _XInPixel) + "," + (y + _YInPixel) + "," + _VStrokeInPixel + "," + (x + _XInPixel + _WidthInPixel - 1) + "," + (y + _YInPixel + _HeightInPixel - 1);
         }
