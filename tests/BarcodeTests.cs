@@ -1,0 +1,87 @@
+using System.Drawing;
+using FenmeRen;
+using Xunit;
+using ZXing;
+
+namespace AlleNo.Tests
+{
+    /// <summary>
+    /// Barcode shapes drawn on a label the way the designer draws it: the symbol that lands on the
+    /// bitmap reads back as the shape's data, and data that the symbology refuses draws nothing.
+    /// </summary>
+    [Collection("Printer")]
+    public class BarcodeTests
+    {
+        private static Bitmap DrawLabel(GraphicShape shape)
+        {
+            var job = new PrintJob();
+            PrintJob.gQLabel = job.Label;
+            PrintJob.Dpi = job.Setup.Dpi;
+            job.Label.Add(shape);
+            job.Label.UnselectAll();
+            var bitmap = new Bitmap(600, 400);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                job.Label.Draw(g);
+            }
+            return bitmap;
+        }
+
+        private static string Read(Bitmap bitmap, BarcodeFormat format)
+        {
+            var reader = new BarcodeReader { AutoRotate = true };
+            reader.Options.TryHarder = true;
+            reader.Options.PossibleFormats = new[] { format };
+            Result result = reader.Decode(bitmap);
+            return result == null ? null : result.Text;
+        }
+
+        private static int DarkPixels(Bitmap bitmap)
+        {
+            int dark = 0;
+            for (int y = 0; y < bitmap.Height; y++)
+            {
+                for (int x = 0; x < bitmap.Width; x++)
+                {
+                    if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+                        dark++;
+                }
+            }
+            return dark;
+        }
+
+        [Theory]
+        [InlineData(Orientation.Angle0)]
+        [InlineData(Orientation.Angle90)]
+        public void Code128ShapeDrawsASymbolThatReadsAsItsData(Orientation direction)
+        {
+            var shape = new BarCode(300, 40) { Symbology = BarCodeType.Code128Auto, Data = "AlleNo-128", Direction = direction };
+
+            Bitmap bitmap = DrawLabel(shape);
+
+            Assert.Equal("AlleNo-128", Read(bitmap, BarcodeFormat.CODE_128));
+        }
+
+        [Fact]
+        public void Ean13ShapeDrawsValidDigitsAndLeavesLettersUndrawn()
+        {
+            var valid = new BarCode(20, 20) { Symbology = BarCodeType.EAN13, Data = "400638133393" };
+            var letters = new BarCode(20, 20) { Symbology = BarCodeType.EAN13, Data = "12345ABCDEFG" };
+
+            Assert.Equal("4006381333931", Read(DrawLabel(valid), BarcodeFormat.EAN_13));
+            Assert.False(letters.IsCodeValid());
+            Assert.Equal(0, DarkPixels(DrawLabel(letters)));
+        }
+
+        [Fact]
+        public void QRCodeShapeDrawsASymbolThatReadsAsItsText()
+        {
+            var shape = new QRCode(20, 20) { Data = "AlleNo 标签", Multiple = 4 };
+
+            Bitmap bitmap = DrawLabel(shape);
+
+            Assert.Equal("AlleNo 标签", Read(bitmap, BarcodeFormat.QR_CODE));
+        }
+    }
+}
