@@ -688,6 +688,7 @@ namespace FenmeRen
             StreamWriter fs = null;
             try
             {
+                GetCommand();
                 fs = new StreamWriter(new FileStream(PrintFile, FileMode.Create));
                 foreach (string str in commands)
                     fs.WriteLine(str);
@@ -1124,6 +1125,14 @@ namespace FenmeRen
                 case CommunicationType.PrintToFile:
                     TempPrintBuf = printbuf.ToArray();
                     printbuf.Close();
+                    if (CommunicationType == CommunicationType.PrintToFile)
+                        File.WriteAllBytes(PrintFile, TempPrintBuf);
+                    else
+                        using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient())
+                        {
+                            client.Connect(new System.Net.IPAddress(NetworkIPAddress), NetworkPort);
+                            client.GetStream().Write(TempPrintBuf, 0, TempPrintBuf.Length);
+                        }
                     break;
             }
         }
