@@ -42,7 +42,6 @@ namespace FenmeRen.Command
             {
                 _graphicsList.Add(_itemsToBeCut[i]);
             }
-            _itemsToBeCut.Clear();
         }
     }
 }

@@ -7,11 +7,13 @@ namespace FenmeRen.Command
     {
         private readonly List<GraphicShape> _graphicsList;
         private readonly ArrayList _graphicsListDeleted;
+        private readonly List<GraphicShape> _selected;
 
         public DeleteCommand(List<GraphicShape> graphicsList)
         {
             _graphicsList =graphicsList;
             _graphicsListDeleted=new ArrayList();
+            _selected = graphicsList.FindAll(item => item.Selected);
         }
         private DeleteCommand()
         {
@@ -23,7 +25,7 @@ namespace FenmeRen.Command
             // Walks from the end so RemoveAt does not shift the indices of items not yet visited.
             for (int i = (count-1); i >= 0; i--)
             {
-                if(_graphicsList[i].Selected)
+                if(_selected.Contains(_graphicsList[i]))
                 {
                     State st;
                     st.Obj = _graphicsList[i];

@@ -20,6 +20,8 @@ namespace FenmeRen.Command
 		{
 			_graphicsList = graphicsList;
 			_toBePasted = toBePasted;
+			foreach (GraphicShape item in _toBePasted)
+				item.Move(10, 10);
 		}
 
 		public void Execute()
@@ -30,7 +32,6 @@ namespace FenmeRen.Command
             for (int i = j - 1; i >= 0; i--)
             {
                 GraphicShape item = _toBePasted[i];
-				item.Move(10,10);
 				item.Selected = true;
 				_graphicsList.Insert(0, item);
 			}

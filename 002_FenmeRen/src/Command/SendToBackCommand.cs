@@ -79,14 +79,15 @@ namespace FenmeRen.Command
         public void UnExecute()
         {
             int i;
-            // Restores in reverse removal order (lowest index last) so each Insert lands at the
-            // index recorded for it; assumes every shape was found in Execute.
-            for (i = 0; i < _objectsBroughtForward.Count; i++)
+            // Restores in reverse removal order (lowest index first) so each Insert lands at the
+            // index recorded for it.
+            for (i = _zOrderBackup.Count - 1; i >= 0; i--)
             {
                 State s = (State)_zOrderBackup[i];
                 _graphicsList.Remove(s.Obj);
                 _graphicsList.Insert(s.Zorder, s.Obj);
             }
+            _zOrderBackup.Clear();
         }
 
         #endregion
