@@ -610,7 +610,7 @@ namespace FenmeRen
 		{
 			// Picks the expansion by printer language. Only EZPL selects the second version and
 			// every other language uses the EPL one.
-			if (PrintJob.printerLanguage == Language.EZPL)
+			if (PrintJob.printerLanguage == PrinterLanguage.EZPL)
 				return FillPrintingDataEZPL(bformat, promptTitle, bcmd);
 			else
 				return FillPrintingDataEPL(bformat, promptTitle, bcmd);
@@ -757,16 +757,16 @@ namespace FenmeRen
 											// Two digits give a variable number from 0 to 99. For
 											// example, "^V12" gives 1*10+2 = 12.
 											varNum = varNum * 10 + Convert.ToInt16(sArray[i + 2]) - 48;
-											// An index above MaxVariable drops the '^V' pair and
+											// An index of MaxVariable or more drops the '^V' pair and
 											// skips the first digit. Only the second digit then
 											// reaches the output.
-											if (varNum > QLabel.MaxVariable)
+											if (varNum >= QLabel.MaxVariable)
 											{
 												if (bNext == false)
 													serial = serial + data[i];
 												else
 												{
-													if (varNum > QLabel.MaxVariable)
+													if (varNum >= QLabel.MaxVariable)
 													{
 														i++;
 													}
@@ -1096,13 +1096,13 @@ namespace FenmeRen
 										if (Char.IsDigit(sArray[i + 2]) == true)
 										{
 											varNum = varNum * 10 + Convert.ToInt16(sArray[i + 2]) - 48;
-											if (varNum > QLabel.MaxVariable)
+											if (varNum >= QLabel.MaxVariable)
 											{
 												if (bNext == false)
 													serial = serial + data[i];
 												else
 												{
-													if (varNum > QLabel.MaxVariable)
+													if (varNum >= QLabel.MaxVariable)
 													{
 														i++;
 													}

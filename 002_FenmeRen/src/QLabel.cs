@@ -56,7 +56,14 @@ namespace FenmeRen
         [XmlIgnore]
         public static DataTable sDataSource = null;
         [XmlIgnore]
-        public DataTable DataSource = null;
+        public DataTable DataSource
+        {
+            // Every load also publishes its table as the static source that RowIndex and the
+            // DataField drop-down read.
+            get { return dataSource; }
+            set { dataSource = value; sDataSource = value; }
+        }
+        private DataTable dataSource = null;
         internal static int openid = 0;
         public string DateFormat { get; set; }
 
@@ -995,7 +1002,7 @@ namespace FenmeRen
         {
             // Chooses the command set by the language of the current printer. Anything other than
             // EZPL is treated as EPL.
-            if (PrintJob.printerLanguage == ZEPrinter.PrinterLanguage.EZPL)
+            if (PrintJob.printerLanguage == PrinterLanguage.EZPL)
                 GetNormalCommandEZPL();
             else
                 GetNormalCommandEPL();
@@ -1008,8 +1015,8 @@ namespace FenmeRen
         {
             // Turns a stored variable like "tw,Variable01,jl" into the EPL form
             // "tw,L,\"Variable01\"". The alignment is taken only from the second character of the
-            // third field ('l' or 'r', anything else is C). A fourth field of "1" puts '-' before
-            // the prompt. Fewer than two fields returns null.
+            // third field ('l' or 'r', anything else is C). A mode (the last of five or more
+            // fields) of "1" puts '-' before the prompt. Fewer than two fields returns null.
             if (value == null) return null;
             string w = value;
             string[] vfields = w.Split(',');
@@ -1044,7 +1051,7 @@ namespace FenmeRen
                     S_L_R = "R";
                 else
                     S_L_R = "C";
-                fMax = vfields[3];
+                fMax = vfields.Length > 4 ? vfields[vfields.Length - 1] : "0";
             }
             if (fMax == "1")
                 FieldStr = "\"-" + FieldStr + "\"";
@@ -1324,7 +1331,7 @@ namespace FenmeRen
         }
         internal void PrintNormalCommand(Layout lo, Setup st)
         {
-            if (PrintJob.printerLanguage == ZEPrinter.PrinterLanguage.EZPL)
+            if (PrintJob.printerLanguage == PrinterLanguage.EZPL)
                 PrintNormalCommandEZPL(lo, st);
             else
                 PrintNormalCommandEPL(lo, st);
@@ -1423,7 +1430,7 @@ namespace FenmeRen
 
         internal void PrintDBaseCommand(string records, Layout lo, Setup st)
         {
-            if (PrintJob.printerLanguage == ZEPrinter.PrinterLanguage.EZPL)
+            if (PrintJob.printerLanguage == PrinterLanguage.EZPL)
                 PrintDBaseCommandEZPL(records, lo, st);
             else
                 PrintDBaseCommandEPL(records, lo, st);
@@ -2026,10 +2033,9 @@ namespace FenmeRen
                 case 'C':
                     szField = cfields[0].Substring(1);
                     int index = Convert.ToInt32(szField);
-                    // An index equal to MaxSerial passes this check and then overflows the array.
                     // Indices 0 to 9 take up "Cn," (3 characters) and 10 and up take "Cnn," (4),
                     // so the remainder is the format itself.
-                    if (index > MaxSerial)
+                    if (index >= MaxSerial)
                         break;
                     if (index < 10)
                         SerialFormat[index] = command.Substring(3);
@@ -2068,7 +2074,7 @@ namespace FenmeRen
                     {
                         szField = cfields[0].Substring(1);
                         int Vindex = Convert.ToInt32(szField);
-                        if (Vindex > MaxVariable)
+                        if (Vindex >= MaxVariable)
                             break;
                         VariableFormat[Vindex] = command.Substring(4);
                     }
@@ -2350,13 +2356,12 @@ namespace FenmeRen
 
         /// <summary>
         /// input format:tw,Variable01,jl,userinput,1
-        /// output format:tw,Variable01,jl,modeflag,newvalue
+        /// output format:tw,Variable01,jl,newvalue,modeflag
         /// </summary>
         internal string ModifyVariable(string format, string value, int PromptMode)
         {
-            // Rebuilds a variable as "field,prompt,align,mode,value", which puts the mode where
-            // UpdateVariableFormat expects the value. A null value gives "0". Any fields after the
-            // alignment are dropped.
+            // Rebuilds a variable as "field,prompt,align,value,mode", the order UpdateVariableFormat
+            // reads. A null value gives "0". Any fields after the alignment are dropped.
             if (format == null) return null;
             string w = format;
             string[] vfields = w.Split(',');
@@ -2383,7 +2388,7 @@ namespace FenmeRen
                 if (value != null)
                     pt = value;
             }
-            return Field + "," + FieldStr + "," + S_L_R + "," + PromptMode + "," + pt;
+            return Field + "," + FieldStr + "," + S_L_R + "," + pt + "," + PromptMode;
         }
 
         internal void ParseVariableOp()

@@ -415,7 +415,7 @@ namespace FenmeRen
                                 {
                                     LabelType = 2;
                                     BlackMark = Convert.ToInt32(ss[1]);
-                                    Position = Convert.ToInt32(ss[2].Substring(1, ss[2].Length - 1));
+                                    Position = Convert.ToInt32(ss[2].Substring(0, ss[2].Length - 1));
                                     ZSign = test;
                                 }
                                 goto case 'F';
