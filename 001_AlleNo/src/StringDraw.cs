@@ -357,7 +357,7 @@ namespace AlleNo
                         scan[x / 8] |= (byte)(0x80 >> (x % 8));
                 }
                 // Casting Scan0 to int truncates pointers in a 64-bit process.
-                Marshal.Copy(scan, 0, (IntPtr)((int)data.Scan0 + data.Stride * y), scan.Length);
+                Marshal.Copy(scan, 0, (IntPtr)((long)data.Scan0 + data.Stride * y), scan.Length);
             }
             bmp.UnlockBits(data);
             return bmp;
