@@ -10,22 +10,14 @@ namespace AlleNo.Tests
     /// bitmap reads back as the shape's data, and data that the symbology refuses draws nothing.
     /// </summary>
     [Collection("Printer")]
-    public class BarcodeTests
+    public class BarcodeTests : PrinterTest
     {
         private static Bitmap DrawLabel(GraphicShape shape)
         {
-            var job = new PrintJob();
-            PrintJob.gQLabel = job.Label;
-            PrintJob.Dpi = job.Setup.Dpi;
+            PrintJob job = NewJob();
             job.Label.Add(shape);
             job.Label.UnselectAll();
-            var bitmap = new Bitmap(600, 400);
-            using (Graphics g = Graphics.FromImage(bitmap))
-            {
-                g.Clear(Color.White);
-                job.Label.Draw(g);
-            }
-            return bitmap;
+            return DrawLabel(job.Label);
         }
 
         private static string Read(Bitmap bitmap, BarcodeFormat format)
@@ -35,20 +27,6 @@ namespace AlleNo.Tests
             reader.Options.PossibleFormats = new[] { format };
             Result result = reader.Decode(bitmap);
             return result == null ? null : result.Text;
-        }
-
-        private static int DarkPixels(Bitmap bitmap)
-        {
-            int dark = 0;
-            for (int y = 0; y < bitmap.Height; y++)
-            {
-                for (int x = 0; x < bitmap.Width; x++)
-                {
-                    if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
-                        dark++;
-                }
-            }
-            return dark;
         }
 
         [Theory]

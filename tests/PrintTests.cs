@@ -17,45 +17,21 @@ namespace AlleNo.Tests
     /// PrintFile.
     /// </summary>
     [Collection("Printer")]
-    public class PrintTests : IDisposable
+    public class PrintTests : PrinterTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "PrintTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string output;
-        private readonly string oldOutput = Environment.GetEnvironmentVariable("FENMEREN_PRINTER_OUT");
-
-        public PrintTests()
-        {
-            Directory.CreateDirectory(dir);
-            output = Path.Combine(dir, "printer.out");
-            Environment.SetEnvironmentVariable("FENMEREN_PRINTER_OUT", output);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("FENMEREN_PRINTER_OUT", oldOutput);
-            Directory.Delete(dir, true);
-        }
-
         /// <summary>A job with a text and a barcode, set up as the program does.</summary>
-        private static PrintJob NewJob()
+        private static PrintJob NewLabel()
         {
-            var job = new PrintJob();
-            PrintJob.gQLabel = job.Label;
-            PrintJob.Dpi = job.Setup.Dpi;
+            PrintJob job = NewJob();
             job.Label.Add(new Text(10, 10) { Data = "Hello" });
             job.Label.Add(new BarCode(10, 60) { Data = "1234" });
             return job;
         }
 
-        private byte[] Printed()
-        {
-            return File.Exists(output) ? File.ReadAllBytes(output) : new byte[0];
-        }
-
         [Fact]
         public void PrintSendsTheEzplJobOverUsbNetworkAndToAFile()
         {
-            PrintJob job = NewJob();
+            PrintJob job = NewLabel();
             Assert.Equal(CommunicationType.USB, job.CommunicationType);
             Assert.True(job.Print());
             byte[] usb = Printed();
@@ -102,7 +78,7 @@ namespace AlleNo.Tests
         [Fact]
         public void ToolsSendACommandAndAnImageThroughTheDriver()
         {
-            PrintJob job = NewJob();
+            PrintJob job = NewLabel();
             job.CommunicationType = CommunicationType.Driver;
             string picture = Path.Combine(dir, "logo.bmp");
             using (var bitmap = new Bitmap(16, 16))
@@ -126,7 +102,7 @@ namespace AlleNo.Tests
         [Fact]
         public void APrinterThatIsNotThereIsNotReached()
         {
-            PrintJob job = NewJob();
+            PrintJob job = NewLabel();
             job.USBName = null;     // "None", as when no USB printer is found
             Assert.False(job.Print());
             Assert.False(QLabelTools.SendCommand(job, "~S,CHECK"));

@@ -11,49 +11,8 @@ using Xunit;
 namespace AlleNo.Tests
 {
     [Collection("Printer")]
-    public class ShapeTests : IDisposable
+    public class ShapeTests : PrinterTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ShapeTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldOutput = Environment.GetEnvironmentVariable("FENMEREN_PRINTER_OUT");
-
-        public ShapeTests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("FENMEREN_PRINTER_OUT", Path.Combine(dir, "printer.out"));
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("FENMEREN_PRINTER_OUT", oldOutput);
-            Directory.Delete(dir, true);
-        }
-
-        private static PrintJob NewJob()
-        {
-            var job = new PrintJob();
-            PrintJob.gQLabel = job.Label;
-            PrintJob.Dpi = job.Setup.Dpi;
-            return job;
-        }
-
-        private static int DarkPixels(QLabel label)
-        {
-            using (var bmp = new Bitmap(400, 200))
-            {
-                using (Graphics g = Graphics.FromImage(bmp))
-                {
-                    g.Clear(Color.White);
-                    label.Draw(g);
-                }
-                int dark = 0;
-                for (int y = 0; y < bmp.Height; y++)
-                    for (int x = 0; x < bmp.Width; x++)
-                        if (bmp.GetPixel(x, y).GetBrightness() < 0.5f)
-                            dark++;
-                return dark;
-            }
-        }
-
         [Fact]
         public void TheDefaultTrueTypeFontIsEmbedded()
         {
@@ -87,10 +46,10 @@ namespace AlleNo.Tests
             Assert.Equal(new[] { "RoundRect", "Ellipse" }, loaded.Label.qlabel.Select(s => s.GetType().Name));
             var round = (RoundRect)loaded.Label[0];
             Assert.Equal(new RectangleF(120, 20, 80, 40), new RectangleF(round.X, round.Y, round.Width, round.Height));
-            Assert.True(DarkPixels(loaded.Label) > 100);
+            Assert.True(DarkPixels(DrawLabel(loaded.Label)) > 100);
 
             Assert.True(loaded.Print());
-            string printed = File.ReadAllText(Path.Combine(dir, "printer.out"));
+            string printed = System.Text.Encoding.ASCII.GetString(Printed());
             var bitmaps = Regex.Matches(printed, @"Q(\d+),(\d+),(\d+),(\d+)\n").Cast<Match>().Select(m => m.Value.Trim()).ToList();
             Assert.Equal(new[] { "Q20,20,10,40", "Q120,20,10,40" }, bitmaps);
         }
