@@ -7,13 +7,17 @@ namespace AlleNo.Tests
 {
     /// <summary>
     /// For test classes that print or draw a label: a temp folder, with the printer stand-in's
-    /// output file (FENMEREN_PRINTER_OUT) in it, and a job set up as the program sets one up.
+    /// output file (FENMEREN_PRINTER_OUT) in it, and a job set up as the program sets one up; the
+    /// printer statics are put back afterwards.
     /// </summary>
     public abstract class PrinterTest : IDisposable
     {
         protected readonly string dir = Path.Combine(Path.GetTempPath(), "AlleNo.Tests." + Guid.NewGuid().ToString("N"));
         protected readonly string output;
         private readonly string oldOutput = Environment.GetEnvironmentVariable("FENMEREN_PRINTER_OUT");
+        private readonly PrinterLanguage oldLanguage = PrintJob.printerLanguage;
+        private readonly QLabel oldLabel = PrintJob.gQLabel;
+        private readonly float oldDpi = PrintJob.Dpi;
 
         protected PrinterTest()
         {
@@ -25,6 +29,9 @@ namespace AlleNo.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("FENMEREN_PRINTER_OUT", oldOutput);
+            PrintJob.printerLanguage = oldLanguage;
+            PrintJob.gQLabel = oldLabel;
+            PrintJob.Dpi = oldDpi;
             Directory.Delete(dir, true);
         }
 

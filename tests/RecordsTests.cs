@@ -14,34 +14,13 @@ namespace AlleNo.Tests
     /// exported as a command file comes back the same.
     /// </summary>
     [Collection("Printer")]
-    public class RecordsTests : IDisposable
+    public class RecordsTests : PrinterTest
     {
-        private readonly string dir;
-        private readonly PrinterLanguage oldLanguage = PrintJob.printerLanguage;
-        private readonly QLabel oldLabel = PrintJob.gQLabel;
-        private readonly float oldDpi = PrintJob.Dpi;
-
-        public RecordsTests()
-        {
-            dir = Path.Combine(Path.GetTempPath(), "RecordsTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            PrintJob.printerLanguage = oldLanguage;
-            PrintJob.gQLabel = oldLabel;
-            PrintJob.Dpi = oldDpi;
-            Directory.Delete(dir, true);
-        }
-
         /// <summary>A job set up as the program does, on the stand-in USB printer.</summary>
         private static PrintJob NewJob(PrinterLanguage language)
         {
-            var job = new PrintJob();
+            PrintJob job = NewJob();
             job.PrinterLanguage = language;
-            PrintJob.gQLabel = job.Label;
-            PrintJob.Dpi = job.Setup.Dpi;
             return job;
         }
 
