@@ -161,7 +161,6 @@ namespace AlleNo.Tests
 
                 form.SendCommand("~S,CHECK");
                 form.RecallFormat("FORM1");
-                // The SDK downloads images only through the driver port (the spooler).
                 form.job.CommunicationType = CommunicationType.Driver;
                 form.DownloadText("Hello", new Font(FontFamily.GenericSansSerif, 20), "TXT1");
                 string picture = Path.Combine(dir, "logo.bmp");

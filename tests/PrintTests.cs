@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FenmeRen;
 using Xunit;
@@ -75,11 +76,9 @@ namespace AlleNo.Tests
             Assert.Equal(usb, Printed());
         }
 
-        [Fact]
-        public void ToolsSendACommandAndAnImageThroughTheDriver()
+        /// <summary>A 16 x 16 picture with a black square, saved as a BMP file.</summary>
+        private string Logo()
         {
-            PrintJob job = NewLabel();
-            job.CommunicationType = CommunicationType.Driver;
             string picture = Path.Combine(dir, "logo.bmp");
             using (var bitmap = new Bitmap(16, 16))
             {
@@ -90,13 +89,29 @@ namespace AlleNo.Tests
                 }
                 bitmap.Save(picture, ImageFormat.Bmp);
             }
+            return picture;
+        }
+
+        [Fact]
+        public void ToolsSendACommandAndAnImageThroughTheDriver()
+        {
+            PrintJob job = NewLabel();
+            job.CommunicationType = CommunicationType.Driver;
 
             Assert.True(QLabelTools.SendCommand(job, "~S,CHECK"));
-            Assert.True(QLabelTools.DownLoadImage(job, picture, 0, "LOGO"));
+            Assert.True(QLabelTools.DownLoadImage(job, Logo(), 0, "LOGO"));
 
             string printed = System.Text.Encoding.ASCII.GetString(Printed());
             Assert.StartsWith("~S,CHECK\r\n~EB,LOGO,", printed);
             Assert.Contains("\nBM", printed);
+        }
+
+        [Fact]
+        public void AnImageDownloadReachesAUsbPrinter()
+        {
+            PrintJob job = NewLabel();
+            Assert.True(QLabelTools.DownLoadImage(job, Logo(), 0, "LOGO"));
+            Assert.StartsWith("~EB,LOGO,", System.Text.Encoding.ASCII.GetString(Printed()));
         }
 
         [Fact]
@@ -115,7 +130,29 @@ namespace AlleNo.Tests
             job.CommunicationType = CommunicationType.Network;
             job.NetworkIPAddress = BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes(), 0);
             job.NetworkPort = closedPort;
-            Assert.Throws<SocketException>(() => job.Print());
+            Assert.False(job.Print());
+
+            job.CommunicationType = CommunicationType.PrintToFile;
+            job.PrintFile = Path.Combine(dir, "missing", "label.prn");
+            Assert.False(job.Print());
+        }
+
+        [Fact]
+        public void APrintedEllipseOrRoundedRectangleHasItsFourSides()
+        {
+            foreach (GraphicShape shape in new GraphicShape[] { new Ellipse(10, 10, 100, 60), new RoundRect(10, 10, 100, 60) })
+            {
+                PrintJob job = NewJob();
+                job.Label.Add(shape);
+                File.Delete(output);
+                Assert.True(job.Print());
+                byte[] printed = Printed();
+                Match header = Regex.Match(System.Text.Encoding.ASCII.GetString(printed), @"Q10,10,(\d+),60\n");
+                int bytesPerLine = int.Parse(header.Groups[1].Value), start = header.Index + header.Length;
+                Func<int, int, bool> dot = (x, y) => (printed[start + y * bytesPerLine + x / 8] & (0x80 >> (x % 8))) != 0;
+                bool paper = dot(50, 30);
+                Assert.All(new[] { dot(0, 30), dot(99, 30), dot(50, 0), dot(50, 59) }, side => Assert.NotEqual(paper, side));
+            }
         }
     }
 }

@@ -71,7 +71,6 @@ namespace FenmeRen
             using (GraphicsPath path = Outline(0, 0, PenWidth))
             {
                 offScreenDC.Clear(Color.White);
-                offScreenDC.SmoothingMode = SmoothingMode.AntiAlias;
                 offScreenDC.DrawPath(pen, path);
             }
             Bitmap aBit = ImageAccess.AnyBitmapTo1Bits(image);

@@ -411,12 +411,12 @@ namespace FenmeRen
                 }
             }
             
-            closeport();
+            bool sent = closeport();
             this.Setup.Number = setupqty;
 
             FenmeRen.PrintJob.Dpi = orgDPI;
             FenmeRen.PrintJob.gQLabel = orgQLabel;
-            return true;
+            return sent;
         }
 
         public bool Print(string records)
@@ -473,11 +473,11 @@ namespace FenmeRen
                     return false;
                 }
             }
-            closeport();
+            bool sent = closeport();
             FenmeRen.PrintJob.Dpi = orgDPI;
             FenmeRen.PrintJob.gQLabel = orgQLabel;
             this.Setup.Number = setupqty;
-            return true;
+            return sent;
         }
        
         internal bool DownLoadFormat(string name)
@@ -1104,7 +1104,8 @@ namespace FenmeRen
         /// <summary>
         /// 釋放列印設備
         /// </summary>
-        public void closeport()
+        /// <returns>false when the job could not be sent to the network printer or written to the file</returns>
+        public bool closeport()
         {
             switch (CommunicationType)
             {
@@ -1117,24 +1118,32 @@ namespace FenmeRen
                 case CommunicationType.USB:
                 case CommunicationType.COM:
                     CloseCom();
-					return;
+					return true;
                 case CommunicationType.Driver:
                     closedriverport();
-                    return;
+                    return true;
                 case CommunicationType.Network:
                 case CommunicationType.PrintToFile:
                     TempPrintBuf = printbuf.ToArray();
                     printbuf.Close();
-                    if (CommunicationType == CommunicationType.PrintToFile)
-                        File.WriteAllBytes(PrintFile, TempPrintBuf);
-                    else
-                        using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient())
-                        {
-                            client.Connect(new System.Net.IPAddress(NetworkIPAddress), NetworkPort);
-                            client.GetStream().Write(TempPrintBuf, 0, TempPrintBuf.Length);
-                        }
+                    try
+                    {
+                        if (CommunicationType == CommunicationType.PrintToFile)
+                            File.WriteAllBytes(PrintFile, TempPrintBuf);
+                        else
+                            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient())
+                            {
+                                client.Connect(new System.Net.IPAddress(NetworkIPAddress), NetworkPort);
+                                client.GetStream().Write(TempPrintBuf, 0, TempPrintBuf.Length);
+                            }
+                    }
+                    catch (Exception)
+                    {
+                        return false;
+                    }
                     break;
             }
+            return true;
         }
         /// <summary>
         /// 搜尋傳輸埠
@@ -1340,7 +1349,7 @@ namespace FenmeRen
         /// <returns>true if successful otherwise false</returns>
         internal bool loadimage(string FileName, string ID_Name, string Image_Type, int mempos, int Degree)
         {
-            if (hPrinter.ToInt32() == 0)
+            if (CommunicationType == CommunicationType.Driver && hPrinter.ToInt32() == 0)
                 return false;
             try
             {
@@ -1449,7 +1458,7 @@ namespace FenmeRen
 
         internal bool loadbitmap(Bitmap bmp, string ID_Name, int mempos)
         {
-            if (hPrinter.ToInt32() == 0)
+            if (CommunicationType == CommunicationType.Driver && hPrinter.ToInt32() == 0)
                     return false;
             try
             {
