@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using FenmeRen;
 using Xunit;
@@ -102,28 +104,79 @@ namespace AlleNo.Tests
             Assert.Equal(11, shape.X);
         }
 
+        /// <summary>
+        /// What the grid does when a row of the selected shape is edited, reported the way Mono's
+        /// grid reports it (the new value as the old one).
+        /// </summary>
+        private void EditInGrid(string label, object value)
+        {
+            GridItem root = form.grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            GridItem row = null;
+            foreach (GridItem category in root.GridItems)
+                foreach (GridItem item in category.GridItems)
+                    if (item.Label == label)
+                        row = item;
+            form.grid.SelectedGridItem = row;
+            row.PropertyDescriptor.SetValue(form.job.Label[0], value);
+            form.GridValueChanged(form.grid, new PropertyValueChangedEventArgs(row, value));
+        }
+
         [Fact]
         public void AGridEditIsUndoneByTheEditMenu()
         {
             form.MenuItem("Insert", "Barcode").PerformClick();
             var barcode = (BarCode)form.job.Label[0];
-            GridItem root = form.grid.SelectedGridItem;
-            while (root.Parent != null)
-                root = root.Parent;
-            GridItem data = null;
-            foreach (GridItem category in root.GridItems)
-                foreach (GridItem item in category.GridItems)
-                    if (item.Label == "Data")
-                        data = item;
-            form.grid.SelectedGridItem = data;
-
-            // What the grid does on an edit, reported the way Mono's grid reports it (the new
-            // value as the old one).
-            data.PropertyDescriptor.SetValue(barcode, "NEW1");
-            form.GridValueChanged(form.grid, new PropertyValueChangedEventArgs(data, "NEW1"));
+            EditInGrid("Data", "NEW1");
             form.MenuItem("Edit", "Undo").PerformClick();
 
             Assert.Equal("1234", barcode.Data);
+        }
+
+        [Fact]
+        public void APositionTypedInTheGridIsWhereTheTextDrawsAndPrints()
+        {
+            form.MenuItem("Insert", "Text").PerformClick();
+            var text = (Text)form.job.Label[0];
+            InkOnCanvas();
+            RectangleF inserted = text.BoundRect;
+            EditInGrid("X", 24f);
+            EditInGrid("Y", 20f);
+            InkOnCanvas();
+            Assert.Equal(new PointF(24, 20), text.BoundRect.Location);
+            form.job.CommunicationType = CommunicationType.PrintToFile;
+            form.job.PrintFile = Path.Combine(dir, "label.prn");
+            form.Print();
+            Assert.Contains("\nAD,24,20,", File.ReadAllText(form.job.PrintFile));
+
+            form.MenuItem("Edit", "Undo").PerformClick();
+            form.MenuItem("Edit", "Undo").PerformClick();
+            InkOnCanvas();
+            Assert.Equal(inserted, text.BoundRect);
+        }
+
+        [Fact]
+        public void AResizeIsUndoneAndRedoneToTheExactBox()
+        {
+            // An ellipse's corner dragged past the opposite one, and an oblique line's end.
+            foreach (var drag in new[] { Tuple.Create("Ellipse", 5, new Point(5, 5), "5,5,5,5"),
+                                         Tuple.Create("Oblique line", 2, new Point(130, 90), "10,10,121,81") })
+            {
+                form.MenuItem("Insert", drag.Item1).PerformClick();
+                GraphicShape shape = form.job.Label[0];
+                PropertyDescriptorCollection p = TypeDescriptor.GetProperties(shape);
+                Func<string> box = () => string.Join(",", new[] { "X", "Y", "Width", "Height" }.Select(n => p[n].GetValue(shape)));
+                string before = box();
+                PointF handle = shape.GetHandle(drag.Item2);
+                form.CanvasMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, (int)handle.X, (int)handle.Y, 0));
+                form.CanvasMouseUp(null, new MouseEventArgs(MouseButtons.Left, 0, drag.Item3.X, drag.Item3.Y, 0));
+                Assert.Equal(drag.Item4, box());
+                form.MenuItem("Edit", "Undo").PerformClick();
+                Assert.Equal(before, box());
+                form.MenuItem("Edit", "Redo").PerformClick();
+                Assert.Equal(drag.Item4, box());
+            }
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using FenmeRen;
-using FenmeRen.Command;
 using Xunit;
 
 namespace AlleNo.Tests
@@ -72,6 +71,9 @@ namespace AlleNo.Tests
             AssertUndoRedo(label, () => { label.SelectAll(); label.MoveSelectionToCenter(400); });
 
             label = NewLabel();
+            AssertUndoRedo(label, () => { label[0].Selected = label[1].Selected = true; label.MoveSelectionToBack(); });
+
+            label = NewLabel();
             AssertUndoRedo(label, () =>
             {
                 GraphicShape shape = label[1];
@@ -110,20 +112,6 @@ namespace AlleNo.Tests
             foreach (GridItem child in item.GridItems)
                 foreach (GridItem inner in Flatten(child))
                     yield return inner;
-        }
-
-        [Fact]
-        public void SendToBackIsUndoneInTheOldOrder()
-        {
-            var label = NewLabel();
-            label.Add(new QRectangle(200, 10));
-            var list = label.qlabel;
-            string before = Snapshot(label);
-            var command = new SendToBackCommand(list, new List<GraphicShape> { list[1], list[2] });
-            command.Execute();
-            Assert.Same(list[3], label.qlabel.Last());
-            command.UnExecute();
-            Assert.Equal(before, Snapshot(label));
         }
     }
 }

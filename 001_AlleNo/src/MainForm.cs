@@ -365,9 +365,9 @@ namespace AlleNo
                         Label.Move(Label.GetAllSelected(), new PointF(last.X - start.X, last.Y - start.Y));
                     break;
                 case Drag.Handle:
-                    resized.Normalize();
                     if (last != start)
                         Label.ResizeCommand(resized, handleStart, last, handle);
+                    resized.Normalize();
                     break;
                 case Drag.Band:
                     if (last != start)

@@ -812,16 +812,14 @@ namespace FenmeRen
             for (int i = n - 1; i >= 0; i--)
             {
                 if (qlabel[i].Selected)
-                {
                     moved.Add(qlabel[i]);
-                    qlabel.RemoveAt(i);
-                }
             }
             n = moved.Count;
-            // Puts the selected items at the end in their original order, so they are painted
-            // first and end up underneath.
-            for (int i = n - 1; i >= 0; i--)
-                qlabel.Add(moved[i]);
+            // The command puts the selected items at the end in their original order, so they
+            // are painted first and end up underneath, and the label's undo puts them back.
+            var sendToBackCommand = new SendToBackCommand(qlabel, moved);
+            sendToBackCommand.Execute();
+            _undoRedo.AddCommand(sendToBackCommand);
             return n > 0;
         }
 

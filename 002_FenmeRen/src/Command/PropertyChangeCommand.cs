@@ -21,6 +21,7 @@ namespace FenmeRen.Command
             _propertyName = itemChanged.PropertyDescriptor.Name;
             _oldValue = oldVal;
             _newValue = itemChanged.Value;
+            LayOutAgain();
         }
 
         public void Execute()
@@ -41,6 +42,19 @@ namespace FenmeRen.Command
                 if (property != null)
                     property.SetValue(item, value);
             }
+            LayOutAgain();
+        }
+
+        /// <summary>
+        /// A new X or Y raises justcreated, as a new Data does, so that a text or a code lays its
+        /// box out again from it; otherwise its next drawing takes the position back from the old
+        /// box.
+        /// </summary>
+        private void LayOutAgain()
+        {
+            if (_propertyName == "X" || _propertyName == "Y")
+                foreach (GraphicShape item in _graphicsList)
+                    item.Justcreated = true;
         }
     }
 }
