@@ -135,6 +135,32 @@ namespace AlleNo.Tests
             }
         }
 
+        [Fact]
+        public void AFieldChosenInDataFieldIsShownAndPrintedForEachRecord()
+        {
+            foreach (var language in new[] { PrinterLanguage.EZPL, PrinterLanguage.EPL })
+            {
+                Text text;
+                var job = PartsJob(language, out text);
+                text.Data = "Item";
+                text.DataField = "Name";
+                job.Label.Add(new BarCode(10, 60) { DataField = "Code" });
+                job.Label.RowIndex = 0;
+                Assert.Equal("Bolt", Preview(job, text));
+
+                string[] all = Forms(Printed(() => job.Print("A")), language);
+                Assert.Equal(3, all.Length);
+                Assert.Contains("Bolt", all[0]);
+                Assert.Contains("1001", all[0]);
+                Assert.Contains("Washer", all[2]);
+                Assert.Contains("1003", all[2]);
+                Assert.DoesNotContain("Item", string.Concat(all));
+
+                text.DataField = "None";
+                Assert.Equal("Item", Preview(job, text));
+            }
+        }
+
         private sealed class GridContext : ITypeDescriptorContext
         {
             public GridContext(object instance) { Instance = instance; }

@@ -641,8 +641,12 @@ namespace FenmeRen
 
 			}
 
-			// The rest of the method reads the data field directly, so a null Data throws here.
-			char[] sArray = this.data.ToCharArray();
+			// A column of the loaded table chosen in DataField is filled as its ^Fnn reference
+			// would be, in place of the shape's own data. The rest of the method reads this data,
+			// so a null Data throws here.
+			int field = QLabel.sDataSource == null ? -1 : QLabel.sDataSource.Columns.IndexOf(DataField);
+			string data = field < 0 ? this.data : "^F" + field.ToString("00");
+			char[] sArray = data.ToCharArray();
 			string serial = "";
 			string[] sSubStringArray;
 			int i, serialNum, varNum;
@@ -656,7 +660,7 @@ namespace FenmeRen
 			// Walks Data one character at a time. A '^' followed by C, V, F, T or D sets bNext and
 			// is dropped; the next character picks the expansion. A '^' before any other
 			// character, or at the very end, is copied as is.
-			for (i = 0; i < this.data.Length; i++)
+			for (i = 0; i < data.Length; i++)
 			{
 				if (sArray[i] == '^')
 				{
@@ -1000,7 +1004,10 @@ namespace FenmeRen
 
 			}
 
-			char[] sArray = this.data.ToCharArray();
+			// As in FillPrintingDataEPL, a column chosen in DataField stands for its ^Fnn reference.
+			int field = QLabel.sDataSource == null ? -1 : QLabel.sDataSource.Columns.IndexOf(DataField);
+			string data = field < 0 ? this.data : "^F" + field.ToString("00");
+			char[] sArray = data.ToCharArray();
 			string serial = "";
 			string[] sSubStringArray;
 			int i, serialNum, varNum;
@@ -1011,7 +1018,7 @@ namespace FenmeRen
 			serialNum = 0;
 			varNum = 0;
 
-			for (i = 0; i < this.data.Length; i++)
+			for (i = 0; i < data.Length; i++)
 			{
 				if (sArray[i] == '^')
 				{
