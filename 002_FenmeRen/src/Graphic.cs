@@ -616,6 +616,19 @@ namespace FenmeRen
 				return FillPrintingDataEPL(bformat, promptTitle, bcmd);
 		}
 
+		/// <summary>
+		/// The data that FillPrintingDataEPL and FillPrintingDataEZPL fill: a column of the loaded
+		/// table chosen in DataField stands for its ^Fnn reference, in place of the shape's own data.
+		/// </summary>
+		private string DataToFill
+		{
+			get
+			{
+				int field = QLabel.sDataSource == null ? -1 : QLabel.sDataSource.Columns.IndexOf(DataField);
+				return field < 0 ? data : "^F" + field.ToString("00");
+			}
+		}
+
 		protected string FillPrintingDataEPL(bool bformat, string promptTitle, bool bcmd)
 		{
 			InputBoxResult aParam;
@@ -641,11 +654,8 @@ namespace FenmeRen
 
 			}
 
-			// A column of the loaded table chosen in DataField is filled as its ^Fnn reference
-			// would be, in place of the shape's own data. The rest of the method reads this data,
-			// so a null Data throws here.
-			int field = QLabel.sDataSource == null ? -1 : QLabel.sDataSource.Columns.IndexOf(DataField);
-			string data = field < 0 ? this.data : "^F" + field.ToString("00");
+			// The rest of the method reads this data, so a null Data throws here.
+			string data = DataToFill;
 			char[] sArray = data.ToCharArray();
 			string serial = "";
 			string[] sSubStringArray;
@@ -1004,9 +1014,7 @@ namespace FenmeRen
 
 			}
 
-			// As in FillPrintingDataEPL, a column chosen in DataField stands for its ^Fnn reference.
-			int field = QLabel.sDataSource == null ? -1 : QLabel.sDataSource.Columns.IndexOf(DataField);
-			string data = field < 0 ? this.data : "^F" + field.ToString("00");
+			string data = DataToFill;
 			char[] sArray = data.ToCharArray();
 			string serial = "";
 			string[] sSubStringArray;
