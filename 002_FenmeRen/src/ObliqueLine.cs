@@ -297,8 +297,7 @@ namespace FenmeRen
 
 			public Bitmap GetBitmap()
 			{
-				RectangleF rect = rectangle;
-				int width = (int)rect.Width,height = (int)rect.Height;
+				int width = this._WidthInPixel,height = this._HeightInPixel;
 				// A negative Width or Height means the line runs left or up; the bitmap needs the
 				// magnitude.
 				if (width < 0) width = - width;
@@ -324,7 +323,9 @@ namespace FenmeRen
 				// it at the top and left edges.
 				offScreenDC.DrawLine(myPen, xfrom+stroke/2, yfrom+stroke/2, xto+stroke/2, yto+stroke/2);
 				myPen.Dispose();
+				offScreenDC.Dispose();
 				Bitmap aBit= ImageAccess.AnyBitmapTo1Bits(image);
+				image.Dispose();
 				return aBit;
 				
 			}
@@ -338,8 +339,7 @@ namespace FenmeRen
 			}
 			internal override bool PrintMyToString(float x, float y)
 			{
-				RectangleF rect = rectangle;
-				int width = (int)rect.Width,height = (int)rect.Height;
+				int width = this._WidthInPixel,height = this._HeightInPixel;
 				if (width < 0) width = - width;
 				if (height < 0) height = - height;
 				Bitmap image = new Bitmap(width + (int)stroke, height + (int)stroke, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
@@ -359,10 +359,13 @@ namespace FenmeRen
 
 				offScreenDC.DrawLine(myPen, xfrom+stroke/2, yfrom+stroke/2, xto+stroke/2, yto+stroke/2);
 				myPen.Dispose();
+				offScreenDC.Dispose();
 				Bitmap aBit= ImageAccess.AnyBitmapTo1Bits(image);
+				image.Dispose();
 				// The bitmap origin is moved back by stroke/2 to undo the inset above, so the line
 				// prints at its placed position.
-				return PrintJob.SendBitmapToPrinter((int)System.Math.Round(x-stroke/2, 0)+a, (int)System.Math.Round(y-stroke/2, 0)+b, aBit, 1);
+				using (aBit)
+					return PrintJob.SendBitmapToPrinter((int)System.Math.Round(x-stroke/2, 0)+a, (int)System.Math.Round(y-stroke/2, 0)+b, aBit, 1);
 
 			}
 			#region FOR PRINT TO STRING
