@@ -238,6 +238,24 @@ namespace AlleNo.Tests
         }
 
         [Fact]
+        public void ASpacePaddedSerialCountsDownToZero()
+        {
+            foreach (var language in new[] { PrinterLanguage.EZPL, PrinterLanguage.EPL })
+            {
+                var job = NewJob(language);
+                job.Label.SerialFormat[0] = "  2,-1,Count";
+                NewText(job, 10, 10, "S^C0");
+                job.Setup.Number = 3;
+
+                string[] forms = Forms(Printed(() => job.Print()), language);
+                Assert.Equal(3, forms.Length);
+                Assert.Contains("S  2", forms[0]);
+                Assert.Contains("S  1", forms[1]);
+                Assert.Contains("S  0", forms[2]);
+            }
+        }
+
+        [Fact]
         public void VariableModesSetByOperationsKeepTheirPlaceAfterEplCommandBuilding()
         {
             var job = NewJob(PrinterLanguage.EPL);

@@ -2316,9 +2316,8 @@ namespace FenmeRen
         {
             int i = 0;
             string nser = "";
-            // The loop has no length check, so a serial of all '0' digits runs past the end and
-            // throws. "0042" becomes "  42".
-            while (ser[i] == '0')
+            // The last digit is always kept, so "0042" becomes "  42" and "0000" becomes "   0".
+            while (i < ser.Length - 1 && ser[i] == '0')
             {
                 nser += ' ';
                 i++;
