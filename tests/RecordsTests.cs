@@ -135,6 +135,30 @@ namespace AlleNo.Tests
             }
         }
 
+        /// <summary>The labels an EPL printer gives for the printed commands: the sum of n in "Pn,…".</summary>
+        private static int EplLabels(string printed)
+        {
+            return printed.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                .Where(line => line.StartsWith("P"))
+                .Sum(line => int.Parse(line.Substring(1).Split(',')[0]));
+        }
+
+        [Fact]
+        public void EachRecordPrintsTheNumberOfFormsSetOnceInEpl()
+        {
+            Text text;
+            var job = PartsJob(PrinterLanguage.EPL, out text);
+            job.Setup.Number = 2;
+            Assert.Equal(6, EplLabels(Printed(() => job.Print("A"))));
+            Assert.Equal(4, EplLabels(Printed(() => job.Print("0,2"))));
+
+            // Two labels to a form: three records fill one form and half of another.
+            job.Setup.Layout.AcrossType = AcrossType.LeftToRight;
+            job.Setup.Layout.HorAcross = 2;
+            Assert.Equal(2, EplLabels(Printed(() => job.Print("A"))));
+            Assert.Equal(1, EplLabels(Printed(() => job.Print("1"))));
+        }
+
         [Fact]
         public void AFieldChosenInDataFieldIsShownAndPrintedForEachRecord()
         {

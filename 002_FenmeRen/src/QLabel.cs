@@ -1513,21 +1513,21 @@ namespace FenmeRen
                                     }
                                 }
                                 UpdateSerialFormatAll(1);
-                                // The count printed is st.Number even though this loop already
-                                // repeats the form st.Number times.
-                                PrintJob.SendStringToPrinter("P" + st.Number + "," + st.Copy + "" +"\r\n");
+                                // This loop already repeats the form st.Number times, so each
+                                // pass prints it once.
+                                PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
                             
                             }
                         }
                     }
                     
-                        // This closes a form that was left partly filled by the last rows. It uses
-                        // st.Number as the count, while full forms use "P1".
+                        // This closes a form that was left partly filled by the last rows, with
+                        // "P1" as for full forms.
                         if (number > 1)
                         {
                             if (i2 > 0)
                             {
-                                PrintJob.SendStringToPrinter("P" + st.Number + "," + st.Copy + "" +"\r\n");
+                                PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
                             }
                         }
                     break;
@@ -1634,7 +1634,7 @@ namespace FenmeRen
                                         }
                                     }
                                     UpdateSerialFormatAll(1);
-                                    PrintJob.SendStringToPrinter("P" + st.Number + "," + st.Copy + "" +"\r\n");
+                                    PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
                                 }
                             }
                         }
@@ -1645,7 +1645,7 @@ namespace FenmeRen
                     {
                         if (i2 > 0)
                         {
-                            PrintJob.SendStringToPrinter("P" + st.Number + "," + st.Copy + "" +"\r\n");
+                            PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
                         }
                     }
                     break;
