@@ -94,7 +94,7 @@ namespace FenmeRen
                     return LoadOleDbAccess(DataBaseFilePath, DataBaseSelection);
                 case DataBaseType.dBase_file:
                     // The dBase and text drivers take a folder as the data source, so only the
-                    // directory of the path is passed. InitQlabel passes the full path instead.
+                    // directory of the path is passed, here and in InitQlabel.
                     return LoadOleDbDbf(Path.GetDirectoryName(DataBaseFilePath), DataBaseSelection);
                 case DataBaseType.Excel:
                     return LoadOleDbXls(DataBaseFilePath, DataBaseSelection);
@@ -959,7 +959,7 @@ namespace FenmeRen
                         LoadOleDbAccess(DataBaseFilePath, DataBaseSelection);
                         break;
                     case DataBaseType.dBase_file:
-                        LoadOleDbDbf(DataBaseFilePath, DataBaseSelection);
+                        LoadOleDbDbf(Path.GetDirectoryName(DataBaseFilePath), DataBaseSelection);
                         break;
                     case DataBaseType.Excel:
                         LoadOleDbXls(DataBaseFilePath, DataBaseSelection);
@@ -973,7 +973,7 @@ namespace FenmeRen
                         LoadOleDbSql(DataBaseFilePath, DataBaseSelection);
                         break;
                     case DataBaseType.Text_CommaDelimited:
-                        LoadOleDbText(DataBaseFilePath, DataBaseSelection);
+                        LoadOleDbText(Path.GetDirectoryName(DataBaseFilePath), DataBaseSelection);
                         break;
                     case DataBaseType.Xml_file:
                         LoadXml(DataBaseFilePath, DataBaseSelection);
