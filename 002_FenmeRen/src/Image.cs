@@ -189,8 +189,14 @@ namespace FenmeRen
             imageSize.X = 0;
             imageSize.Y = 0;
             g.DrawImage(CurrentImage, imageSize);
+            g.Dispose();
             ImageAccess.DitherImage(image, (int)ditherType);
+            if (bp != null)
+            {
+                bp.Dispose();
+            }
             bp = ImageAccess.AnyBitmapTo1Bits(image);
+            image.Dispose();
         }
 
         /// <summary>
@@ -199,7 +205,13 @@ namespace FenmeRen
         /// </summary>
         private void Rotate2CurrentImage()
         {
+            Bitmap previous = CurrentImage;
             CurrentImage = ImageAccess.RotateImage(_image, angle);
+            // The previous working copy is freed, but never the original it was made from.
+            if (previous != null && previous != _image)
+            {
+                previous.Dispose();
+            }
         }
 
         /// <summary>
@@ -221,8 +233,10 @@ namespace FenmeRen
             g.DrawImage(CurrentImage, new Rectangle(0, 0, CurrentImage.Width, CurrentImage.Height),
                         0, 0, CurrentImage.Width, CurrentImage.Height,
                         GraphicsUnit.Pixel, attribute);
+            CurrentImage.Dispose();
             CurrentImage = bmpInverseImage;
             g.Dispose();
+            attribute.Dispose();
         }
         /// <summary>
         /// Brings the rectangle back in line with X and Y, rebuilds the image pipeline if a load or
@@ -266,6 +280,7 @@ namespace FenmeRen
                             float rh = BoundRect.Height;
 
                             Rotate2CurrentImage();
+                            CurrentImage.RotateFlip(rotationFlip);
 
                             // The larger of the two zoom ratios is applied to the newly rotated
                             // image. For example, an old 100 by 50 image shown in a 200 by 50
@@ -279,7 +294,6 @@ namespace FenmeRen
                             {
                                 SetRectangle(X, Y, CurrentImage.Width * rh / ih, CurrentImage.Height * rh / ih);
                             }
-                            CurrentImage.RotateFlip(rotationFlip);
                             if (binverse)
                             {
                                 InverseCurrentImage();
@@ -534,8 +548,10 @@ namespace FenmeRen
             imageSize.X = 0;
             imageSize.Y = 0;
             g.DrawImage(CurrentImage, imageSize);
+            g.Dispose();
             ImageAccess.DitherImage(image, (int)ditherType);
             Bitmap bitmap = ImageAccess.AnyBitmapTo1Bits(image);
+            image.Dispose();
             return bitmap;
         }
 
@@ -609,6 +625,11 @@ namespace FenmeRen
             }
             else
             {
+                // An item with no picture yet draws nothing, so nothing is sent for it either.
+                if (CurrentImage == null)
+                {
+                    return true;
+                }
                 Bitmap image = new Bitmap((int)BoundRect.Width, (int)BoundRect.Height, PixelFormat.Format24bppRgb);
                 Graphics g = Graphics.FromImage(image);
                 g.Clear(Color.White);
@@ -617,9 +638,13 @@ namespace FenmeRen
                 imageSize.X = 0;
                 imageSize.Y = 0;
                 g.DrawImage(CurrentImage, imageSize);
+                g.Dispose();
                 ImageAccess.DitherImage(image, (int)ditherType);
                 Bitmap bitmap = ImageAccess.AnyBitmapTo1Bits(image);
-                return (PrintJob.SendBitmapToPrinter((int)Math.Round(x, 0) + _XInPixel, (int)Math.Round(y, 0) + _YInPixel, bitmap, 1));
+                image.Dispose();
+                bool sent = PrintJob.SendBitmapToPrinter((int)Math.Round(x, 0) + _XInPixel, (int)Math.Round(y, 0) + _YInPixel, bitmap, 1);
+                bitmap.Dispose();
+                return sent;
             }
 
             
