@@ -78,7 +78,7 @@ namespace FenmeRen
         }
         /// <summary>
         /// Returns a 24bpp bitmap dithered according to Dither_Type. When AutoDither is true, error
-        /// diffusion is always used instead.
+        /// diffusion is always used instead. A missing file gives null, as OpenPCXFileToBitmap does.
         /// </summary>
         internal static Bitmap OpenImageFile(string FileName, int Dither_Type, bool AutoDither)
         {
@@ -95,8 +95,7 @@ namespace FenmeRen
             FileInfo fi = new FileInfo(FileName);
             if (!fi.Exists)
             {
-                Bitmap bmpEmpty = new Bitmap(0, 0);
-                return bmpEmpty;
+                return null;
             }
 
             Pen p = new Pen(System.Drawing.Color.Yellow, 2);
@@ -106,6 +105,7 @@ namespace FenmeRen
             // applies the same override itself.
             if (Path.GetExtension(FileName).ToUpper().IndexOf("PCX") > 0)
             {
+                p.Dispose();
                 return OpenPCXFileToBitmap(FileName, Dither_Type, AutoDither);
                 
             }
@@ -727,8 +727,10 @@ namespace FenmeRen
             int bitmapHeght = header.yMax - header.yMin + 1;
 
             // Decoded bytes per scanline are planes × bytesPerLine, rounded up to a multiple of 4
-            // to match a GDI+ row stride. For example, 1 × 81 gives 84.
+            // to match a GDI+ row stride. For example, 1 × 81 gives 84. Only the first
+            // planes × bytesPerLine of them are encoded in the file; the rest are zero padding.
             int linebyteWidth=header.colorPlanes * header.bytesPerLine;
+            int encodedWidth = linebyteWidth;
             int remainder;
             int quotient = 4;
 
@@ -765,7 +767,7 @@ namespace FenmeRen
                     for (Line = 0; Line < bitmapHeght; ++Line)
                     {
                         i1 = 0;
-                        while (i1 < linebyteWidth && cur1 < fs)
+                        while (i1 < encodedWidth && cur1 < fs)
                         {
                             marker = b[cur1++];
                             count = marker;
@@ -784,7 +786,7 @@ namespace FenmeRen
                                     ImagePixels[cur++] = plaintext;
                                     // A run is cut off at the end of the line, and its remaining
                                     // count is not carried into the next line.
-                                    if (++i1 >= linebyteWidth)
+                                    if (++i1 >= encodedWidth)
                                         break;
                                 }
                             }
@@ -796,8 +798,8 @@ namespace FenmeRen
                                 ++i1;
                             }
                         }
-                        // Lines that end early because the data ran out are padded with zeros, so
-                        // every line keeps its offset.
+                        // The padding, and lines that end early because the data ran out, are
+                        // filled with zeros, so every line keeps its offset.
                         if (i1 < linebyteWidth)
                         {
                             for (; i1 < linebyteWidth; ++i1)
