@@ -73,6 +73,10 @@ namespace AlleNo
         /// </summary>
         public byte[] Bmp1BppToArray(string BMPfile)
         {
+            if (Img != null)
+            {
+                Img.Dispose();
+            }
             Img = new Bitmap(BMPfile);
             Height = Img.Height;
             Width = Img.Width;
@@ -80,12 +84,15 @@ namespace AlleNo
             byte[] ImgFileArray;
             int WidthStride = 0;
             List<byte> list = new List<byte>();
-            byte ArrayStart = 0;
+            int ArrayStart = 0;
             FileStream Imgfs = new FileStream(BMPfile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 8046);
-            // Offset 62 is 14 bytes of file header, 40 bytes of info header and a two-entry colour
-            // table, so reading starts at the pixel rows.
-            ArrayStart = 62;
-            //設定檔案讀取位置，Position=62，可以省略掉BMP Header;
+            // The file header holds the offset of the pixel rows at byte 10. It is 62 for 14 bytes
+            // of file header, 40 bytes of info header and a two-entry colour table, and more for a
+            // larger info header or colour table.
+            byte[] FileHeader = new byte[14];
+            Imgfs.Read(FileHeader, 0, FileHeader.Length);
+            ArrayStart = BitConverter.ToInt32(FileHeader, 10);
+            //設定檔案讀取位置，Position=ArrayStart，可以省略掉BMP Header;
             Imgfs.Seek(ArrayStart, SeekOrigin.Begin);
             //定義BMP Array 大小;
             ImgFileArray = new byte[Imgfs.Length - ArrayStart];
@@ -119,9 +126,15 @@ namespace AlleNo
 
         public unsafe Bitmap ArrayToImage()
         {
-            // Only the pixel bytes are written here, so the new 8bpp image keeps the default
-            // palette of its indexed format.
+            // The bytes are grey levels, so the new 8bpp image gets a grey ramp as its palette:
+            // entry n is the grey n, n, n.
             ReImg = new Bitmap(Width, Height, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = ReImg.Palette;
+            for (int i = 0; i < 256; i++)
+            {
+                palette.Entries[i] = Color.FromArgb(i, i, i);
+            }
+            ReImg.Palette = palette;
 
             BitmapData bitData = ReImg.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
 

@@ -74,9 +74,9 @@ namespace AlleNo
             float e;
             // Get the address of the first line
             IntPtr ptrSource = bmpSourceData.Scan0;
-            // This size assumes rows have no padding, which holds only when Width*3 is a multiple
-            // of four.
-            int bmpSize = bmpSource.Width * bmpSource.Height * 3;
+            // Rows are padded to the stride, a multiple of four bytes, so the buffer is Stride
+            // times Height and each row's padding is skipped below.
+            int bmpSize = bmpSourceData.Stride * bmpSource.Height;
             byte[] vetSource = new byte[bmpSize];
             Marshal.Copy(ptrSource, vetSource, 0, bmpSize);
 
@@ -158,6 +158,7 @@ namespace AlleNo
                     vetSource[indice++] = (byte)e;
 
                 }
+                indice += bmpSourceData.Stride - bmpSource.Width * 3;
             }
             Marshal.Copy(vetSource, 0, ptrSource, bmpSize);
             bmpSource.UnlockBits(bmpSourceData);
