@@ -191,10 +191,6 @@ namespace FenmeRen
             g.DrawImage(CurrentImage, imageSize);
             g.Dispose();
             ImageAccess.DitherImage(image, (int)ditherType);
-            if (bp != null)
-            {
-                bp.Dispose();
-            }
             bp = ImageAccess.AnyBitmapTo1Bits(image);
             image.Dispose();
         }
@@ -205,13 +201,7 @@ namespace FenmeRen
         /// </summary>
         private void Rotate2CurrentImage()
         {
-            Bitmap previous = CurrentImage;
             CurrentImage = ImageAccess.RotateImage(_image, angle);
-            // The previous working copy is freed, but never the original it was made from.
-            if (previous != null && previous != _image)
-            {
-                previous.Dispose();
-            }
         }
 
         /// <summary>
@@ -233,7 +223,6 @@ namespace FenmeRen
             g.DrawImage(CurrentImage, new Rectangle(0, 0, CurrentImage.Width, CurrentImage.Height),
                         0, 0, CurrentImage.Width, CurrentImage.Height,
                         GraphicsUnit.Pixel, attribute);
-            CurrentImage.Dispose();
             CurrentImage = bmpInverseImage;
             g.Dispose();
             attribute.Dispose();
