@@ -138,6 +138,22 @@ namespace AlleNo.Tests
         }
 
         [Fact]
+        public void AVariableAlignedRightOrCenteredIsPaddedToItsWidth()
+        {
+            foreach (var language in new[] { PrinterLanguage.EZPL, PrinterLanguage.EPL })
+            {
+                PrintJob job = NewJob();
+                job.PrinterLanguage = language;
+                job.Label.VariableFormat[0] = job.Label.VariableFormat[2] = "8,Size,jr,XL,2";
+                job.Label.VariableFormat[1] = job.Label.VariableFormat[3] = "8,Lot,jc,AB,2";
+                job.Label.Add(new Text(10, 10) { Data = "[^V00|^V01|^V2|^V3]" });
+                File.Delete(output);
+                Assert.True(job.Print());
+                Assert.Contains("[      XL|   AB|      XL|   AB]", System.Text.Encoding.ASCII.GetString(Printed()));
+            }
+        }
+
+        [Fact]
         public void APrintedEllipseOrRoundedRectangleHasItsFourSides()
         {
             foreach (GraphicShape shape in new GraphicShape[] { new Ellipse(10, 10, 100, 60), new RoundRect(10, 10, 100, 60) })

@@ -823,13 +823,13 @@ namespace FenmeRen
 																if (sSubStringArray[2][1] == 'r')
 																{	// right
 																	// PadLeft's argument is the total width, not the pad
-																	// count. With width 8 and a 3-char value, PadLeft(5)
-																	// adds 2 spaces, not 5.
-																	serial = serial + sSubStringArray[3].PadLeft(ivarLen - slen, ' ');
+																	// count. With width 8 and a 3-char value, PadLeft(8)
+																	// adds 5 spaces.
+																	serial = serial + sSubStringArray[3].PadLeft(ivarLen, ' ');
 																}
 																else if (sSubStringArray[2][1] == 'c')
 																{	// center
-																	serial = serial + sSubStringArray[3].PadLeft((ivarLen - slen) / 2, ' ');
+																	serial = serial + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
 																}
 																else
 																{	// default left align
@@ -886,11 +886,11 @@ namespace FenmeRen
 												{
 													if (sSubStringArray[2][1] == 'r')
 													{	// right
-														serial = serial + sSubStringArray[3].PadLeft(ivarLen - slen, ' ');
+														serial = serial + sSubStringArray[3].PadLeft(ivarLen, ' ');
 													}
 													else if (sSubStringArray[2][1] == 'c')
 													{	// center
-														serial = serial + sSubStringArray[3].PadLeft((ivarLen - slen) / 2, ' ');
+														serial = serial + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
 													}
 													else
 													{	// default left align
@@ -1168,11 +1168,11 @@ namespace FenmeRen
 														{
 															if (sSubStringArray[2][1] == 'r')
 															{	// right
-																serial = serial + asub.PadLeft(ivarLen - slen, ' ');
+																serial = serial + asub.PadLeft(ivarLen, ' ');
 															}
 															else if (sSubStringArray[2][1] == 'c')
 															{	// center
-																serial = serial + asub.PadLeft((ivarLen - slen) / 2, ' ');
+																serial = serial + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
 															}
 															else
 															{	// default left align
@@ -1236,11 +1236,11 @@ namespace FenmeRen
 												{
 													if (sSubStringArray[2][1] == 'r')
 													{	// right
-														serial = serial + asub.PadLeft(ivarLen - slen, ' ');
+														serial = serial + asub.PadLeft(ivarLen, ' ');
 													}
 													else if (sSubStringArray[2][1] == 'c')
 													{	// center
-														serial = serial + asub.PadLeft((ivarLen - slen) / 2, ' ');
+														serial = serial + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
 													}
 													else
 													{	// default left align
