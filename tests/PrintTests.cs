@@ -154,6 +154,22 @@ namespace AlleNo.Tests
         }
 
         [Fact]
+        public void AOneDigitVariableIsWrittenAsTheQuotedEplReference()
+        {
+            PrintJob job = NewJob();
+            job.PrinterLanguage = PrinterLanguage.EPL;
+            job.Label.VariableFormat[0] = "5,Size,jl,XL,2";
+            job.Label.Add(new Text(10, 10) { Data = "^V0" });
+            job.Label.Add(new Text(10, 60) { Data = "^V00" });
+            job.PrintFile = Path.Combine(dir, "variables.epl");
+            Assert.True(job.WriteCommandFile());
+            string[] texts = File.ReadAllLines(job.PrintFile).Where(l => l.StartsWith("A")).ToArray();
+            Assert.Equal(2, texts.Length);
+            Assert.EndsWith(",\"\"V00\"\"", texts[0]);
+            Assert.EndsWith(",\"\"V00\"\"", texts[1]);
+        }
+
+        [Fact]
         public void APrintedEllipseOrRoundedRectangleHasItsFourSides()
         {
             foreach (GraphicShape shape in new GraphicShape[] { new Ellipse(10, 10, 100, 60), new RoundRect(10, 10, 100, 60) })

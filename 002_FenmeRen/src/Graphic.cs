@@ -902,9 +902,13 @@ namespace FenmeRen
 										}
 										else
 										{
-											// In command mode this path emits a bare "V", and the
-											// following digit is then copied as text.
-											serial = serial + "V";
+											// Command-mode reference with a leading zero, as the
+											// variable is defined. For example, "^V5" becomes "V05"
+											// in quotes.
+											serial = serial + "\"";
+											serial = serial + "V0" + sArray[i + 1];
+											serial = serial + "\"";
+											i++;
 										}
 										bNext = false;
 										continue;
