@@ -170,6 +170,17 @@ namespace AlleNo.Tests
         }
 
         [Fact]
+        public void TextOutsideAsciiReachesThePrinterWhole()
+        {
+            PrintJob job = NewJob();
+            job.Label.Add(new Text(10, 10) { Data = "Café €5" });
+            Assert.True(job.Print());
+            byte[] expected = System.Text.Encoding.Default.GetBytes(",Café €5\r\n");
+            string printed = BitConverter.ToString(Printed());
+            Assert.Contains(BitConverter.ToString(expected), printed);
+        }
+
+        [Fact]
         public void APrintedEllipseOrRoundedRectangleHasItsFourSides()
         {
             foreach (GraphicShape shape in new GraphicShape[] { new Ellipse(10, 10, 100, 60), new RoundRect(10, 10, 100, 60) })

@@ -1257,8 +1257,10 @@ namespace FenmeRen
             IntPtr pBytes;
             Int32 dwCount;
             Boolean bSuccess = false;
-            dwCount = ByteLen(szString);
-            pBytes = Marshal.StringToCoTaskMemAnsi(szString);
+            byte[] bytes = Encoding.Default.GetBytes(szString);
+            dwCount = bytes.Length;
+            pBytes = Marshal.AllocCoTaskMem(dwCount);
+            Marshal.Copy(bytes, 0, pBytes, dwCount);
             bSuccess = SendBytesToPrinter(pBytes, dwCount);
             Marshal.FreeCoTaskMem(pBytes);
             return bSuccess;
