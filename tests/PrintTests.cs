@@ -135,6 +135,7 @@ namespace AlleNo.Tests
             job.CommunicationType = CommunicationType.PrintToFile;
             job.PrintFile = Path.Combine(dir, "missing", "label.prn");
             Assert.False(job.Print());
+            Assert.False(job.RecallFormat("FORM1", null, 1, null));
         }
 
         [Fact]

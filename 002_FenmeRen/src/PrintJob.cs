@@ -338,6 +338,7 @@ namespace FenmeRen
                 if (gBitmap != null)
                     imageLabels.Add(gBitmap);
 
+                if (gBitmap == null || !Directory.Exists("\\Golabeltest")) continue;
                 if (i == 0) gBitmap.Save("\\Golabeltest\\test0.bmp");
                 if (i == 1) gBitmap.Save("\\Golabeltest\\test1.bmp");
                 if (i == 2) gBitmap.Save("\\Golabeltest\\test2.bmp");
@@ -381,6 +382,7 @@ namespace FenmeRen
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
                     this.Setup.Number = setupqty;
+                    closeport();
                     return false;
                 }
             }
@@ -391,6 +393,7 @@ namespace FenmeRen
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
                     this.Setup.Number = setupqty;
+                    closeport();
                     return false;
                 }
             }
@@ -407,6 +410,7 @@ namespace FenmeRen
                 if (SendStringToPrinter(str + "\r\n") == false) {
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
+                    closeport();
                     return false;
                 }
             }
@@ -444,6 +448,7 @@ namespace FenmeRen
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
                     this.Setup.Number = setupqty;
+                    closeport();
                     return false;
                 }
             }
@@ -456,6 +461,7 @@ namespace FenmeRen
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
                     this.Setup.Number = setupqty;
+                    closeport();
                     return false;
                 }
             }
@@ -470,6 +476,7 @@ namespace FenmeRen
                     FenmeRen.PrintJob.Dpi = orgDPI;
                     FenmeRen.PrintJob.gQLabel = orgQLabel;
                     this.Setup.Number = setupqty;
+                    closeport();
                     return false;
                 }
             }
@@ -493,9 +500,7 @@ namespace FenmeRen
             foreach (string str in commands)
                 if (SendStringToPrinter(str + "\r\n") == false)
                     return false;
-            closeport();
-
-            return true;
+            return closeport();
         }
         
         public bool RecallFormat(string name, List<string> data,int nlabel, List<string> setupcmd)
@@ -523,8 +528,7 @@ namespace FenmeRen
                 return false;
 
             
-            closeport();
-            return true;
+            return closeport();
 
         }
 		
@@ -567,9 +571,7 @@ namespace FenmeRen
                 }
             }
 
-            closeport();
-
-            return true;
+            return closeport();
         }
 
 
@@ -607,8 +609,7 @@ namespace FenmeRen
                 }
             }
 
-            closeport();
-            return true;
+            return closeport();
         }
         /// <summary>
         /// 顯示列印命令
@@ -1021,7 +1022,7 @@ namespace FenmeRen
                 if ((hPrinter.ToInt32() != 0) && (StartDocPrinter(hPrinter, 1, di) == true) && (StartPagePrinter(hPrinter) == true))
                    bSuccess = true;
                 if (bSuccess == false) 
-                   endjob();
+                   closedriverport();
                 return bSuccess;
 
             }
