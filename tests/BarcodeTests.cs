@@ -61,5 +61,19 @@ namespace AlleNo.Tests
 
             Assert.Equal("AlleNo 标签", Read(bitmap, BarcodeFormat.QR_CODE));
         }
+
+        [Theory]
+        [InlineData("Z10,10,0,4,N,0,N")]
+        [InlineData("P10,10,2,4,3,3,1")]
+        [InlineData("W10,10,0,1,M,8,4,6")]
+        [InlineData("XRB10,10,4,0")]
+        [InlineData("PM10,10,2,4,3")]
+        public void A2DCodeReadFromAShortCommandLineCanBeDrawn(string command)
+        {
+            PrintJob job = NewJob();
+            job.Label.Add(command, "AlleNo");
+
+            DrawLabel(job.Label);
+        }
     }
 }

@@ -101,9 +101,9 @@ namespace FenmeRen {
             // are divided by it.
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "Z";
+            myBarcode = new BarcodeProfessional();
             var cmds = command.Split(',');
-            // A command with fewer than eight fields returns at once, before myBarcode is created.
-            // Such an element keeps a null encoder, so Draw and IsCodeValid would fail on it.
+            // A command with fewer than eight fields returns at once, after myBarcode is created.
             if (cmds.Length < 8)
             {
                 return;
@@ -135,8 +135,6 @@ namespace FenmeRen {
                 bMenu = true;
             // Data is not parsed
             Data = "1234";
-
-            myBarcode = new BarcodeProfessional();
         }
 
         /// <summary>

@@ -248,10 +248,9 @@ namespace FenmeRen
             // divided by it.
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "XRB";
+            myBarcode = new BarcodeProfessional();
             string cmd = command;
             String[] words = cmd.Split(',');
-            // A short command leaves the shape without a barcode engine, so Draw or IsCodeValid
-            // would then fail.
             if (words.Length < 5)
                 return;
             for (int i = 0; i < 5; ++i)
@@ -268,7 +267,6 @@ namespace FenmeRen
             Direction = (Orientation)Convert.ToInt32(words[3].Trim('R'));
 
             Data = "1234";
-            myBarcode = new BarcodeProfessional();
         }
 
         internal override string MyToString()

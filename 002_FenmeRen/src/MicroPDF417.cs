@@ -205,6 +205,7 @@ namespace FenmeRen
 
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "PM";
+            myBarcode = new BarcodeProfessional();
             string cmd = command;
             String[] words = cmd.Split(',');
             // The command needs six fields; a seventh optional field gives the direction, and
@@ -224,7 +225,6 @@ namespace FenmeRen
                 Direction = Orientation.Angle0;
 
             Data = "1234";
-            myBarcode = new BarcodeProfessional();
         }
 
         internal override string MyToString()

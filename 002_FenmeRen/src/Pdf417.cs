@@ -268,6 +268,7 @@ namespace FenmeRen
         {
             float factor = ConvertFactor(UnitType,Dpi);
             Name = "P";
+            myBarcode = new BarcodeProfessional();
             string s = command;
             string tmp;
             string[] sa = s.Split(new char[1] { ',' });
@@ -287,7 +288,6 @@ namespace FenmeRen
             else
                 Direction = Orientation.Angle0;
             Data = "1234";
-            myBarcode = new BarcodeProfessional();
         }
 
         /// <summary>

@@ -114,9 +114,9 @@ namespace FenmeRen {
             // The factor converts printer dots into the element's unit. X and Y are divided by it.
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "W";
+            myBarcode = new BarcodeProfessional();
             var cmds = command.Split(',');
-            // A command with fewer than nine fields returns before myBarcode is created, so the
-            // element keeps a null encoder.
+            // A command with fewer than nine fields returns after myBarcode is created.
             if (cmds.Length < 9) {
                 return;
             }
@@ -137,7 +137,6 @@ namespace FenmeRen {
             Direction = (Orientation)Convert.ToInt32(cmds[8]);
             Data = "1234";
             // dispdata is not parsed
-            myBarcode = new BarcodeProfessional();
         }
 
         /// <summary>
