@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using FenmeRen;
 using Xunit;
 using ZXing;
@@ -74,6 +75,23 @@ namespace AlleNo.Tests
             job.Label.Add(command, "AlleNo");
 
             DrawLabel(job.Label);
+        }
+
+        [Fact]
+        public void ARectangularDataMatrixStaysRectangularWhenItsCommandFileIsReadBack()
+        {
+            PrintJob job = NewJob();
+            job.Label.Add(new DataMatrix(10, 10) { IsRect = true, Data = "AlleNo" });
+            job.PrintFile = Path.Combine(dir, "label.txt");
+            Assert.True(job.WriteCommandFile());
+
+            PrintJob imported = NewJob();
+            imported.PrintFile = job.PrintFile;
+            Assert.True(imported.ReadCommandFile());
+
+            var read = Assert.IsType<DataMatrix>(Assert.Single(imported.Label.qlabel));
+            Assert.True(read.IsRect);
+            Assert.Equal("AlleNo", read.Data);
         }
     }
 }

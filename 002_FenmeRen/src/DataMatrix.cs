@@ -255,15 +255,15 @@ namespace FenmeRen
                 return;
             for (int i = 0; i < 5; ++i)
                 words[i] = words[i].Trim();
-            IsRect = false;
+            IsRect = words[3].EndsWith("R");
             // The first field carries the command name; Substring(3) skips the three-character
             // "XRB".
             String str1 = words[0].Substring(3);
             X = Convert.ToInt32(str1) / factor;
             Y = Convert.ToInt32(words[1]) / factor;
             Multiple = Convert.ToInt32(words[2]);
-            // A trailing 'R' marks the direction field; it is trimmed here, yet IsRect stays
-            // false.
+            // A trailing 'R' on the direction field marks the rectangle form; it sets IsRect
+            // above and is trimmed here.
             Direction = (Orientation)Convert.ToInt32(words[3].Trim('R'));
 
             Data = "1234";
