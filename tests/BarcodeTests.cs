@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using FenmeRen;
@@ -92,6 +93,25 @@ namespace AlleNo.Tests
             var read = Assert.IsType<DataMatrix>(Assert.Single(imported.Label.qlabel));
             Assert.True(read.IsRect);
             Assert.Equal("AlleNo", read.Data);
+        }
+
+        [Fact]
+        public void AnEplPdf417DrawnAtAnotherResolutionGivesWholeDotSizes()
+        {
+            PrintJob job = NewJob();
+            job.PrinterLanguage = PrinterLanguage.EPL;
+            job.Label.Add(new Pdf417(10, 10) { Data = "AlleNo" });
+            using (var bitmap = new Bitmap(600, 400))
+            {
+                bitmap.SetResolution(150, 150);
+                using (Graphics g = Graphics.FromImage(bitmap))
+                    job.Label.Draw(g);
+            }
+
+            Assert.True(job.Print());
+
+            string[] lines = System.Text.Encoding.ASCII.GetString(Printed()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            Assert.Matches(@"^b10,10,P,\d+,\d+,f0,x2,y12,s1,t0,o0,""AlleNo""$", Assert.Single(lines, l => l.StartsWith("b")));
         }
     }
 }

@@ -320,21 +320,20 @@ namespace FenmeRen
             dispdata = FillPrintingData(true);
             
             return
-                "b" + (x + _XInPixel) + "," + (y + _YInPixel) + ",D," + "h" + Multiple +"," + DispData;
+                "b" + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + ",D," + "h" + Multiple +"," + DispData;
         }
 
         internal string MyToStringEZPL(float x, float y)
         {
             dispdata = FillPrintingData(true);
 
-            // In the rectangle branch the offsets are truncated to int first; the other branch
-            // adds floats and may print decimals.
+            // The offsets are truncated to int first, so the coordinates stay whole dots.
             if (IsRect)
                 return
                     Name + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel)  + "," + Multiple + "," + (int)Direction + "R," + ByteLen() + "\r\n" + DispData;
             else
                 return
-                    Name + (x + _XInPixel) + "," + (y + _YInPixel) + "," + Multiple + "," + (int)Direction + "," + ByteLen() + "\r\n" + DispData;
+                    Name + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + "," + Multiple + "," + (int)Direction + "," + ByteLen() + "\r\n" + DispData;
 
         }
 

@@ -252,7 +252,7 @@ namespace FenmeRen
             _WidthInPixel = (int)Math.Round((float)(factor * this.Width), 0);
 
             return
-                Name + (x + _XInPixel) + "," + (y + _YInPixel) + "," + _WidthInPixel + "," + _HeightInPixel + "," + Mode + "," + ByteLen() + "," + (int)Direction + "\r\n" + DispData;
+                Name + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + "," + _WidthInPixel + "," + _HeightInPixel + "," + Mode + "," + ByteLen() + "," + (int)Direction + "\r\n" + DispData;
         }
 
         internal override string ToStringDBase(DataRow row)

@@ -316,7 +316,7 @@ namespace FenmeRen
             _WidthInPixel = (int)Math.Round(factor * Width, 0);
 
             return "b" + _XInPixel + "," + _YInPixel + ",P,"
-                + (size.Width + _WidthInPixel*4) + "," + size.Height + ",f0,x" + _WidthInPixel + ",y" 
+                + ((int)Math.Round(size.Width) + _WidthInPixel*4) + "," + (int)Math.Round(size.Height) + ",f0,x" + _WidthInPixel + ",y" 
                 + ((_HeightInPixel*3) + ",s") + ErrorCorrectionLevel + ",t0,o" 
                 + (int)Direction + "," + DispData ;
         }
@@ -339,8 +339,8 @@ namespace FenmeRen
         }
 
         /// <summary>
-        /// The offset builders add x and y to the pixel position as floats and fill the data with
-        /// the single-argument FillPrintingData form.
+        /// The offset builders add x and y, truncated to integers, to the pixel position and fill the
+        /// data with the single-argument FillPrintingData form.
         /// </summary>
         internal override string MyToString(float x, float y)
         {
@@ -358,8 +358,8 @@ namespace FenmeRen
             _HeightInPixel = (int)Math.Round(factor * Height, 0);
             _WidthInPixel = (int)Math.Round(factor * Width, 0);
 
-            return "b" + (x + _XInPixel) + "," + (y + _YInPixel) + ",P," 
-                + (size.Width + _WidthInPixel*4) + "," + size.Height + ",f0,x" + _WidthInPixel + ",y" 
+            return "b" + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + ",P," 
+                + ((int)Math.Round(size.Width) + _WidthInPixel*4) + "," + (int)Math.Round(size.Height) + ",f0,x" + _WidthInPixel + ",y" 
                 + (_HeightInPixel*3 + ",s") + ErrorCorrectionLevel + ",t0,o" 
                 + (int)Direction + "," + DispData;
         }
@@ -371,7 +371,7 @@ namespace FenmeRen
             _HeightInPixel = (int)Math.Round(factor * Height, 0);
             _WidthInPixel = (int)Math.Round(factor * Width, 0);
 
-            return Name + (x + _XInPixel) + "," + (y + _YInPixel) + "," + _WidthInPixel + "," +
+            return Name + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + "," + _WidthInPixel + "," +
                 _HeightInPixel + "," + Rows + "," + Columns + "," +
                 ErrorCorrectionLevel + "," + ByteLen() + "," + (int)Direction + "\r\n" + DispData;
         }

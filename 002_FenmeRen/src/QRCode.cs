@@ -335,9 +335,9 @@ namespace FenmeRen {
         //b[X],[Y],[Rotation],[	QR Code  ],[	Model	],[Error Correction Lv],[Cell width],[data]
         internal string MyToStringEPL(float x, float y) {
             dispdata = FillPrintingData(true);
-            // The offset is added as a float, so a fractional x can put a decimal point into the
-            // coordinate text.
-            return "b" + (x + _XInPixel) + "," + (y + _YInPixel) + ",Q,m" + Type + ",e" + ErrorCorrectionLevel + ",s" + Multiple + ",iA," + DispData;
+            // The offset is truncated to an integer before it is added, so the coordinates stay
+            // whole dots.
+            return "b" + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + ",Q,m" + Type + ",e" + ErrorCorrectionLevel + ",s" + Multiple + ",iA," + DispData;
         }
 
         //W403,01692,1097,0,2,1,0008,0,0003,0,1,06,11453▲
@@ -347,7 +347,7 @@ namespace FenmeRen {
             // Here the length field is the UTF-8 byte count, not ByteLen. For example, "良" counts
             // as 3.
             var utf8 = System.Text.Encoding.UTF8.GetBytes(dispdata);
-            return $"{Name}{(x + _XInPixel)},{(y + _YInPixel)},{(int)Mode},{Type},{ErrorCorrectionLevel},{Mask},{Multiple},{utf8.Length},{(int)Direction}\r\n{dispdata}";
+            return $"{Name}{((int)x + _XInPixel)},{((int)y + _YInPixel)},{(int)Mode},{Type},{ErrorCorrectionLevel},{Mask},{Multiple},{utf8.Length},{(int)Direction}\r\n{dispdata}";
         }
         internal override string ToStringDBase(System.Data.DataRow row) {
             // The row is stored in shared state before the text is built, so FillPrintingData can
