@@ -196,11 +196,15 @@ namespace FenmeRen {
 
             // If the data cannot be encoded, or no image comes back, nothing is drawn, and size
             // and position keep their previous values.
+            if (_image != null)
+                _image.Dispose();
             if (!myBarcode.IsCodeValid)
             {
+                g.Restore(gs);
                 return;
             }
             else if ((_image = myBarcode.GetBarcodeImage()) == null) {
+                g.Restore(gs);
                 return;
             }
 
@@ -252,26 +256,29 @@ namespace FenmeRen {
                 // and Y.
                 AdjustPosition();
             }
-            // The Vertical directions set the rectangle above but have no case here, so they draw
-            // no image.
+            // The Vertical directions draw like the plain angles, as they set the rectangle above.
             switch (Direction) {
                 case Orientation.Angle0:
+                case Orientation.Angle0_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle90:
+                case Orientation.Angle90_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(90);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle180:
+                case Orientation.Angle180_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(180);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle270:
+                case Orientation.Angle270_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(270);

@@ -65,6 +65,8 @@ namespace FenmeRen
 
             if (myBarcode.IsCodeValid)
             {
+                if (_image != null)
+                    _image.Dispose();
                 _image = myBarcode.GetBarcodeImage();
                 if (_image != null)
                 {
@@ -114,35 +116,36 @@ namespace FenmeRen
                     else
                         AdjustPosition();
 
-                    // Only the four plain angles are drawn; the vertical variants update bounds
-                    // but paint nothing.
+                    // The vertical variants are drawn like the four plain angles.
                     switch (Direction)
                     {
                         case Orientation.Angle0:
+                        case Orientation.Angle0_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle90:
+                        case Orientation.Angle90_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(90);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle180:
+                        case Orientation.Angle180_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(180);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle270:
+                        case Orientation.Angle270_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(270);
                             g.DrawImage(_image, 0, 0);
                             break;
                     }
-                    // Restored only when an image was drawn; an invalid code leaves the saved
-                    // state unrestored.
-                    g.Restore(gs);
                 }
             }
+            g.Restore(gs);
         }
 
         /// <summary>

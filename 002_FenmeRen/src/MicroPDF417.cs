@@ -44,10 +44,11 @@ namespace FenmeRen
             myBarcode.QuietZoneWidth = 0;
 
 
-            // Draw repeats the DataMatrix flow; invalid data draws nothing and leaves the graphics
-            // state saved.
+            // Draw repeats the DataMatrix flow; invalid data draws nothing.
             if (myBarcode.IsCodeValid)
             {
+                if (_image != null)
+                    _image.Dispose();
                 _image = myBarcode.GetBarcodeImage();
                 if (_image != null)
                 {
@@ -94,28 +95,32 @@ namespace FenmeRen
                     switch (Direction)
                     {
                         case Orientation.Angle0:
+                        case Orientation.Angle0_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle90:
+                        case Orientation.Angle90_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(90);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle180:
+                        case Orientation.Angle180_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(180);
                             g.DrawImage(_image, 0, 0);
                             break;
                         case Orientation.Angle270:
+                        case Orientation.Angle270_Vertical:
                             g.TranslateTransform(_XInPixel, _YInPixel);
                             g.RotateTransform(270);
                             g.DrawImage(_image, 0, 0);
                             break;
                     }
-                    g.Restore(gs);
                 }
             }
+            g.Restore(gs);
         }
 
         /// <summary>

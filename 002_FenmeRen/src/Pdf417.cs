@@ -94,6 +94,8 @@ namespace FenmeRen
             // When a render returns null, up to three more columns are tried, each raising Columns
             // for good. Starting at 3, the attempts use 3, 4, 5 and 6; if all fail, nothing is
             // drawn and Columns stays 6. Invalid data also draws nothing.
+            if (_image != null)
+                _image.Dispose();
             if (myBarcode.IsCodeValid)
             {
                 _image = myBarcode.GetBarcodeImage();
@@ -114,6 +116,7 @@ namespace FenmeRen
                             _image = myBarcode.GetBarcodeImage();
                             if (_image == null)
                             {
+                                g.Restore(transState);
                                 return;
                             }
                         }
@@ -122,6 +125,7 @@ namespace FenmeRen
             }
             else
             {
+                g.Restore(transState);
                 return;
             }
             // Image pixels are scaled by the surface resolution over 96, so on a 192 dpi surface a
@@ -185,26 +189,30 @@ namespace FenmeRen
                 // Without a size change, the base class's positioning is used instead.
                 AdjustPosition();
             }
-            // Only the four plain orientations are painted here; the _Vertical orientations get a
-            // rectangle above but have no case in this switch. The saved state is restored
-            // afterwards, so the rotation does not leak into later drawing on the same Graphics.
+            // The _Vertical orientations are painted like the four plain ones, as they get the same
+            // rectangle above. The saved state is restored afterwards, so the rotation does not
+            // leak into later drawing on the same Graphics.
             switch (Direction)
             {
                 case Orientation.Angle0:
+                case Orientation.Angle0_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.DrawImage(_image,0,0);
                     break;
                 case Orientation.Angle90:
+                case Orientation.Angle90_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.RotateTransform(90);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle180:
+                case Orientation.Angle180_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.RotateTransform(180);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle270:
+                case Orientation.Angle270_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.RotateTransform(270);
                     g.DrawImage(_image, 0, 0);

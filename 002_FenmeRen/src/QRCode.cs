@@ -196,9 +196,13 @@ namespace FenmeRen {
 
             // If the data is invalid or no image comes back, nothing is drawn, and size and
             // position stay as they were.
+            if (_image != null)
+                _image.Dispose();
             if (!myBarcode.IsCodeValid) {
+                g.Restore(gs);
                 return;
             } else if ((_image = myBarcode.GetBarcodeImage()) == null) {
+                g.Restore(gs);
                 return;
             }
 
@@ -244,25 +248,29 @@ namespace FenmeRen {
             else {
                 AdjustPosition();
             }
-            // The Vertical directions have no case here, so nothing is drawn for them.
+            // The Vertical directions draw like the plain angles.
             switch (Direction) {
                 case Orientation.Angle0:
+                case Orientation.Angle0_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle90:
+                case Orientation.Angle90_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(90);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle180:
+                case Orientation.Angle180_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(180);
                     g.DrawImage(_image, 0, 0);
                     break;
                 case Orientation.Angle270:
+                case Orientation.Angle270_Vertical:
                     g.TranslateTransform(_XInPixel, _YInPixel);
 
                     g.RotateTransform(270);
