@@ -282,6 +282,8 @@ namespace FenmeRen
 					break;
 			}
 			blackBrush.Dispose();
+			sf.Dispose();
+			format.Dispose();
 
 			g.Restore(gstate);
 			return (unitsize);
@@ -295,7 +297,9 @@ namespace FenmeRen
 		internal SizeF Render2Bmp()
 		{
 			// This 100 x 100 bitmap only supplies a Graphics object for measuring. It is replaced
-			// once the sizes are known.
+			// once the sizes are known, and the bitmap of the last render is released first.
+			if (bmp != null)
+				bmp.Dispose();
 			bmp = new Bitmap(100, 100, PixelFormat.Format24bppRgb);
 			Graphics gbmp = Graphics.FromImage(bmp);
 			SolidBrush blackBrush;
@@ -324,6 +328,7 @@ namespace FenmeRen
             }
 
 			blackBrush = new SolidBrush(qColor);
+			format.Dispose();
 			format = new StringFormat(StringFormat.GenericTypographic);
 			size = gbmp.MeasureString(DispData, tbmp, 32767, format);
 
@@ -371,6 +376,11 @@ namespace FenmeRen
 				size.Width += (sizeV.Width / 3); //in case overlap, too
 			}
 			sizeV.Height = charWidth * maxWidth;
+			gbmp.Dispose();
+			bmp.Dispose();
+			tbmp.Dispose();
+			blackBrush.Dispose();
+			format.Dispose();
 
             int width2, height2, width1, height1;
             // Bitmap throws on zero or negative sizes, so any size under one pixel becomes 10.
@@ -388,6 +398,7 @@ namespace FenmeRen
 				case Orientation.Angle90_Vertical:
 				case Orientation.Angle180_Vertical:
 				case Orientation.Angle270_Vertical:
+                    bmp.Dispose();
                     bmp = new Bitmap(width2, height2, PixelFormat.Format24bppRgb);
 					break;
 				case Orientation.Angle0:
@@ -396,10 +407,12 @@ namespace FenmeRen
 				case Orientation.Angle270:
 					break;
 			}
-			Graphics gbmpRotated = Graphics.FromImage(bmp);
-			gbmpRotated.Clear(System.Drawing.Color.White);
+			using (Graphics gbmpRotated = Graphics.FromImage(bmp))
+			{
+				gbmpRotated.Clear(System.Drawing.Color.White);
 
-			return Draw2BmpTTFont(gbmpRotated);
+				return Draw2BmpTTFont(gbmpRotated);
+			}
 		}
 
 		/// <summary>
@@ -445,7 +458,10 @@ namespace FenmeRen
 				rotatedGraphics.Clear(Color.White);
 				ImageAccess.GraphicsRotation(rotatedGraphics, angle, sourceWidth, sourceHeight);
 				rotatedGraphics.DrawImage(bmp, 0, 0);
+				rotatedGraphics.Dispose();
+				result.Dispose();
 				result = ImageAccess.AnyBitmapTo1Bits(rotated);
+				rotated.Dispose();
 			}
 			return result;
 		}
@@ -891,10 +907,13 @@ namespace FenmeRen
 
                     ImageAccess.GraphicsRotation(tmpg90, 90, width1, height1);
                     tmpg90.DrawImage(bmp, 0, 0);
+                    tmpg90.Dispose();
+                    img1.Dispose();
                     img1 = ImageAccess.AnyBitmapTo1Bits(img90);
                     // At 90 degrees the image extends left of the anchor, so x moves back by the
                     // rotated width.
                     xx = _XInPixel - img90.Width;
+                    img90.Dispose();
                     break;
                 case Orientation.Angle180:
                 case Orientation.Angle180_Vertical:
@@ -905,9 +924,12 @@ namespace FenmeRen
                     tmpg180.Clear(Color.White);
                     ImageAccess.GraphicsRotation(tmpg180, 180, width1, height1);
                     tmpg180.DrawImage(bmp, 0, 0);
+                    tmpg180.Dispose();
+                    img1.Dispose();
                     img1 = ImageAccess.AnyBitmapTo1Bits(img180);
                     xx = _XInPixel - img180.Width;
                     yy = _YInPixel - img180.Height;
+                    img180.Dispose();
                     break;
                 case Orientation.Angle270:
                 case Orientation.Angle270_Vertical:
@@ -918,16 +940,21 @@ namespace FenmeRen
                     tmpg270.Clear(Color.White);
                     ImageAccess.GraphicsRotation(tmpg270, 270, width1, height1);
                     tmpg270.DrawImage(bmp, 0, 0);
+                    tmpg270.Dispose();
+                    img1.Dispose();
                     img1 = ImageAccess.AnyBitmapTo1Bits(img270);
                     yy = _YInPixel - img270.Height;
+                    img270.Dispose();
                     break;
             }
 
-			return(
+			bool sent =
                 PrintJob.SendBitmapToPrinter( 
                 (int)Math.Round(x, 0) + xx,
                 (int)Math.Round(y, 0) + yy,
-                img1, 1)); 
+                img1, 1);
+			img1.Dispose();
+			return(sent); 
 		} // PrintMyToString
 
 		internal override bool PrintToStringDBase(DataRow row)
