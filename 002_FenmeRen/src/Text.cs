@@ -92,14 +92,13 @@ namespace FenmeRen
             G24x44 = new Font("Verdana", 48.0f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             G32x48_5 = new Font("Verdana", 54.0f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             G48x80 = new Font("Verdana", 88.0f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
-            // These tables are indexed by (int)FontId. IBfonts and IBfonts300 have 11 entries and
-            // IBfontsEPL has 8, so a FontId beyond the table length throws
-            // IndexOutOfRangeException while measuring or drawing. Index 0 (Default) repeats a
-            // middle size.
-            IBfonts = new Font[] { G12P, G6P, G8P, G10P, G12P, G14P, G18P, G24P, G30P, G16x26, G16x26 };
-            IBfontsEPL = new Font[] { G14x24_3, G8x12, G10x16_1, G12x20_21, G14x24_3, G32x48_5, G16x26, G16x26 };
-            IBfonts300 = new Font[] {G12P, G6P, G8P, G10P, G12P, G14P, G18P, G24P, G30P, G36P, G16x26 };//300dpi
-            IBfonts300EPL = new Font[] {G24x44, G12x20_21, G16x28_42, G20x36,G24x44,G48x80,G18P, G24P, G30P, G36P, G16x26 };//300dpi
+            // These tables are indexed by (int)FontId and have an entry for every FontIDs value
+            // (Default and A to Z); a font with no closer screen match is shown as G16x26. Index 0
+            // (Default) repeats a middle size.
+            IBfonts = new Font[] { G12P, G6P, G8P, G10P, G12P, G14P, G18P, G24P, G30P, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26 };
+            IBfontsEPL = new Font[] { G14x24_3, G8x12, G10x16_1, G12x20_21, G14x24_3, G32x48_5, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26 };
+            IBfonts300 = new Font[] {G12P, G6P, G8P, G10P, G12P, G14P, G18P, G24P, G30P, G36P, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26 };//300dpi
+            IBfonts300EPL = new Font[] {G24x44, G12x20_21, G16x28_42, G20x36,G24x44,G48x80,G18P, G24P, G30P, G36P, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26, G16x26 };//300dpi
             // This array is a parallel table of the Arial preview heights, in the same order as
             // the entries after the default in IBfonts.
             IBfontHeight = new int[] { 33, 16, 22, 27, 33, 38, 50, 66, 83, 26 };
@@ -136,9 +135,8 @@ namespace FenmeRen
                 // TrueType font for FontId 0 in the measuring and drawing code.
                 private_fonts.AddMemoryFont(data, (int)fontStream.Length);
                 fontStream.Close();
-                // The buffer is released right after registration. Any later use of private_fonts
-                // depends on GDI+ keeping what it needs from that memory.
-                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(data);
+                // The buffer is not released: GDI+ reads the memory font from it for as long as
+                // private_fonts is in use, which is the life of the process.
                 
             }
             catch (Exception)
