@@ -1906,8 +1906,8 @@ namespace FenmeRen
             if( values.Length<8)
                 return;
             
-            // Only the first 7 fields are trimmed. The data fields (7 and 9) keep their spaces
-            // because they are printed text.
+            // Only the first 7 fields are trimmed. The data (the fields from 7, or from 9 for
+            // TrueType, joined back with their commas) keeps its spaces because it is printed text.
             for (int k = 0; k < 7; k++)
             {
                 values[k] = values[k].Trim();
@@ -1952,11 +1952,11 @@ namespace FenmeRen
                             // does. Integer division can drift on a round trip: 130 dots at a
                             // ratio of 4 comes back as 32.5 points, and Math.Round then writes 130
                             // again. Odd values can still shift by a dot.
-                            this.FontHeight = (float)(Convert.ToInt32(values[3])/ratio);
+                            this.FontHeight = (float)(Convert.ToInt32(values[4])/ratio);
                             
-                            this.FontWidth = (float)(Convert.ToInt32(values[4]) / ratio);
+                            this.FontWidth = (float)(Convert.ToInt32(values[3]) / ratio);
                            
-                            this.Data = values[9];
+                            this.Data = string.Join(",", values, 9, values.Length - 9);
                             break;
                         case 'Z':
                             if (values[0].Length == 2)
@@ -1970,9 +1970,9 @@ namespace FenmeRen
                                 // FontSource.
                                 this.FontType = (FontSource)Array.IndexOf<string>(this.FontTypeSymbol, values[0]);
                             }
-                            this.FontHeight = (float)Convert.ToInt32(values[3]);
-                            this.FontWidth = (float)Convert.ToInt32(values[4]);
-                            this.Data = values[7];
+                            this.FontHeight = (float)Convert.ToInt32(values[4]);
+                            this.FontWidth = (float)Convert.ToInt32(values[3]);
+                            this.Data = string.Join(",", values, 7, values.Length - 7);
                             break;
 
                         default:
@@ -1984,21 +1984,21 @@ namespace FenmeRen
                                 if(values[6][1]=='I')
                                     IsInverse = true;
                             }
-                            this.FontHeight = (float)Convert.ToInt32(values[3]);
-                            this.FontWidth = (float)Convert.ToInt32(values[4]);
-                            this.Data = values[7];
+                            this.FontHeight = (float)Convert.ToInt32(values[4]);
+                            this.FontWidth = (float)Convert.ToInt32(values[3]);
+                            this.Data = string.Join(",", values, 7, values.Length - 7);
                             break;
                     }
                     
                     break;
                 case 'V':
                     this.Name = "A";
-                    this.FontType = FontSource.BuiltIn_Bitmap_Font;
+                    this.FontType = FontSource.DownLoad_Bitmap_Font;
                     style = values[0].Substring(1);
                     this.FontId = (FontIDs)Array.IndexOf<string>(this.FontIdSymbol, style);
-                    this.FontHeight = (float)Convert.ToInt32(values[3]);
-                    this.FontWidth = (float)Convert.ToInt32(values[4]);
-                    this.Data = values[7]; 
+                    this.FontHeight = (float)Convert.ToInt32(values[4]);
+                    this.FontWidth = (float)Convert.ToInt32(values[3]);
+                    this.Data = string.Join(",", values, 7, values.Length - 7); 
                     break;
             }
             // This runs after the switch, and the Font setter re-runs FontTostring, which sets
