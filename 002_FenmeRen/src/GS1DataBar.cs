@@ -64,6 +64,8 @@ namespace FenmeRen
             if (!myBarcode.IsCodeValid)
                 return;
 
+            if (_image != null)
+                _image.Dispose();
             _image = myBarcode.GetBarcodeImage();
             // The image is scaled by DpiX/96: on a 192-DPI surface a 100-pixel-wide image counts
             // as 200. Any difference from the stored size marks the bounds to be rebuilt.
@@ -309,13 +311,13 @@ namespace FenmeRen
         public GS1DataBar(string command)
         {
             // Reads the EZPL form, for example "B52,100,50,2,4,24,0,1,data" with f = 1: type code,
-            // then x, y, narrow, segments per row, height, direction, caption and data. Only s[8]
-            // is kept as data, so text after a comma inside the data is lost. Fewer than nine
-            // fields returns before anything but the unit factor is computed, including the
-            // renderer.
+            // then x, y, narrow, segments per row, height, direction, caption and data. The data
+            // is everything from s[8] on, commas included. Fewer than nine fields returns with
+            // only the unit factor and the renderer set up.
             float f = GraphicShape.ConvertFactor(UnitType, this.Dpi);
 
             this.Name = "B5";
+            myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
             string[] s = command.Split(',');
             int len = s.Length;
             if (len < 9) return;
@@ -331,8 +333,7 @@ namespace FenmeRen
                 this.Height = Convert.ToInt32(s[5]) / f;
                 this.CaptionAlignment = (CaptionType)Convert.ToInt32(s[7]);
                 this.Direction = (Orientation)Convert.ToInt32(s[6]);
-                this.Data = s[8];
-                myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
+                this.Data = string.Join(",", s, 8, len - 8);
             }
         }
         #endregion
