@@ -115,11 +115,13 @@ namespace FenmeRen
             string source = command;
             string symbologyname;
             string[] des = source.Split(new char[] { ',' });
-            // Fewer than nine fields leaves the object mostly unset: myBarcode stays null, and so
-            // does the font.
+            myBarcode = new BarcodeProfessional();
+            // Fewer than nine fields leaves the object mostly unset: the font stays null.
             if (des.Length < 9)
                 return;
 
+            // The data is everything from the ninth field on, commas included.
+            des[8] = string.Join(",", des, 8, des.Length - 8);
             Data = des[8];
             Code128Subset = Barcode.Code128.Auto;
             symbologyname = des[0].Substring(1);
@@ -163,8 +165,6 @@ namespace FenmeRen
             bBuiltinFont = true;
             bDisplayChecksum = true;
             bDisplayStartStopChar = false;
-
-            myBarcode = new BarcodeProfessional();
         }
 
         public override void Draw(Graphics g)
@@ -262,6 +262,8 @@ namespace FenmeRen
             if (!myBarcode.IsCodeValid)
                 return;
 
+            if (_image != null)
+                _image.Dispose();
             _image = myBarcode.GetBarcodeImage();
 
             if (!IsCodeValid()) return;
@@ -354,6 +356,8 @@ namespace FenmeRen
             InitializeBarcodeGraphics(Symbology);
             if (Symbology == BarCodeType.EAN128)
                 myBarcode.Code = dispdata.Replace("&G", "È");
+            else if (Symbology == BarCodeType.Plessy)
+                myBarcode.Code = "9" + dispdata + "3";
             else
                 myBarcode.Code = dispdata;
 
@@ -446,6 +450,8 @@ namespace FenmeRen
                     myBarcode.CodeAlignment = Neodynamic.SDK.Barcode.Alignment.AboveRight;
                     break;
             }
+            if (_image != null)
+                _image.Dispose();
             _image = myBarcode.GetBarcodeImage();
         }//end Render2Bmp
 
@@ -495,6 +501,7 @@ namespace FenmeRen
                 case BarCodeType.Code128Auto:
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.Code128;
                     this.Code128Subset = Barcode.Code128.Auto;
+                    myBarcode.Code128CharSet = Barcode.Code128.Auto;
                     break;
                 case BarCodeType.UCC128KMart:
                 case BarCodeType.UCC128RANDAN:
@@ -807,12 +814,12 @@ namespace FenmeRen
                     myBarcode.AddChecksum = false;
                     myBarcode.DisplayStartStopChar = true;
                     // Codabar: the first and last characters are the start and stop characters and
-                    // are mapped by their offset from 'A'. The data needs at least two characters,
-                    // or Substring throws.
+                    // are mapped by their offset from 'A'. A single character is both, and leaves no
+                    // data between them.
                     int j = dispdata.Length;
                     myBarcode.CodabarStartChar = (CodabarStartStopChar)(dispdata[0] - 'A');
                     myBarcode.CodabarStopChar = (CodabarStartStopChar)(dispdata[j - 1] - 'A');
-                    dispdata = dispdata.Substring(1, j - 2);
+                    dispdata = dispdata.Substring(1, Math.Max(j - 2, 0));
                     break;
                 case BarCodeType.PostNet:
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.Postnet;
@@ -1280,7 +1287,7 @@ namespace FenmeRen
                     img2 = ImageAccess.AnyBitmapTo1Bits(img);
                     // The anchor is moved so that the rotated bitmap keeps the same corner that
                     // Draw uses for the same angle.
-                    iXStart = _XInPixel - img.Width;
+                    iXStart -= img.Width;
 
                     break;
                 case Orientation.Angle180:
@@ -1296,8 +1303,8 @@ namespace FenmeRen
                     ImageAccess.GraphicsRotation(h180, 180, orgW, orgH);
                     h180.DrawImage(img1, 0, 0);
                     img2 = ImageAccess.AnyBitmapTo1Bits(img);
-                    iXStart = _XInPixel - img.Width;
-                    iYStart = _YInPixel - img.Height;
+                    iXStart -= img.Width;
+                    iYStart -= img.Height;
                     #endregion bits rotation
                     break;
                 case Orientation.Angle270:
@@ -1309,13 +1316,11 @@ namespace FenmeRen
                     Graphics g270 = Graphics.FromImage(img270);
                     g270.Clear(Color.White);
 
-                    // This 270-degree case calls GraphicsRotation with 180 into a w/h-swapped
-                    // bitmap.
-                    ImageAccess.GraphicsRotation(g270, 180, orgW, orgH);
+                    ImageAccess.GraphicsRotation(g270, 270, orgW, orgH);
                     g270.DrawImage(img1, 0, 0);
 
                     img2 = ImageAccess.AnyBitmapTo1Bits(img270);
-                    iYStart = _YInPixel - img270.Height;
+                    iYStart -= img270.Height;
                     break;
                 default:
                     break;
