@@ -193,7 +193,8 @@ namespace FenmeRen
                     myBarcode.QuietZoneWidth = myBarcode.BarWidth * 70;
                     break;
                 case GS1CompositeType.GS1128CCA:
-                    myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UPCA;
+                case GS1CompositeType.GS1128CCC:
+                    myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UCC128;
                     myBarcode.BarWidth = Narrow / GraphicShape._graphics.DpiX;
                     myBarcode.BarHeight = myBarcode.BarWidth * 34;
                     myBarcode.BarRatio = 3;
@@ -286,7 +287,8 @@ namespace FenmeRen
 
         private string[] Symbol = {"0", "1", "2", "3", "4",
 			"5", "6", "7", "8", "9", "A", "B", "C"};
-        private string[] SymbolEPL = {"R14","RT","RS","RSO_x","RL","RE_x","RES_x"};
+        private string[] SymbolEPL = {"R14","RT","RS","RSO_x","RL","RE_x","RES_x",
+			"UA0", "UE0", "E30", "E80", "1E", "1E"};
 
 
         public GS1Composite() : base("B6", 4, 4, "None", 200, Unit.Dot)
@@ -317,6 +319,7 @@ namespace FenmeRen
             // pour la convertion de l'échelle
             float f = ConvertFactor(UnitType, Dpi);
             Name = "B6";
+            myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
             string[] da = command.Split(',');
             if (da.Length < 9) return;
             // Symbologie
@@ -329,8 +332,7 @@ namespace FenmeRen
             Height = Convert.ToInt32(da[5]) / f;
             CaptionAlignment = (CaptionType)Convert.ToInt32(da[7]);
             Direction = (Orientation)Convert.ToInt32(da[6]);
-            Data = da[8];
-            myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
+            Data = string.Join(",", da, 8, da.Length - 8);
         }
 
         public bool IsCodeValid()

@@ -241,6 +241,7 @@ namespace FenmeRen
 		{
 			float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
 			Name = "PT";
+			myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
 			string[] s;
 			s = command.Split(',');
 			if(s.Length < 9)
@@ -250,15 +251,14 @@ namespace FenmeRen
 			Y = Convert.ToInt32(s[1])/factor;
 			WidthMicroPdf = Convert.ToInt32(s[2])/factor;
 			HeightMicroPdf = Convert.ToInt32(s[3])/factor;
-			Narrow = Convert.ToInt32(s[4]);
-			Width = Convert.ToInt32(s[5]);
-			Height = Convert.ToInt32(s[6]);
+			Narrow = Convert.ToInt32(s[4])/factor;
+			Width = Convert.ToInt32(s[5])/factor;
+			Height = Convert.ToInt32(s[6])/factor;
 			if(s.Length >= 9)
 				Direction =  (Orientation)Convert.ToInt32(s[8]);
 				else
 				Direction =  Orientation.Angle0;
 			Data = "123456,1234";
-			myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
 
 		}
 		internal void Composite()
@@ -303,8 +303,8 @@ namespace FenmeRen
 			return GetTimeDateEZPL() + Name + 
 				_XInPixel + "," +
 				_YInPixel + "," +
-				WidthMicroPdf + "," +
-				HeightMicroPdf + "," +
+				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * WidthMicroPdf),0)) + "," +
+				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * HeightMicroPdf),0)) + "," +
 				_NarrowInPixel + "," +
 				_WidthInPixel + "," +
 				_HeightInPixel + "," +
@@ -320,8 +320,8 @@ namespace FenmeRen
 				Name +
 				(x + _XInPixel) + "," + 
 				(y + _YInPixel) + "," +
-				WidthMicroPdf + "," +
-				HeightMicroPdf + "," +
+				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * WidthMicroPdf),0)) + "," +
+				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * HeightMicroPdf),0)) + "," +
 				_NarrowInPixel + "," +
 				_WidthInPixel + "," +
 				_HeightInPixel + "," +						
