@@ -16,19 +16,7 @@ namespace AlleNo.Tests
     {
         private static Bitmap DrawLabel(GraphicShape shape)
         {
-            PrintJob job = NewJob();
-            job.Label.Add(shape);
-            job.Label.UnselectAll();
-            return DrawLabel(job.Label);
-        }
-
-        private static string Read(Bitmap bitmap, BarcodeFormat format)
-        {
-            var reader = new BarcodeReader { AutoRotate = true };
-            reader.Options.TryHarder = true;
-            reader.Options.PossibleFormats = new[] { format };
-            Result result = reader.Decode(bitmap);
-            return result == null ? null : result.Text;
+            return DrawLabel(JobWith(shape).Label);
         }
 
         [Theory]

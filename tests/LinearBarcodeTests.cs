@@ -16,23 +16,6 @@ namespace AlleNo.Tests
     [Collection("Printer")]
     public class LinearBarcodeTests : PrinterTest
     {
-        private static PrintJob JobWith(GraphicShape shape)
-        {
-            PrintJob job = NewJob();
-            job.Label.Add(shape);
-            job.Label.UnselectAll();
-            return job;
-        }
-
-        private static string Read(Bitmap bitmap)
-        {
-            var reader = new BarcodeReader { AutoRotate = true };
-            reader.Options.TryHarder = true;
-            reader.Options.PossibleFormats = new[] { BarcodeFormat.CODE_128 };
-            Result result = reader.Decode(bitmap);
-            return result == null ? null : result.Text;
-        }
-
         /// <summary>Left and right edge of the dark pixels, or -1 where there are none.</summary>
         private static int[] DarkColumns(Bitmap bitmap)
         {
@@ -64,12 +47,12 @@ namespace AlleNo.Tests
         {
             var shape = new BarCode(20, 20) { Symbology = BarCodeType.Code128Subset, Code128Subset = Neodynamic.SDK.Barcode.Code128.C, Data = "1234" };
             PrintJob job = JobWith(shape);
-            Assert.Equal("1234", Read(DrawLabel(job.Label)));
+            Assert.Equal("1234", Read(DrawLabel(job.Label), BarcodeFormat.CODE_128));
 
             shape.Symbology = BarCodeType.Code128Auto;
             shape.Data = "AB12";
 
-            Assert.Equal("AB12", Read(DrawLabel(job.Label)));
+            Assert.Equal("AB12", Read(DrawLabel(job.Label), BarcodeFormat.CODE_128));
         }
 
         [Fact]
@@ -127,7 +110,7 @@ namespace AlleNo.Tests
 
             List<Tuple<Point, Bitmap>> bitmaps = PrintedBitmaps();
             Assert.Equal(4, bitmaps.Count);
-            Assert.Equal("AlleNo-128", Read(bitmaps[0].Item2));
+            Assert.Equal("AlleNo-128", Read(bitmaps[0].Item2, BarcodeFormat.CODE_128));
             for (int i = 1; i < 4; i++)
             {
                 PointF offset = job.Setup.Layout[i];

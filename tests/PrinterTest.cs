@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using FenmeRen;
+using ZXing;
 
 namespace AlleNo.Tests
 {
@@ -41,6 +42,25 @@ namespace AlleNo.Tests
             PrintJob.gQLabel = job.Label;
             PrintJob.Dpi = job.Setup.Dpi;
             return job;
+        }
+
+        /// <summary>A job whose label holds the one shape, unselected, as the designer draws it.</summary>
+        protected static PrintJob JobWith(GraphicShape shape)
+        {
+            PrintJob job = NewJob();
+            job.Label.Add(shape);
+            job.Label.UnselectAll();
+            return job;
+        }
+
+        /// <summary>The text of the symbol of this format on the bitmap, or null.</summary>
+        protected static string Read(Bitmap bitmap, BarcodeFormat format)
+        {
+            var reader = new BarcodeReader { AutoRotate = true };
+            reader.Options.TryHarder = true;
+            reader.Options.PossibleFormats = new[] { format };
+            Result result = reader.Decode(bitmap);
+            return result == null ? null : result.Text;
         }
 
         protected byte[] Printed()
