@@ -86,8 +86,7 @@ namespace AlleNo.Tests
         [Fact]
         public void AnEplPdf417DrawnAtAnotherResolutionGivesWholeDotSizes()
         {
-            PrintJob job = NewJob();
-            job.PrinterLanguage = PrinterLanguage.EPL;
+            PrintJob job = NewJob(PrinterLanguage.EPL);
             job.Label.Add(new Pdf417(10, 10) { Data = "AlleNo" });
             using (var bitmap = new Bitmap(600, 400))
             {

@@ -143,8 +143,7 @@ namespace AlleNo.Tests
         {
             foreach (var language in new[] { PrinterLanguage.EZPL, PrinterLanguage.EPL })
             {
-                PrintJob job = NewJob();
-                job.PrinterLanguage = language;
+                PrintJob job = NewJob(language);
                 job.Label.VariableFormat[0] = job.Label.VariableFormat[2] = "8,Size,jr,XL,2";
                 job.Label.VariableFormat[1] = job.Label.VariableFormat[3] = "8,Lot,jc,AB,2";
                 job.Label.Add(new Text(10, 10) { Data = "[^V00|^V01|^V2|^V3]" });
@@ -157,8 +156,7 @@ namespace AlleNo.Tests
         [Fact]
         public void AOneDigitVariableIsWrittenAsTheQuotedEplReference()
         {
-            PrintJob job = NewJob();
-            job.PrinterLanguage = PrinterLanguage.EPL;
+            PrintJob job = NewJob(PrinterLanguage.EPL);
             job.Label.VariableFormat[0] = "5,Size,jl,XL,2";
             job.Label.Add(new Text(10, 10) { Data = "^V0" });
             job.Label.Add(new Text(10, 60) { Data = "^V00" });

@@ -44,6 +44,14 @@ namespace AlleNo.Tests
             return job;
         }
 
+        /// <summary>A job set up as the program does, printing in the given language.</summary>
+        protected static PrintJob NewJob(PrinterLanguage language)
+        {
+            PrintJob job = NewJob();
+            job.PrinterLanguage = language;
+            return job;
+        }
+
         /// <summary>A job whose label holds the one shape, unselected, as the designer draws it.</summary>
         protected static PrintJob JobWith(GraphicShape shape)
         {

@@ -16,14 +16,6 @@ namespace AlleNo.Tests
     [Collection("Printer")]
     public class RecordsTests : PrinterTest
     {
-        /// <summary>A job set up as the program does, on the stand-in USB printer.</summary>
-        private static PrintJob NewJob(PrinterLanguage language)
-        {
-            PrintJob job = NewJob();
-            job.PrinterLanguage = language;
-            return job;
-        }
-
         /// <summary>A text at (x, y) with the given data, as the designer places one.</summary>
         private static Text NewText(PrintJob job, float x, float y, string data)
         {

@@ -32,13 +32,6 @@ namespace AlleNo.Tests
             Dispose();
         }
 
-        private static PrintJob NewJob(PrinterLanguage language)
-        {
-            PrintJob job = NewJob();
-            job.PrinterLanguage = language;
-            return job;
-        }
-
         private static Text NewText(PrintJob job, float y, FontSource type, FontIDs id, float width, float height, string data)
         {
             var text = new Text(10, y);
