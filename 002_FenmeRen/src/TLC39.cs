@@ -64,6 +64,20 @@ namespace FenmeRen
 				return System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * Narrow),0));
 			}
 		}
+		internal int _WidthMicroPdfInPixel
+		{
+			get
+			{
+				return System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * WidthMicroPdf),0));
+			}
+		}
+		internal int _HeightMicroPdfInPixel
+		{
+			get
+			{
+				return System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * HeightMicroPdf),0));
+			}
+		}
 
 
 		public override void Draw(System.Drawing.Graphics g)
@@ -303,8 +317,8 @@ namespace FenmeRen
 			return GetTimeDateEZPL() + Name + 
 				_XInPixel + "," +
 				_YInPixel + "," +
-				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * WidthMicroPdf),0)) + "," +
-				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * HeightMicroPdf),0)) + "," +
+				_WidthMicroPdfInPixel + "," +
+				_HeightMicroPdfInPixel + "," +
 				_NarrowInPixel + "," +
 				_WidthInPixel + "," +
 				_HeightInPixel + "," +
@@ -320,8 +334,8 @@ namespace FenmeRen
 				Name +
 				(x + _XInPixel) + "," + 
 				(y + _YInPixel) + "," +
-				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * WidthMicroPdf),0)) + "," +
-				System.Convert.ToInt32(Math.Round(Convert.ToDouble(GraphicShape.ConvertFactor(UnitType, Dpi) * HeightMicroPdf),0)) + "," +
+				_WidthMicroPdfInPixel + "," +
+				_HeightMicroPdfInPixel + "," +
 				_NarrowInPixel + "," +
 				_WidthInPixel + "," +
 				_HeightInPixel + "," +						
