@@ -6,7 +6,7 @@
  * the spooler calls succeed, and the bytes it is sent are appended to the
  * file named by FENMEREN_PRINTER_OUT (default: printer.out in the working
  * folder), read at each write. It never answers (RcvBuf receives nothing).
- * Built by 002_FenmeRen/FenmeRen.csproj into stubs/printer/bin/libtrace.so;
+ * Built by FenmeRen/FenmeRen.csproj into stubs/printer/bin/libtrace.so;
  * FenmeRen.dll.config maps both DLL names to it under Mono.
  */
 #include <stdio.h>
