@@ -51,7 +51,7 @@ namespace AlleNo
             // and 2 bytes to skip.
             int nOffsit     = stride - nDataWidght;
             int Count       = 0;
-            byte* p = (byte*)(void*)scan;
+            byte* p = (byte*)scan;
 
             for (int i = 0; i < Height; ++i)
             {
@@ -144,7 +144,7 @@ namespace AlleNo
             int nOffsit = stride - nDataWidght;
 
             int Count = 0;
-            byte* p = (byte*)(void*)scan;
+            byte* p = (byte*)scan;
 
             for (int i = 0; i < Height; ++i)
             {

@@ -58,7 +58,7 @@ namespace AlleNo
         /// </summary>
         public static void DitherImage(Bitmap bmpSource, int Dither_Type)
         {
-            float[,] d5 = {
+            float[,] threshold6x6 = {
             { 135, 165, 150, 120, 90,  105 },
             { 180, 255, 240, 75,  0,   15 },
             { 195, 210, 225, 60,  45,  30 },
@@ -66,7 +66,7 @@ namespace AlleNo
             { 75,  0,   15,  180, 255, 240 },
             { 60,  45,  30,  195, 210, 225 }
         };
-            float[,] d2 = { { 17, 255, 34, 187 }, { 153, 85, 170, 102 }, { 51, 221, 0, 238 }, { 187, 119, 136, 68 } };
+            float[,] threshold4x4 = { { 17, 255, 34, 187 }, { 153, 85, 170, 102 }, { 51, 221, 0, 238 }, { 187, 119, 136, 68 } };
             // Lock the source image
             Rectangle rect = new Rectangle(0, 0, bmpSource.Width, bmpSource.Height);
             BitmapData bmpSourceData = bmpSource.LockBits(rect, ImageLockMode.ReadWrite, bmpSource.PixelFormat);
@@ -120,13 +120,13 @@ namespace AlleNo
                         case 1:
                             // A pixel turns white when its grey level reaches the threshold cell
                             // for its position, with the table tiled across the image.
-                            if (e >= d5[j % 6, m % 6])
+                            if (e >= threshold6x6[j % 6, m % 6])
                                 e = 255;
                             else
                                 e = 0;
                             break;
                         case 2:
-                            if (e >= d2[j % 4, m % 4])
+                            if (e >= threshold4x4[j % 4, m % 4])
                                 e = 255;
                             else
                                 e = 0;
@@ -257,7 +257,7 @@ namespace AlleNo
             IntPtr scan = bitData.Scan0;
             int nDataWidght = bmpSource.Width * 3;
             int nOffsit = stride - nDataWidght;
-            byte* p = (byte*)(void*)scan;
+            byte* p = (byte*)scan;
 
             for (int i = 0; i < bmpSource.Height; ++i)
             {
@@ -325,15 +325,15 @@ namespace AlleNo
             IntPtr scan = bitData.Scan0;
             int nDataWidght = CWidth * 3;
             int nOffsit = stride - nDataWidght;
-            byte* p = (byte*)(void*)scan;
+            byte* p = (byte*)scan;
 
             for (int i = 0; i < Height; ++i)
             {
                 for (int j = Cutleft; j < Width - Cutright; ++j)
                 {
                     *p = (byte)ImageArr[i, j];
-                    *(byte*)(p + 1) = (byte)ImageArr[i, j];
-                    *(byte*)(p + 2) = (byte)ImageArr[i, j];
+                    *(p + 1) = (byte)ImageArr[i, j];
+                    *(p + 2) = (byte)ImageArr[i, j];
                     p += 3;
                 }
                 p += nOffsit;
@@ -379,10 +379,10 @@ namespace AlleNo
             {
                 StringFormat format = StringFormat.GenericTypographic;
                 format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
-                width = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(Str, font).Width));
+                width = Convert.ToInt32(Math.Ceiling(g.MeasureString(Str, font).Width));
                 // The height is measured with the typographic format and trailing spaces, while
                 // the width uses the default format.
-                height = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(Str, font, 0, format).Height));
+                height = Convert.ToInt32(Math.Ceiling(g.MeasureString(Str, font, 0, format).Height));
                 img = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                 g = Graphics.FromImage(img);
                 g.Clear(BacCol);
