@@ -23,8 +23,8 @@ namespace FenmeRen
         /// These statics are shared by every BarCode instance. Setting Font on any instance
         /// overwrites them.
         /// </summary>
-        private static float winfontHeightStatic = (float)18.0;
-        private static Font fontStatic = new Font("Microsoft Sans Serif", (float)18.0);
+        private static float winfontHeightStatic = 18f;
+        private static Font fontStatic = new Font("Microsoft Sans Serif", 18f);
 
         private float fontHeight;
         private string fontCmd;
@@ -372,7 +372,7 @@ namespace FenmeRen
         {
             // The add-on is separated from the main code by three narrow bars.
             myBarcode.EanUpcSupplementSeparation = ((Narrow * 3) / GraphicShape._graphics.DpiX);
-            myBarcode.EanUpcSupplementTopMargin = ((float)5.0) / GraphicShape._graphics.DpiX;
+            myBarcode.EanUpcSupplementTopMargin = 5f / GraphicShape._graphics.DpiX;
 
             myBarcode.BarWidth = Narrow / GraphicShape._graphics.DpiX;
 
@@ -537,7 +537,7 @@ namespace FenmeRen
                     {
                         c = 10 - c;
                     }
-                    string ckd = new string((char)(c + (byte)('0')), 1);/* stores current check character as a string*/
+                    string ckd = new string((char)(c + '0'), 1);/* stores current check character as a string*/
                     dispdata = dispdata.Insert(21, ckd);
 
                     //Insert Human
@@ -1013,7 +1013,7 @@ namespace FenmeRen
             get
             {
                 // Converts the shape's unit to printer dots, rounded to the nearest dot.
-                return (int)(Math.Round((double)(GraphicShape.ConvertFactor(UnitType, Dpi) * Height), 0));
+                return (int)Math.Round(GraphicShape.ConvertFactor(UnitType, Dpi) * Height, 0);
             }
         }
 
@@ -1021,7 +1021,7 @@ namespace FenmeRen
         {
             get
             {
-                return (int)(Math.Round((double)(GraphicShape.ConvertFactor(UnitType, Dpi) * Width), 0));
+                return (int)Math.Round(GraphicShape.ConvertFactor(UnitType, Dpi) * Width, 0);
             }
         }
 
@@ -1029,7 +1029,7 @@ namespace FenmeRen
         {
             get
             {
-                return (int)(Math.Round((double)(GraphicShape.ConvertFactor(UnitType, Dpi) * Narrow), 0));
+                return (int)Math.Round(GraphicShape.ConvertFactor(UnitType, Dpi) * Narrow, 0);
             }
         }
 
