@@ -112,9 +112,8 @@ namespace FenmeRen
 
             Name = "B";
 
-            string source = command;
             string symbologyname;
-            string[] des = source.Split(new char[] { ',' });
+            string[] des = command.Split(new char[] { ',' });
             myBarcode = new BarcodeProfessional();
             // Fewer than nine fields leaves the object mostly unset: the font stays null.
             if (des.Length < 9)
@@ -634,9 +633,8 @@ namespace FenmeRen
                     if (dispdata.Length < 17)//char 1-12+5
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.EAN13;
-                    int j1 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement5;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j1 - 5, 5);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 5, 5);
                     dispdata = dispdata.Substring(0, 12);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -645,9 +643,8 @@ namespace FenmeRen
                     if (dispdata.Length < 14)//char 1-12+2
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.EAN13;
-                    int j2 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement2;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j2 - 2, 2);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 2, 2);
                     dispdata = dispdata.Substring(0, 12);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -656,9 +653,8 @@ namespace FenmeRen
                     if (dispdata.Length < 12)//char 1-7+5
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.EAN8;
-                    int j3 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement5;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j3 - 5, 5);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 5, 5);
                     dispdata = dispdata.Substring(0, 7);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -667,9 +663,8 @@ namespace FenmeRen
                     if (dispdata.Length < 9)//char 1-7+2
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.EAN8;
-                    int j4 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement2;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j4 - 2, 2);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 2, 2);
                     dispdata = dispdata.Substring(0, 7);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -689,9 +684,8 @@ namespace FenmeRen
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UPCA;
 
-                    int j5 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement5;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j5 - 5, 5);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 5, 5);
                     dispdata = dispdata.Substring(0, 11);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -701,9 +695,8 @@ namespace FenmeRen
                         return;
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UPCA;
 
-                    int j6 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement2;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j6 - 2, 2);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 2, 2);
                     dispdata = dispdata.Substring(0, 11);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -722,9 +715,8 @@ namespace FenmeRen
                         return;
 
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UPCE;
-                    int j7 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement5;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j7 - 5, 5);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 5, 5);
                     dispdata = dispdata.Substring(0, 6);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -734,9 +726,8 @@ namespace FenmeRen
                         return;
 
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.UPCE;
-                    int j8 = dispdata.Length;
                     myBarcode.EanUpcSupplement = Neodynamic.SDK.Barcode.Supplement.Supplement2;
-                    myBarcode.EanUpcSupplementCode = dispdata.Substring(j8 - 2, 2);
+                    myBarcode.EanUpcSupplementCode = dispdata.Substring(dispdata.Length - 2, 2);
                     dispdata = dispdata.Substring(0, 6);
                     myBarcode.GuardBar = true;
                     myBarcode.QuietZoneWidth = 16 / GraphicShape._graphics.DpiX;
@@ -1331,8 +1322,7 @@ namespace FenmeRen
 
         internal Font StringToFont(string style)
         {
-            string source = style;
-            string[] des = source.Split(new char[] { ',' });
+            string[] des = style.Split(new char[] { ',' });
 
             string name = des[0];
             // The size is parsed with the invariant culture, matching FontTostring, so a decimal
@@ -1348,8 +1338,7 @@ namespace FenmeRen
                 if (des[2].IndexOf("U") >= 0) fstyle |= 4;
                 if (des[2].IndexOf("S") >= 0) fstyle |= 8;
             }
-            Font tfont = new Font(name, size, (FontStyle)fstyle);
-            return tfont;
+            return new Font(name, size, (FontStyle)fstyle);
         }
 
         internal string FontTostring()
@@ -1357,8 +1346,7 @@ namespace FenmeRen
             string final = "";
             string basefont = "";
             basefont += (this.font.FontFamily.Name);
-            float temp = this.font.Size;
-            basefont += ("," + temp.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            basefont += ("," + this.font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
             string stylefont = "";
             if (this.font.Bold)
             {
