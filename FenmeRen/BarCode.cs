@@ -113,17 +113,17 @@ namespace FenmeRen
             Name = "B";
 
             string symbologyname;
-            string[] des = command.Split(new char[] { ',' });
+            string[] fields = command.Split(new char[] { ',' });
             myBarcode = new BarcodeProfessional();
             // Fewer than nine fields leaves the object mostly unset: the font stays null.
-            if (des.Length < 9)
+            if (fields.Length < 9)
                 return;
 
             // The data is everything from the ninth field on, commas included.
-            des[8] = string.Join(",", des, 8, des.Length - 8);
-            Data = des[8];
+            fields[8] = string.Join(",", fields, 8, fields.Length - 8);
+            Data = fields[8];
             Code128Subset = Barcode.Code128.Auto;
-            symbologyname = des[0].Substring(1);
+            symbologyname = fields[0].Substring(1);
             // An unknown symbology name gives IndexOf -1, which is cast to the enum unchecked.
             Symbology = (BarCodeType)Array.IndexOf(Symbol, symbologyname);
             // For Code128Subset the first data character picks subset A, B or C and is removed
@@ -131,8 +131,8 @@ namespace FenmeRen
             // whole.
             if (Symbology == BarCodeType.Code128Subset)//i.e. Code128
             {
-                Data = des[8].Substring(1);
-                switch ((des[8][0]))
+                Data = fields[8].Substring(1);
+                switch (fields[8][0])
                 {
                     case 'A':
                         this.Code128Subset = Barcode.Code128.A;
@@ -145,19 +145,19 @@ namespace FenmeRen
                         break;
                     default:
                         this.Code128Subset = Barcode.Code128.B;
-                        Data = des[8];
+                        Data = fields[8];
                         break;
                 }
             }
             // The command holds values in dots, so they are divided back into the shape's own
             // unit.
-            X = Convert.ToInt32(des[1]) / FactorConvert;
-            Y = Convert.ToInt32(des[2]) / FactorConvert;
-            Narrow = Convert.ToInt32(des[3]) / FactorConvert;
-            Width = Convert.ToInt32(des[4]) / FactorConvert;
-            Height = Convert.ToInt32(des[5]) / FactorConvert;
-            Direction = (Orientation)Convert.ToInt32(des[6]);
-            CaptionAlignment = (CaptionType)Convert.ToInt32(des[7]);
+            X = Convert.ToInt32(fields[1]) / FactorConvert;
+            Y = Convert.ToInt32(fields[2]) / FactorConvert;
+            Narrow = Convert.ToInt32(fields[3]) / FactorConvert;
+            Width = Convert.ToInt32(fields[4]) / FactorConvert;
+            Height = Convert.ToInt32(fields[5]) / FactorConvert;
+            Direction = (Orientation)Convert.ToInt32(fields[6]);
+            CaptionAlignment = (CaptionType)Convert.ToInt32(fields[7]);
 
             //Default Font
             Font = new Font("Microsoft Sans Serif", 17);
@@ -553,37 +553,37 @@ namespace FenmeRen
                         return;
 
                     dispdata = dispdata.Substring(0, 19);
-                    int opcode1, opcode2;
-                    opcode1 = opcode2 = 0;
+                    int evenSum, checksum;
+                    evenSum = checksum = 0;
                     // Even indexes 0 to 18 are weighted 3 and odd indexes 1 to 17 are weighted 1.
                     // Example: 3 * 20 + 15 = 75, and 75 % 10 = 5, so the digit is 5.
                     for (int i0 = 0; i0 <= 18; i0 += 2)
                     {
-                        opcode1 += (dispdata[i0] - '0');
+                        evenSum += (dispdata[i0] - '0');
                     }
                     for (int i1 = 1; i1 <= 17; i1 += 2)
                     {
-                        opcode2 += (dispdata[i1] - '0');
+                        checksum += (dispdata[i1] - '0');
                     }
-                    opcode1 *= 3;
-                    opcode2 += opcode1;
+                    evenSum *= 3;
+                    checksum += evenSum;
 
-                    opcode2 %= 10;
-                    // opcode2 holds a character code from here on, not a number. The
+                    checksum %= 10;
+                    // checksum holds a character code from here on, not a number. The
                     // remainder-zero branch stores the character '0' directly so that both
                     // branches end up holding a char value.
-                    if (opcode2 == 0)
+                    if (checksum == 0)
                     {
-                        opcode2 = '0';
+                        checksum = '0';
                     }
                     else
                     {
-                        opcode2 = 10 - opcode2;
-                        opcode2 = opcode2 + '0';
+                        checksum = 10 - checksum;
+                        checksum = checksum + '0';
                     }
 
 
-                    string ckd1 = new string((char)opcode2, 1);/* stores current check character as a string*/
+                    string ckd1 = new string((char)checksum, 1);/* stores current check character as a string*/
                     dispdata = dispdata.Insert(19, ckd1);
 
                     //Insert Human
@@ -807,10 +807,10 @@ namespace FenmeRen
                     // Codabar: the first and last characters are the start and stop characters and
                     // are mapped by their offset from 'A'. A single character is both, and leaves no
                     // data between them.
-                    int j = dispdata.Length;
+                    int length = dispdata.Length;
                     myBarcode.CodabarStartChar = (CodabarStartStopChar)(dispdata[0] - 'A');
-                    myBarcode.CodabarStopChar = (CodabarStartStopChar)(dispdata[j - 1] - 'A');
-                    dispdata = dispdata.Substring(1, Math.Max(j - 2, 0));
+                    myBarcode.CodabarStopChar = (CodabarStartStopChar)(dispdata[length - 1] - 'A');
+                    dispdata = dispdata.Substring(1, Math.Max(length - 2, 0));
                     break;
                 case BarCodeType.PostNet:
                     myBarcode.Symbology = Neodynamic.SDK.Barcode.Symbology.Postnet;
@@ -875,7 +875,7 @@ namespace FenmeRen
             }
         }
 
-        private Neodynamic.SDK.Barcode.Code128 Code128SubsetMsg = Neodynamic.SDK.Barcode.Code128.Auto;
+        private Neodynamic.SDK.Barcode.Code128 code128Subset = Neodynamic.SDK.Barcode.Code128.Auto;
         [XmlAttribute]
         [Category("Bars"),
         Description("Gets or sets the the subset (auto, A, B, C) of code128.")]
@@ -883,13 +883,13 @@ namespace FenmeRen
         {
             get
             {
-                return Code128SubsetMsg;
+                return code128Subset;
             }
             set
             {
-                if (Code128SubsetMsg != value)
+                if (code128Subset != value)
                 {
-                    Code128SubsetMsg = value;
+                    code128Subset = value;
                 }
             }
         }
@@ -1254,8 +1254,8 @@ namespace FenmeRen
             // Size is taken before rotation. The 90 and 270 degree cases swap width and height.
             int orgW = _image.Width;
             int orgH = _image.Height;
-            Bitmap img1 = new Bitmap(_image);
-            Bitmap img2 = ImageAccess.AnyBitmapTo1Bits(img1);
+            Bitmap original = new Bitmap(_image);
+            Bitmap monochrome = ImageAccess.AnyBitmapTo1Bits(original);
             switch (Direction)
             {
                 case Orientation.Angle0:
@@ -1270,12 +1270,12 @@ namespace FenmeRen
                     h = orgW;
 
                     img = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                    Graphics h90 = Graphics.FromImage(img);
-                    h90.Clear(Color.White);
+                    Graphics g90 = Graphics.FromImage(img);
+                    g90.Clear(Color.White);
 
-                    ImageAccess.GraphicsRotation(h90, 90, orgW, orgH);
-                    h90.DrawImage(img1, 0, 0);
-                    img2 = ImageAccess.AnyBitmapTo1Bits(img);
+                    ImageAccess.GraphicsRotation(g90, 90, orgW, orgH);
+                    g90.DrawImage(original, 0, 0);
+                    monochrome = ImageAccess.AnyBitmapTo1Bits(img);
                     // The anchor is moved so that the rotated bitmap keeps the same corner that
                     // Draw uses for the same angle.
                     iXStart -= img.Width;
@@ -1288,12 +1288,12 @@ namespace FenmeRen
                     h = orgH;
 
                     img = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                    Graphics h180 = Graphics.FromImage(img);
-                    h180.Clear(Color.White);
+                    Graphics g180 = Graphics.FromImage(img);
+                    g180.Clear(Color.White);
 
-                    ImageAccess.GraphicsRotation(h180, 180, orgW, orgH);
-                    h180.DrawImage(img1, 0, 0);
-                    img2 = ImageAccess.AnyBitmapTo1Bits(img);
+                    ImageAccess.GraphicsRotation(g180, 180, orgW, orgH);
+                    g180.DrawImage(original, 0, 0);
+                    monochrome = ImageAccess.AnyBitmapTo1Bits(img);
                     iXStart -= img.Width;
                     iYStart -= img.Height;
                     #endregion bits rotation
@@ -1308,35 +1308,35 @@ namespace FenmeRen
                     g270.Clear(Color.White);
 
                     ImageAccess.GraphicsRotation(g270, 270, orgW, orgH);
-                    g270.DrawImage(img1, 0, 0);
+                    g270.DrawImage(original, 0, 0);
 
-                    img2 = ImageAccess.AnyBitmapTo1Bits(img270);
+                    monochrome = ImageAccess.AnyBitmapTo1Bits(img270);
                     iYStart -= img270.Height;
                     break;
                 default:
                     break;
             }
 
-            return PrintJob.SendBitmapToPrinter(iXStart, iYStart, img2, 1);
+            return PrintJob.SendBitmapToPrinter(iXStart, iYStart, monochrome, 1);
         }
 
         internal Font StringToFont(string style)
         {
-            string[] des = style.Split(new char[] { ',' });
+            string[] fields = style.Split(new char[] { ',' });
 
-            string name = des[0];
+            string name = fields[0];
             // The size is parsed with the invariant culture, matching FontTostring, so a decimal
             // point round-trips in any locale.
-            float size = float.Parse(des[1], System.Globalization.CultureInfo.InvariantCulture);
+            float size = float.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture);
             int fstyle = 0;
-            if (des.Length > 2)
+            if (fields.Length > 2)
             {
                 // The letters B, I, U and S map to the FontStyle bits 1, 2, 4 and 8 and may appear
                 // in any order.
-                if (des[2].IndexOf("B") >= 0) fstyle = 1;
-                if (des[2].IndexOf("I") >= 0) fstyle |= 2;
-                if (des[2].IndexOf("U") >= 0) fstyle |= 4;
-                if (des[2].IndexOf("S") >= 0) fstyle |= 8;
+                if (fields[2].IndexOf("B") >= 0) fstyle = 1;
+                if (fields[2].IndexOf("I") >= 0) fstyle |= 2;
+                if (fields[2].IndexOf("U") >= 0) fstyle |= 4;
+                if (fields[2].IndexOf("S") >= 0) fstyle |= 8;
             }
             return new Font(name, size, (FontStyle)fstyle);
         }
