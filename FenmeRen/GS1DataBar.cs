@@ -324,8 +324,7 @@ namespace FenmeRen
             else
             {
                 // Drops the "B5" name prefix and leaves the Symbol code.
-                string str = s[0].Substring(2);
-                this.Symbology = (GS1DataBarType)(Array.IndexOf(Symbol, str));
+                this.Symbology = (GS1DataBarType)Array.IndexOf(Symbol, s[0].Substring(2));
                 X = Convert.ToInt32(s[1]) / f;
                 Y = Convert.ToInt32(s[2]) / f;
                 this.Narrow = Convert.ToInt32(s[3]) / f;
@@ -382,12 +381,12 @@ namespace FenmeRen
 
             this.dispdata= FillPrintingData(true, true);
             String type = SymbolEPL[(int)Symbology];
-            String tmpstr = "B";
+            String caption = "B";
             if (CaptionAlignment == CaptionType.None)
-                tmpstr = "N";
+                caption = "N";
 
             return "B"+_XInPixel + "," + _YInPixel + "," + (int)Direction+ "," + type + ","
-                + _NarrowInPixel + ",2," + this._HeightInPixel + "," + tmpstr + "," + this.DispData; // width command (must come before height command!!)
+                + _NarrowInPixel + ",2," + this._HeightInPixel + "," + caption + "," + this.DispData; // width command (must come before height command!!)
         }
         /// <summary>
         /// Writes fields in the order the string constructor reads them, so the command parses back
@@ -415,12 +414,12 @@ namespace FenmeRen
         {
             this.dispdata = FillPrintingData(true);
             String type = SymbolEPL[(int)Symbology];
-            String tmpstr = "B";
+            String caption = "B";
             if (CaptionAlignment == CaptionType.None)
-                tmpstr = "N";
+                caption = "N";
 
             return "B" + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + "," + (int)Direction + "," + type + ","
-                + this._NarrowInPixel + ",2," + this._HeightInPixel + "," + tmpstr + "," + DispData; // width command (must come before height command!!)
+                + this._NarrowInPixel + ",2," + this._HeightInPixel + "," + caption + "," + DispData; // width command (must come before height command!!)
         }
             internal string MyToStringEZPL(float x, float y)
         {
