@@ -21,9 +21,9 @@ namespace FenmeRen
                 myBarcode.Code = dispdata;   //code must be before text!!!
 
             // Extract linear and 2D parts
-            string[] Caption = dispdata.Split('|');
-            if (Caption.Length == 1) myBarcode.Text = " ";
-            else myBarcode.Text = Caption[1];
+            string[] parts = dispdata.Split('|');
+            if (parts.Length == 1) myBarcode.Text = " ";
+            else myBarcode.Text = parts[1];
 
             myBarcode.QuietZoneWidth = Narrow * 5f / g.DpiX;
             myBarcode.SegmentsPerRow = SegmentsPerRow;
@@ -320,19 +320,18 @@ namespace FenmeRen
             float f = ConvertFactor(UnitType, Dpi);
             Name = "B6";
             myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
-            string[] da = command.Split(',');
-            if (da.Length < 9) return;
+            string[] fields = command.Split(',');
+            if (fields.Length < 9) return;
             // Symbologie
-            string Code = da[0].Substring(2);
-            Symbology = (GS1CompositeType)Array.IndexOf(Symbol, Code);
-            X = Convert.ToInt32(da[1]) / f;
-            Y = Convert.ToInt32(da[2]) / f;
-            Narrow = Convert.ToInt32(da[3]) / f;
-            SegmentsPerRow = Convert.ToInt32(da[4]);
-            Height = Convert.ToInt32(da[5]) / f;
-            CaptionAlignment = (CaptionType)Convert.ToInt32(da[7]);
-            Direction = (Orientation)Convert.ToInt32(da[6]);
-            Data = string.Join(",", da, 8, da.Length - 8);
+            Symbology = (GS1CompositeType)Array.IndexOf(Symbol, fields[0].Substring(2));
+            X = Convert.ToInt32(fields[1]) / f;
+            Y = Convert.ToInt32(fields[2]) / f;
+            Narrow = Convert.ToInt32(fields[3]) / f;
+            SegmentsPerRow = Convert.ToInt32(fields[4]);
+            Height = Convert.ToInt32(fields[5]) / f;
+            CaptionAlignment = (CaptionType)Convert.ToInt32(fields[7]);
+            Direction = (Orientation)Convert.ToInt32(fields[6]);
+            Data = string.Join(",", fields, 8, fields.Length - 8);
         }
 
         public bool IsCodeValid()
