@@ -260,8 +260,7 @@ namespace FenmeRen
 			s = command.Split(',');
 			if(s.Length < 9)
 				return;
-			string ss = s[0].Substring(2);
-			X = Convert.ToInt32(ss)/factor;
+			X = Convert.ToInt32(s[0].Substring(2))/factor;
 			Y = Convert.ToInt32(s[1])/factor;
 			WidthMicroPdf = Convert.ToInt32(s[2])/factor;
 			HeightMicroPdf = Convert.ToInt32(s[3])/factor;
@@ -298,13 +297,13 @@ namespace FenmeRen
 
 				// The following rectangles are the spice bars just added the barcode like in the PCL
 				// in microscope they are preciese
-				SolidBrush BSS = new SolidBrush(qColor );
-				g.FillRectangle(BSS, xx, yy, _NarrowInPixel, mpHeight);
-				g.FillRectangle(BSS, xx + 2*_NarrowInPixel, yy , _NarrowInPixel, mpHeight);
-				g.FillRectangle(BSS, xx + 4 * _NarrowInPixel, yy , _WidthInPixel, mpHeight);
-				g.FillRectangle(BSS, xx + 4 * _NarrowInPixel + _WidthInPixel + _NarrowInPixel, yy, _WidthInPixel, mpHeight);
-				g.FillRectangle(BSS, xx + 4 * _NarrowInPixel + 3*_WidthInPixel +_NarrowInPixel, yy, _NarrowInPixel, mpHeight);
-				BSS.Dispose();
+				SolidBrush brush = new SolidBrush(qColor );
+				g.FillRectangle(brush, xx, yy, _NarrowInPixel, mpHeight);
+				g.FillRectangle(brush, xx + 2*_NarrowInPixel, yy , _NarrowInPixel, mpHeight);
+				g.FillRectangle(brush, xx + 4 * _NarrowInPixel, yy , _WidthInPixel, mpHeight);
+				g.FillRectangle(brush, xx + 4 * _NarrowInPixel + _WidthInPixel + _NarrowInPixel, yy, _WidthInPixel, mpHeight);
+				g.FillRectangle(brush, xx + 4 * _NarrowInPixel + 3*_WidthInPixel +_NarrowInPixel, yy, _NarrowInPixel, mpHeight);
+				brush.Dispose();
 
 
 				g.Save();
