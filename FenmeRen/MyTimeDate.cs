@@ -24,14 +24,14 @@ namespace FenmeRen
 
         private static string GetDateFormaat()
         {
-            string sTimeFormaat = PrintJob.gQLabel.DateFormat;
+            string sDateFormaat = PrintJob.gQLabel.DateFormat;
             // "y2" is replaced before "y4", and both month tokens become "MM". For example,
             // "y4/mn/dd" becomes "yyyy/MM/dd".
-            sTimeFormaat = sTimeFormaat.Replace("y2", "yy");
-            sTimeFormaat = sTimeFormaat.Replace("y4", "yyyy");
-            sTimeFormaat = sTimeFormaat.Replace("mn", "MM");
-            sTimeFormaat = sTimeFormaat.Replace("me", "MM");
-            return sTimeFormaat;
+            sDateFormaat = sDateFormaat.Replace("y2", "yy");
+            sDateFormaat = sDateFormaat.Replace("y4", "yyyy");
+            sDateFormaat = sDateFormaat.Replace("mn", "MM");
+            sDateFormaat = sDateFormaat.Replace("me", "MM");
+            return sDateFormaat;
         }
 
         internal static string ConvTimeToStr()
@@ -100,9 +100,9 @@ namespace FenmeRen
                             if ((NumberCount != 0) && (j + 4 + NumberCount) < strInput.Length && strInput.Substring(j + 4 + NumberCount, 1) == "\"")
                             {
                                 string sTmp = strInput.Substring(j + 4, NumberCount);
-                                int MinutesFromJANUARY = int.Parse(sTmp);
+                                int MinutesFromNow = int.Parse(sTmp);
                                 if (bShowNowDateTime == true)
-                                    ConvertString += DateTime.Now.AddMinutes(MinutesFromJANUARY).ToString(GetTimeFormaat());
+                                    ConvertString += DateTime.Now.AddMinutes(MinutesFromNow).ToString(GetTimeFormaat());
                                 else
                                     ConvertString += PrintJob.gQLabel.TimeFormat + "+" + sTmp;
                                 j += (4 + NumberCount);
@@ -148,9 +148,9 @@ namespace FenmeRen
                             if ((NumberCount != 0) && (j + 4 + NumberCount) < strInput.Length && strInput.Substring(j + 4 + NumberCount, 1) == "\"")
                             {
                                 string sTmp = strInput.Substring(j + 4, NumberCount);
-                                int DaysFromJANUARY = int.Parse(sTmp);
+                                int DaysFromNow = int.Parse(sTmp);
                                 if (bShowNowDateTime == true)
-                                    ConvertString += DateTime.Now.AddDays(DaysFromJANUARY).ToString(GetDateFormaat());
+                                    ConvertString += DateTime.Now.AddDays(DaysFromNow).ToString(GetDateFormaat());
                                 else
                                     ConvertString += PrintJob.gQLabel.DateFormat + "+" + sTmp;
                                 j += 4 + NumberCount;
