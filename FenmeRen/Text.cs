@@ -861,7 +861,7 @@ namespace FenmeRen
                         {
                             // Each character is placed on its own: columns advance by advX/advY
                             // per newline, and characters step down by one line pitch.
-                            g.TranslateTransform((float)(tempX + xCount * advX), tempY + xCount * advY + yDistance * yCount);
+                            g.TranslateTransform(tempX + xCount * advX, tempY + xCount * advY + yDistance * yCount);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[i2].ToString(), font, sb, 0.0f, 0.0f, sf);
                             g.Restore(gs);
@@ -888,7 +888,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform(tempX + xCount * advX - yDistance * yCount, (float)(tempY + xCount * advY));
+                            g.TranslateTransform(tempX + xCount * advX - yDistance * yCount, tempY + xCount * advY);
                             g.RotateTransform(90f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[j].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -915,7 +915,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX), tempY + xCount * advY - yDistance * yCount);
+                            g.TranslateTransform(tempX + xCount * advX, tempY + xCount * advY - yDistance * yCount);
                             g.RotateTransform(180f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[k].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -942,7 +942,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform(tempX + xCount * advX + yDistance * yCount, (float)(tempY + xCount * advY));
+                            g.TranslateTransform(tempX + xCount * advX + yDistance * yCount, tempY + xCount * advY);
                             g.RotateTransform(270f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[s].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1218,7 +1218,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX), tempY + xCount * advY + yDistance * yCount);
+                            g.TranslateTransform(tempX + xCount * advX, tempY + xCount * advY + yDistance * yCount);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[i2].ToString(), font, sb, 0.0f, 0.0f, sf);
                             g.Restore(gs);
@@ -1245,7 +1245,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform(tempX + xCount * advX - yDistance * yCount, (float)(tempY + xCount * advY));
+                            g.TranslateTransform(tempX + xCount * advX - yDistance * yCount, tempY + xCount * advY);
                             g.RotateTransform(90f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[j].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1272,7 +1272,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX), tempY + xCount * advY - yDistance * yCount);
+                            g.TranslateTransform(tempX + xCount * advX, tempY + xCount * advY - yDistance * yCount);
                             g.RotateTransform(180f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[k].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1299,7 +1299,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform(tempX + xCount * advX + yDistance * yCount, (float)(tempY + xCount * advY));
+                            g.TranslateTransform(tempX + xCount * advX + yDistance * yCount, tempY + xCount * advY);
                             g.RotateTransform(270f);
                             g.ScaleTransform(FontWidth, FontHeight);
                             g.DrawString(this.DispData[s].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1569,7 +1569,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX), (tempY) + (xCount) * advY + yDistance * yCount);
+                            g.TranslateTransform(tempX + xCount * advX, (tempY) + (xCount) * advY + yDistance * yCount);
                             g.ScaleTransform(FontWidth/FontHeight, 1);
                             g.DrawString(this.DispData[i2].ToString(), font, sb, 0.0f, 0.0f, sf);
                             g.Restore(gs);
@@ -1592,7 +1592,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX) - yDistance * yCount, (float)(tempY + xCount * advY));
+                            g.TranslateTransform(tempX + xCount * advX - yDistance * yCount, tempY + xCount * advY);
                             g.RotateTransform(90.0f);
                             g.ScaleTransform(FontWidth / FontHeight, 1);
                             g.DrawString(this.DispData[i2].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1640,7 +1640,7 @@ namespace FenmeRen
                         }
                         else
                         {
-                            g.TranslateTransform((float)(tempX + xCount * advX + yDistance * yCount), (tempY) + (xCount) * advY);
+                            g.TranslateTransform(tempX + xCount * advX + yDistance * yCount, (tempY) + (xCount) * advY);
                             g.RotateTransform(270.0f);
                             g.ScaleTransform(FontWidth / FontHeight, 1);
                             g.DrawString(this.DispData[i2].ToString(), font, sb, 0.0f, 0.0f, sf);
@@ -1683,9 +1683,9 @@ namespace FenmeRen
                             //文字大きさ算計
                             //ドット換算値
                             //文字列高さ
-                            this._FontHeightInPixel = (int)Math.Round((double)(ratio * this.FontHeight), 0);
+                            this._FontHeightInPixel = (int)Math.Round(ratio * this.FontHeight, 0);
                             //文字列幅（対高さ比率）
-                            this._FontWidthInPixel = (int)Math.Round((double)(ratio * this.FontWidth), 0);
+                            this._FontWidthInPixel = (int)Math.Round(ratio * this.FontWidth, 0);
                             
                             DrawInternalTTFont(g);
                             break;
@@ -1952,9 +1952,9 @@ namespace FenmeRen
                             // does. Integer division can drift on a round trip: 130 dots at a
                             // ratio of 4 comes back as 32.5 points, and Math.Round then writes 130
                             // again. Odd values can still shift by a dot.
-                            this.FontHeight = (float)(Convert.ToInt32(values[4])/ratio);
+                            this.FontHeight = Convert.ToInt32(values[4]) / ratio;
                             
-                            this.FontWidth = (float)(Convert.ToInt32(values[3]) / ratio);
+                            this.FontWidth = Convert.ToInt32(values[3]) / ratio;
                            
                             this.Data = string.Join(",", values, 9, values.Length - 9);
                             break;
@@ -1970,8 +1970,8 @@ namespace FenmeRen
                                 // FontSource.
                                 this.FontType = (FontSource)Array.IndexOf<string>(this.FontTypeSymbol, values[0]);
                             }
-                            this.FontHeight = (float)Convert.ToInt32(values[4]);
-                            this.FontWidth = (float)Convert.ToInt32(values[3]);
+                            this.FontHeight = Convert.ToInt32(values[4]);
+                            this.FontWidth = Convert.ToInt32(values[3]);
                             this.Data = string.Join(",", values, 7, values.Length - 7);
                             break;
 
@@ -1984,8 +1984,8 @@ namespace FenmeRen
                                 if(values[6][1]=='I')
                                     IsInverse = true;
                             }
-                            this.FontHeight = (float)Convert.ToInt32(values[4]);
-                            this.FontWidth = (float)Convert.ToInt32(values[3]);
+                            this.FontHeight = Convert.ToInt32(values[4]);
+                            this.FontWidth = Convert.ToInt32(values[3]);
                             this.Data = string.Join(",", values, 7, values.Length - 7);
                             break;
                     }
@@ -1996,8 +1996,8 @@ namespace FenmeRen
                     this.FontType = FontSource.DownLoad_Bitmap_Font;
                     style = values[0].Substring(1);
                     this.FontId = (FontIDs)Array.IndexOf<string>(this.FontIdSymbol, style);
-                    this.FontHeight = (float)Convert.ToInt32(values[4]);
-                    this.FontWidth = (float)Convert.ToInt32(values[3]);
+                    this.FontHeight = Convert.ToInt32(values[4]);
+                    this.FontWidth = Convert.ToInt32(values[3]);
                     this.Data = string.Join(",", values, 7, values.Length - 7); 
                     break;
             }
@@ -2068,8 +2068,8 @@ namespace FenmeRen
                     // Line k is offset by k times the stored advance, which follows the text
                     // direction. For example, at Angle0 with a 30-dot pitch, the third line sits
                     // 60 dots lower.
-                    _x = this._XInPixel + (int)(ktemp * advX);
-                    _y = this._YInPixel + (int)(ktemp * advY);
+                    _x = this._XInPixel + ktemp * advX;
+                    _y = this._YInPixel + ktemp * advY;
                 }
                 switch (this.Name[0])
                 {
@@ -2313,8 +2313,8 @@ namespace FenmeRen
                     if (data[data.Length - 1] != '\"')
                         data = data + "\"";
                     sw.WriteLine("");
-                    _x = baseX + (int)(ktemp * advX);
-                    _y = baseY + (int)(ktemp * advY);
+                    _x = baseX + ktemp * advX;
+                    _y = baseY + ktemp * advY;
                 }
                 else
                 {
