@@ -391,7 +391,7 @@ namespace FenmeRen
             
                 // FontId 0 selects the embedded private font. Any other ID uses the family of
                 // this.Font.
-                if ((int)this.FontId == 0)//"プリンタフォント０" 
+                if (this.FontId == FontIDs.Default)//"プリンタフォント０" 
                 {
                     // The height in pixels comes from _FontHeightInPixel, which Draw sets.
                     // Measuring before any draw uses whatever value was last stored.
@@ -1330,7 +1330,7 @@ namespace FenmeRen
             Font font;
             if (this.FontType == FontSource.TrueType_Font)
             {
-                if ((int)this.FontId == 0)//プリンタフォント０ 
+                if (this.FontId == FontIDs.Default)//プリンタフォント０ 
                 {
                     font = new Font(private_fonts.Families[0], this._FontHeightInPixel, System.Drawing.GraphicsUnit.Pixel);
                 }
