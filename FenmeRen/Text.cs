@@ -1670,11 +1670,10 @@ namespace FenmeRen
             // type the division truncates: 203 / 72 gives 2, not 2.82, and 300 / 72 gives 4, not
             // 4.17. Every pixel size derived from ratio inherits that whole-number step.
             float ratio = PrintJob.Dpi / 72;
-            String text = this.Name;
             
             // Only a Name starting with 'A' draws anything. Any other first letter leaves the
             // preview empty, and an empty Name throws IndexOutOfRangeException here.
-            switch (text[0])
+            switch (this.Name[0])
             {
                 case 'A':
                     switch (this.FontType)
@@ -2033,7 +2032,6 @@ namespace FenmeRen
 
         internal string MyToStringEPL()
         {
-            float ratio = PrintJob.Dpi / 72;
             string fontid = "4";
             int _x, _y;
 
@@ -2269,7 +2267,6 @@ namespace FenmeRen
 
         internal string MyToStringEPL(float x, float y)
         {
-            float ratio = PrintJob.Dpi / 72;
             string fontId = "4";
             int _x, _y;
             int baseX, baseY;
@@ -2579,16 +2576,14 @@ namespace FenmeRen
                     fontstyle |= 8;
                 }
             }
-            Font f = new Font(fontfamily, size, (System.Drawing.FontStyle)fontstyle);
-            return f;
+            return new Font(fontfamily, size, (System.Drawing.FontStyle)fontstyle);
         }
         internal string FontTostring()
         {
             string name = "";
             string fontcmd = "";
             fontcmd += this.font.FontFamily.Name;
-            float size = font.Size;
-            fontcmd += "," + size.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            fontcmd += "," + font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture);
             string fontstyle = "";
             if (this.font.Bold) fontstyle += "B";
             if (this.font.Italic) fontstyle += "I";
