@@ -2049,25 +2049,25 @@ namespace FenmeRen
             System.IO.StringReader sr;
             sr = new System.IO.StringReader(printdata);
 
-            int ktemp = 0;
-            // Each input line becomes one printer command. Empty lines still advance ktemp, so a
-            // blank line leaves a gap of one line advance.
+            int lineIndex = 0;
+            // Each input line becomes one printer command. Empty lines still advance lineIndex, so
+            // a blank line leaves a gap of one line advance.
             while (sr.Peek() > -1)
             {
                 data = sr.ReadLine();
                 if (string.IsNullOrEmpty(data))
                 {
-                    ktemp++;
+                    lineIndex++;
                     continue;
                 }
-                if (ktemp > 0)
+                if (lineIndex > 0)
                 {
                     sw.WriteLine("");
                     // Line k is offset by k times the stored advance, which follows the text
                     // direction. For example, at Angle0 with a 30-dot pitch, the third line sits
                     // 60 dots lower.
-                    _x = this._XInPixel + ktemp * advX;
-                    _y = this._YInPixel + ktemp * advY;
+                    _x = this._XInPixel + lineIndex * advX;
+                    _y = this._YInPixel + lineIndex * advY;
                 }
                 switch (this.Name[0])
                 {
@@ -2149,7 +2149,7 @@ namespace FenmeRen
                         }
                         break;
                 }
-                ktemp++;
+                lineIndex++;
             }
             sw.Flush();
             sw.Close();
@@ -2175,20 +2175,20 @@ namespace FenmeRen
             System.IO.StringReader sr;
             sr = new System.IO.StringReader(printdata);
 
-            int ktemp = 0;
+            int lineIndex = 0;
             while (sr.Peek() > -1)
             {
                 data = sr.ReadLine();
                 if (string.IsNullOrEmpty(data))
                 {
-                    ktemp++;
+                    lineIndex++;
                     continue;
                 }
-                if (ktemp > 0)
+                if (lineIndex > 0)
                 {
                     sw.WriteLine("");
-                    _x = this._XInPixel + ktemp * advX;
-                    _y = this._YInPixel + ktemp * advY;
+                    _x = this._XInPixel + lineIndex * advX;
+                    _y = this._YInPixel + lineIndex * advY;
                 }
                 switch (this.Name[0])
                 {
@@ -2245,7 +2245,7 @@ namespace FenmeRen
                         }
                         break;
                 }
-                ktemp++;
+                lineIndex++;
             }
             sw.Flush();
             sw.Close();
@@ -2290,16 +2290,16 @@ namespace FenmeRen
             _y = baseY;
 
 
-            int ktemp = 0;
+            int lineIndex = 0;
             while (sr.Peek() > -1)
             {
                 data = sr.ReadLine();
                 if (string.IsNullOrEmpty(data))
                 {
-                    ktemp++;
+                    lineIndex++;
                     continue;
                 }
-                if (ktemp > 0)
+                if (lineIndex > 0)
                 {
                     // In this EPL version, continuation lines get a leading quote and every line
                     // is closed with a quote if it lacks one. The data is therefore expected to
@@ -2310,8 +2310,8 @@ namespace FenmeRen
                     if (data[data.Length - 1] != '\"')
                         data = data + "\"";
                     sw.WriteLine("");
-                    _x = baseX + ktemp * advX;
-                    _y = baseY + ktemp * advY;
+                    _x = baseX + lineIndex * advX;
+                    _y = baseY + lineIndex * advY;
                 }
                 else
                 {
@@ -2392,7 +2392,7 @@ namespace FenmeRen
                         }
                         break;
                 }
-                ktemp++;
+                lineIndex++;
             }
             sw.Flush();
             sw.Close();
@@ -2423,20 +2423,20 @@ namespace FenmeRen
             _x = baseX;
             _y = baseY;
 
-            int ktemp = 0;
+            int lineIndex = 0;
             while (sr.Peek() > -1)
             {
                 data = sr.ReadLine();
                 if (string.IsNullOrEmpty(data))
                 {
-                    ktemp++;
+                    lineIndex++;
                     continue;
                 }
-                if (ktemp > 0)
+                if (lineIndex > 0)
                 {
                     sw.WriteLine("");
-                    _x = baseX + ktemp * advX;
-                    _y = baseY + ktemp * advY;
+                    _x = baseX + lineIndex * advX;
+                    _y = baseY + lineIndex * advY;
                 }
                 switch (this.Name[0])
                 {
@@ -2487,7 +2487,7 @@ namespace FenmeRen
                         }
                         break;
                 }
-                ktemp++;
+                lineIndex++;
             }
             sw.Flush();
             sw.Close();
