@@ -1666,9 +1666,6 @@ namespace FenmeRen
             if (string.IsNullOrEmpty(this.dispdata))
                 this.dispdata = " ";
 
-            // PrintJob.Dpi / 72 is evaluated before the float assignment, so if Dpi is an integer
-            // type the division truncates: 203 / 72 gives 2, not 2.82, and 300 / 72 gives 4, not
-            // 4.17. Every pixel size derived from ratio inherits that whole-number step.
             float ratio = PrintJob.Dpi / 72;
             
             // Only a Name starting with 'A' draws anything. Any other first letter leaves the
@@ -1948,9 +1945,7 @@ namespace FenmeRen
                            
                             // The command carries dot sizes, and the property stores points, so
                             // the value is divided by ratio, the reverse of what MyToStringEZPL
-                            // does. Integer division can drift on a round trip: 130 dots at a
-                            // ratio of 4 comes back as 32.5 points, and Math.Round then writes 130
-                            // again. Odd values can still shift by a dot.
+                            // does.
                             this.FontHeight = Convert.ToInt32(values[4]) / ratio;
                             
                             this.FontWidth = Convert.ToInt32(values[3]) / ratio;
