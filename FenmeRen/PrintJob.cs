@@ -248,7 +248,7 @@ namespace FenmeRen
         /// </summary>
         public PrintJob()
         {
-            Dpi = (float)200.0;
+            Dpi = 200f;
             Setup = new Setup();
             Label = new QLabel();
             this.commands = new List<string>();
@@ -278,7 +278,7 @@ namespace FenmeRen
 
            
             this.CommunicationType = CommunicationType.USB;
-            this.NetworkIPAddress = (long)0;
+            this.NetworkIPAddress = 0;
             this.NetworkPort = 0;
             this.BaudRate = 9600;
             this.ComSettings = "N81";

@@ -195,7 +195,7 @@ namespace FenmeRen
             LabelLength = 50;
             LabelWidth = 50;
             UnitType = Unit.Mm;
-            Dpi = (float)200.0;
+            Dpi = 200f;
             GapLength = 3;
             FeedLength = 10;
             Darkness = 5;
