@@ -239,32 +239,32 @@ namespace FenmeRen
         /// </summary>
         internal void GetCommandEPL()
         {
-            string ss = null;            
+            string sizeCommand = null;            
             // The list is rebuilt from scratch on each call, so earlier output never carries over.
             commands.Clear();
             switch (LabelType)
             {
                 case 0:
                      // Vertical size
-                    ss = "Q" + _HeightInPixel + "," + _GapLengthInPixel;
+                    sizeCommand = "Q" + _HeightInPixel + "," + _GapLengthInPixel;
                     break;
                 // For continuous stock with no gap, the feed length takes the place of the label
                 // height, and the gap field is 0.
                 case 1:
                      // Vertical size
-                    ss = "Q" + _FeedLengthInPixel + ",0";
+                    sizeCommand = "Q" + _FeedLengthInPixel + ",0";
                     break;
                 // Black mark form: height, mark size, then the zero-point sign placed directly in
                 // front of the position, e.g. "Q400,24,+0".
                 case 2:
                      // Vertical size
-                    ss = "Q" + _HeightInPixel + "," + _BlackMarkInPixel + "," + ZSign + _PositionInPixel;
+                    sizeCommand = "Q" + _HeightInPixel + "," + _BlackMarkInPixel + "," + ZSign + _PositionInPixel;
                     break;
-                // This leaves ss as null, and that null is still added to the list below.
+                // This leaves sizeCommand as null, and that null is still added to the list below.
                 case 3:
                     break;
             }
-            commands.Add(ss);
+            commands.Add(sizeCommand);
             commands.Add("q" + _WidthInPixel);                  // Horizontal size (width)
             commands.Add("D" + Darkness.ToString());            // Heat
             commands.Add("S" + Speed.ToString());               // Print speed setting
@@ -301,20 +301,20 @@ namespace FenmeRen
         /// </summary>
         internal void GetCommandEZPL()
         {
-            string ss = null;
+            string sizeCommand = null;
 
             commands.Clear();
             switch (LabelType)
             {
                 case 0:
-                    ss = "^Q" + LabelLength + "," + GapLength;  // Vertical size
+                    sizeCommand = "^Q" + LabelLength + "," + GapLength;  // Vertical size
                     break;
                 case 1:
-                    ss = "^Q" + LabelLength + ",0," + FeedLength;   //Vertical size
+                    sizeCommand = "^Q" + LabelLength + ",0," + FeedLength;   //Vertical size
                     break;
                 case 2:
                     // EZPL puts the sign after the position ("…,0+"), while EPL puts it before.
-                    ss = "^Q" + LabelLength + "," + BlackMark + "," + Position + ZSign;  //Vertical size
+                    sizeCommand = "^Q" + LabelLength + "," + BlackMark + "," + Position + ZSign;  //Vertical size
                     break;
                 case 3:
                     break;
@@ -322,7 +322,7 @@ namespace FenmeRen
                 default:
                     return;
             }
-            commands.Add(ss);
+            commands.Add(sizeCommand);
 
             commands.Add("^W" + LabelWidth);                        //Horizontal size (width)
             commands.Add("^H" + Darkness);                             // Heat
@@ -352,7 +352,7 @@ namespace FenmeRen
         /// <returns>Whether or not the command was added</returns>
         public bool Add(string command)
         {
-            string[] ss = new string[5];
+            string[] fields;
 
             // A null command throws here, because this check sits outside the try block. Strings
             // shorter than two characters are rejected without being parsed.
@@ -389,34 +389,34 @@ namespace FenmeRen
                             // The number of comma-separated fields decides the label type: two
                             // fields mean gap stock (type 0). Three fields mean feed or black
                             // mark, told apart by their last character.
-                            ss = command.Split(',');
-                            if (ss.Length == 2)
+                            fields = command.Split(',');
+                            if (fields.Length == 2)
                             {
                                 // LabelType is set before the numbers are parsed, so a bad number
                                 // still leaves the type changed.
                                 LabelType = 0;
-                                LabelLength = Convert.ToInt32(ss[0].Substring(2));
-                                GapLength = Convert.ToInt32(ss[1]);
+                                LabelLength = Convert.ToInt32(fields[0].Substring(2));
+                                GapLength = Convert.ToInt32(fields[1]);
                                 goto case 'F';
                             }
-                            if (ss.Length == 3)
+                            if (fields.Length == 3)
                             {
-                                LabelLength = Convert.ToInt32(ss[0].Substring(2));
+                                LabelLength = Convert.ToInt32(fields[0].Substring(2));
                                 // A trailing digit means the EZPL continuous form "^Q50,0,10". A
                                 // trailing non-digit is taken as the zero-point sign of the
                                 // black-mark form.
-                                char test = ss[2][ss[2].Length - 1];
-                                if (char.IsDigit(test))
+                                char lastChar = fields[2][fields[2].Length - 1];
+                                if (char.IsDigit(lastChar))
                                 {
                                     LabelType = 1;
-                                    FeedLength = Convert.ToInt32(ss[2]);
+                                    FeedLength = Convert.ToInt32(fields[2]);
                                 }
                                 else
                                 {
                                     LabelType = 2;
-                                    BlackMark = Convert.ToInt32(ss[1]);
-                                    Position = Convert.ToInt32(ss[2].Substring(0, ss[2].Length - 1));
-                                    ZSign = test;
+                                    BlackMark = Convert.ToInt32(fields[1]);
+                                    Position = Convert.ToInt32(fields[2].Substring(0, fields[2].Length - 1));
+                                    ZSign = lastChar;
                                 }
                                 goto case 'F';
                             }
