@@ -819,7 +819,7 @@ namespace FenmeRen
                             break;
                         case 'P':
                             {
-                                string ss = "";
+                                string data = "";
                                 string Headcmd = "";
                                 string[] paraslst = commands[j].Split(',');
                                 int numLine;
@@ -839,27 +839,27 @@ namespace FenmeRen
                                 int bytecount = 0;
                                 Headcmd = commands[j];
                                 j++;
-                                int i1 = j;
+                                int firstDataLine = j;
                                 for (; bytecount < numLine; j++)
                                 {
                                     if (j >= commands.Count)
                                         break;
-                                    if (j != i1)
+                                    if (j != firstDataLine)
                                     {
                                         bytecount += 2;
-                                        ss += "\r\n";
+                                        data += "\r\n";
                                     }
                                     bytecount += ByteLen(commands[j]);
-                                    ss += commands[j];
+                                    data += commands[j];
                                 }
-                                Label.Add(Headcmd, ss);
+                                Label.Add(Headcmd, data);
                                 j--;
                             }
                             break;
 
                         case 'W':
                             {
-                                string ss = "";
+                                string data = "";
                                 string Headcmd = "";
                                 string[] paraslst = commands[j].Split(',');
                                 if (paraslst.Length < 9) break;
@@ -868,29 +868,29 @@ namespace FenmeRen
                                 int bytecount = 0;
                                 Headcmd = commands[j];
                                 j++;
-                                int i1 = j;
+                                int firstDataLine = j;
                                 for (; bytecount < numLine; j++)
                                 {
                                     if (j >= commands.Count)
                                         break;
-                                    if (j != i1)
+                                    if (j != firstDataLine)
                                     {
                                         bytecount += 2;
-                                        ss += "\r\n";
+                                        data += "\r\n";
                                     }
                                         
 
                                     bytecount += ByteLen(commands[j]);
-                                    ss += commands[j];
+                                    data += commands[j];
                                     
                                 }
-                                Label.Add(Headcmd, ss);
+                                Label.Add(Headcmd, data);
                                 j--;
                                 break;
                             }
                         case 'X':
                             {
-                                string ss = "";
+                                string data = "";
                                 string Headcmd = "";
                                 string[] paraslst = commands[j].Split(',');
                                 if (paraslst.Length < 5) break;
@@ -899,20 +899,20 @@ namespace FenmeRen
                                 int bytecount = 0;
                                 Headcmd = commands[j];
                                 j++;
-                                int i1 = j;
+                                int firstDataLine = j;
                                 for (; bytecount < numLine; j++)
                                 {
                                     if (j >= commands.Count)
                                         break;
-                                    if (j != i1)
+                                    if (j != firstDataLine)
                                     {
                                         bytecount += 2;
-                                        ss += "\r\n";
+                                        data += "\r\n";
                                     }
                                     bytecount += ByteLen(commands[j]);
-                                    ss += commands[j];
+                                    data += commands[j];
                                 }
-                                Label.Add(Headcmd, ss);
+                                Label.Add(Headcmd, data);
                                 j--;
                             }
                             break;
@@ -923,7 +923,7 @@ namespace FenmeRen
 
                         case 'Z':
                             {
-                                string ss = "";
+                                string data = "";
                                 string Headcmd = "";
                                 string[] paraslst = commands[j].Split(',');
                                 if (paraslst.Length < 8) break;
@@ -932,20 +932,20 @@ namespace FenmeRen
                                 int bytecount = 0;
                                 Headcmd = commands[j];
                                 j++;
-                                int i1 = j;
+                                int firstDataLine = j;
                                 for (; bytecount < numLine; j++)
                                 {
                                     if (j >= commands.Count)
                                         break;
-                                    if (j != i1)
+                                    if (j != firstDataLine)
                                     {
                                         bytecount += 2;
-                                        ss += "\r\n";
+                                        data += "\r\n";
                                     }
                                     bytecount += ByteLen(commands[j]);
-                                    ss += commands[j];
+                                    data += commands[j];
                                 }
-                                Label.Add(Headcmd, ss);
+                                Label.Add(Headcmd, data);
                                 j--;
                             }
                             break;
