@@ -1304,10 +1304,7 @@ namespace FenmeRen
             int iByteLen = 0;
             foreach (char chr in utf16str)//0-65535 = 0-ffff
             {
-                int iChr = (int)chr;
-                uint ui = Convert.ToUInt32(iChr.ToString());
-
-                if (ui < 256) iByteLen += 1;
+                if (chr < 256) iByteLen += 1;
                 else iByteLen += 2;
             }
             return iByteLen;
