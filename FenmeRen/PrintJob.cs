@@ -1171,12 +1171,12 @@ namespace FenmeRen
                 {
                     j--;
                 }
-                byte[] ary = new byte[j];
+                byte[] nameBytes = new byte[j];
                 if (j > 0)
                 {
-                    Array.Copy(usbname, 0, ary, 0, j);
+                    Array.Copy(usbname, 0, nameBytes, 0, j);
                 }
-                this.ValidUSBPrinters.Add(Encoding.ASCII.GetString(ary));
+                this.ValidUSBPrinters.Add(Encoding.ASCII.GetString(nameBytes));
                 for (int i = 0; i < 30; i++)
                 {
                     usbname[i] = 0;
