@@ -58,9 +58,9 @@ namespace FenmeRen
             return p; 
         }
 
-        static internal GraphicsPath Create(ShapeType Diamond, RectangleF rect)
+        static internal GraphicsPath Create(ShapeType shape, RectangleF rect)
         {
-            return Create(Diamond, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+            return Create(shape, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
         }
 
         static internal GraphicsPath Create(RectangleF rect)
