@@ -71,18 +71,18 @@ namespace FenmeRen
         public override void Draw(Graphics g)
         {
             
-            Brush redBrush;
+            Brush brush;
             if (Operation == 'e')
             {
-                redBrush = new SolidBrush(inv_color);
-                g.FillRectangle(redBrush, this._XInPixel, this._YInPixel, this._WidthInPixel, this._HeightInPixel);
+                brush = new SolidBrush(inv_color);
+                g.FillRectangle(brush, this._XInPixel, this._YInPixel, this._WidthInPixel, this._HeightInPixel);
             }
             else
             {
-                redBrush = new SolidBrush(qColor);
-                g.FillRectangle(redBrush, this._XInPixel, this._YInPixel, this._WidthInPixel, this._HeightInPixel);
+                brush = new SolidBrush(qColor);
+                g.FillRectangle(brush, this._XInPixel, this._YInPixel, this._WidthInPixel, this._HeightInPixel);
             }
-            redBrush.Dispose();
+            brush.Dispose();
         }
         #region "For Mouse Handle Only"
 
