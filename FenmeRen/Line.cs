@@ -525,14 +525,13 @@ namespace FenmeRen
             Name = "L";
             float f = GraphicShape.ConvertFactor(UnitType, Dpi);
 
-            string[] s = command.Split(',');
-            int len = s.Length;
-            if (len < 5) return;
-            Operation = s[0][1];
-            X = Convert.ToInt32(s[1]) / f;
-            Y = Convert.ToInt32(s[2]) / f;
-            Width = Convert.ToInt32(s[3]) / f - X + 1.0F / f;
-            Height = Convert.ToInt32(s[4]) / f - Y + 1.0F / f;
+            string[] fields = command.Split(',');
+            if (fields.Length < 5) return;
+            Operation = fields[0][1];
+            X = Convert.ToInt32(fields[1]) / f;
+            Y = Convert.ToInt32(fields[2]) / f;
+            Width = Convert.ToInt32(fields[3]) / f - X + 1.0F / f;
+            Height = Convert.ToInt32(fields[4]) / f - Y + 1.0F / f;
             
             // The shape follows the aspect ratio. With f = 1 the example gives Width 40 and Height
             // 2; since 40 > 8 × 2 it is an HLine. A shape more than eight times taller than it is
@@ -592,7 +591,7 @@ namespace FenmeRen
         {
             base.Display();
             Console.WriteLine(Dpi);
-            Console.WriteLine("Tostring  " + "" + MyToString());
+            Console.WriteLine("Tostring  " + MyToString());
         }
 
         /// <summary>
