@@ -309,15 +309,15 @@ namespace FenmeRen
 				offScreenDC.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 				Pen myPen = new Pen(qColor, Stroke);
 
-				// a and b are the top-left pixel of the line's bounding box, whatever its
+				// left and top are the top-left pixel of the line's bounding box, whatever its
 				// direction, so the line can be drawn relative to the bitmap.
-				int a = this._XInPixel < this._WidthInPixel+this._XInPixel-1 ? this._XInPixel : this._WidthInPixel+this._XInPixel-1;
-				int b = this._YInPixel < this._HeightInPixel+this._YInPixel-1 ? this._YInPixel : this._HeightInPixel+this._YInPixel-1;
+				int left = this._XInPixel < this._WidthInPixel+this._XInPixel-1 ? this._XInPixel : this._WidthInPixel+this._XInPixel-1;
+				int top = this._YInPixel < this._HeightInPixel+this._YInPixel-1 ? this._YInPixel : this._HeightInPixel+this._YInPixel-1;
 
-				int xfrom = this._XInPixel - a;
-				int yfrom = this._YInPixel - b;
-				int xto = this._WidthInPixel+this._XInPixel-1 - a;
-				int yto = this._YInPixel+this._HeightInPixel-1 - b;
+				int xfrom = this._XInPixel - left;
+				int yfrom = this._YInPixel - top;
+				int xto = this._WidthInPixel+this._XInPixel-1 - left;
+				int yto = this._YInPixel+this._HeightInPixel-1 - top;
 
 				// Shifting by stroke/2 keeps the thick pen inside the bitmap instead of clipping
 				// it at the top and left edges.
@@ -349,13 +349,13 @@ namespace FenmeRen
 				offScreenDC.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 				Pen myPen = new Pen(qColor, Stroke);
 
-				int a = this._XInPixel < this._WidthInPixel+this._XInPixel-1 ? this._XInPixel : this._WidthInPixel+this._XInPixel-1;
-				int b = this._YInPixel < this._HeightInPixel+this._YInPixel-1 ? this._YInPixel : this._HeightInPixel+this._YInPixel-1;
+				int left = this._XInPixel < this._WidthInPixel+this._XInPixel-1 ? this._XInPixel : this._WidthInPixel+this._XInPixel-1;
+				int top = this._YInPixel < this._HeightInPixel+this._YInPixel-1 ? this._YInPixel : this._HeightInPixel+this._YInPixel-1;
 
-				int xfrom = this._XInPixel - a;
-				int yfrom = this._YInPixel - b;
-				int xto = this._WidthInPixel+this._XInPixel-1 - a;
-				int yto = this._YInPixel+this._HeightInPixel-1 - b;
+				int xfrom = this._XInPixel - left;
+				int yfrom = this._YInPixel - top;
+				int xto = this._WidthInPixel+this._XInPixel-1 - left;
+				int yto = this._YInPixel+this._HeightInPixel-1 - top;
 
 				offScreenDC.DrawLine(myPen, xfrom+stroke/2, yfrom+stroke/2, xto+stroke/2, yto+stroke/2);
 				myPen.Dispose();
@@ -365,7 +365,7 @@ namespace FenmeRen
 				// The bitmap origin is moved back by stroke/2 to undo the inset above, so the line
 				// prints at its placed position.
 				using (aBit)
-					return PrintJob.SendBitmapToPrinter((int)System.Math.Round(x-stroke/2, 0)+a, (int)System.Math.Round(y-stroke/2, 0)+b, aBit, 1);
+					return PrintJob.SendBitmapToPrinter((int)System.Math.Round(x-stroke/2, 0)+left, (int)System.Math.Round(y-stroke/2, 0)+top, aBit, 1);
 
 			}
 			#region FOR PRINT TO STRING
