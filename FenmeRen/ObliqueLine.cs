@@ -66,10 +66,9 @@ namespace FenmeRen
 				}
 				else
 				{
-					RectangleF rect=this.rectangle;
 					// Handle 2 is the far end of the line, its end pixel, so it moves with Width and
 					// Height and not with the origin, and MoveHandleTo puts it back on the same point.
-					return new PointF(rect.Right - 1,this.rectangle.Bottom - 1);
+					return new PointF(this.rectangle.Right - 1,this.rectangle.Bottom - 1);
 				}
 			}
 
