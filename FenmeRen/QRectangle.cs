@@ -322,7 +322,7 @@ namespace FenmeRen
 
             // UnitType and Dpi are still at their default values at this point, since this
             // constructor does not set them.
-            float ConvertFactors = ConvertFactor(UnitType, Dpi);
+            float factor = ConvertFactor(UnitType, Dpi);
 
             String[] termsArray = command.Split(',');
             // Expects a command such as "Rx1,y1,x2,y2,v,h". With fewer than six terms the shape
@@ -330,16 +330,14 @@ namespace FenmeRen
             if (termsArray.Length < 6)
                 return;
 
-            String resultsButton = termsArray[0].Substring(1);
-
-            X = Convert.ToInt32(resultsButton) / ConvertFactors;
-            Y = Convert.ToInt32(termsArray[1]) / ConvertFactors;
+            X = Convert.ToInt32(termsArray[0].Substring(1)) / factor;
+            Y = Convert.ToInt32(termsArray[1]) / factor;
             // Inclusive end coordinate to width. For example, x1 = 10 and x2 = 49 in dots give a
             // width of 49 - 10 + 1 = 40.
-            Width = Convert.ToInt32(termsArray[2]) / ConvertFactors - X + 1 / ConvertFactors;
-            Height = Convert.ToInt32(termsArray[3]) / ConvertFactors - Y + 1 / ConvertFactors;
-            VStroke = Convert.ToInt32(termsArray[4]) / ConvertFactors;
-            HStroke = Convert.ToInt32(termsArray[5]) / ConvertFactors;
+            Width = Convert.ToInt32(termsArray[2]) / factor - X + 1 / factor;
+            Height = Convert.ToInt32(termsArray[3]) / factor - Y + 1 / factor;
+            VStroke = Convert.ToInt32(termsArray[4]) / factor;
+            HStroke = Convert.ToInt32(termsArray[5]) / factor;
 
         }
 
