@@ -369,7 +369,7 @@ namespace FenmeRen
 
         /// <summary>
         /// The end coordinates are inclusive, hence the -1. For example, X = 10 and width 40 give
-        /// an end of 49. The TSPL form lists the strokes last; the other form uses an "X" prefix
+        /// an end of 49. The EZPL form lists the strokes last; the other form uses an "X" prefix
         /// with only the vertical stroke, placed third.
         /// </summary>
         internal override string MyToString(float x, float y)
