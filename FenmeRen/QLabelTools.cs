@@ -6,13 +6,13 @@ namespace FenmeRen
 {
     static public class QLabelTools
     {
-        static public bool XMLSave(PrintJob printjob1, string filename)
+        static public bool XMLSave(PrintJob printjob, string filename)
         {
             try
             {
                 // Any failure is reported to the user in a message box and turned into false; no
                 // exception leaves this method.
-                ObjectXML<PrintJob>.Save(printjob1, filename);
+                ObjectXML<PrintJob>.Save(printjob, filename);
                 return true;
             }
             catch (Exception le)
@@ -25,11 +25,11 @@ namespace FenmeRen
         {
             try
             {
-                PrintJob lbl =ObjectXML<PrintJob>.Load(filename);
+                PrintJob printjob =ObjectXML<PrintJob>.Load(filename);
                 // Loaded labels need InitQlabel before use, since deserialization only sets the
                 // saved properties.
-                lbl.Label.InitQlabel();
-                return lbl;
+                printjob.Label.InitQlabel();
+                return printjob;
 
             }
             catch (Exception le)
