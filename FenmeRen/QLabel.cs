@@ -2123,19 +2123,19 @@ namespace FenmeRen
                     QRshape = new QRCode(command);
                     QRshape.Data = data;
                     qlabel.Insert(0, QRshape);
-                    GraphicRef.Add((Graphic)QRshape);
+                    GraphicRef.Add(QRshape);
                     break;
                 case 'X':
                     DMshape = new DataMatrix(command);
                     DMshape.Data = data;
                     qlabel.Insert(0, DMshape);
-                    GraphicRef.Add((Graphic)DMshape);
+                    GraphicRef.Add(DMshape);
                     break;
                 case 'Z':
                     gshape=new Aztec(command);
                     gshape.Data = data;
                     qlabel.Insert(0, gshape);
-                    GraphicRef.Add((Graphic)gshape);
+                    GraphicRef.Add(gshape);
                     break;
             }
         }
