@@ -1016,8 +1016,7 @@ namespace FenmeRen
             // third field ('l' or 'r', anything else is C). A mode (the last of five or more
             // fields) of "1" puts '-' before the prompt. Fewer than two fields returns null.
             if (value == null) return null;
-            string w = value;
-            string[] vfields = w.Split(',');
+            string[] vfields = value.Split(',');
             if (vfields.Length < 2) return null;
             string Field = vfields[0];
             string FieldStr;
@@ -1067,8 +1066,7 @@ namespace FenmeRen
             // the starting number, and alignment is always R. Without a prompt field, the start
             // becomes the unquoted 0.
             if (value == null) return null;
-            string w = value;
-            string[] vfields = w.Split(',');
+            string[] vfields = value.Split(',');
             if (vfields.Length < 2) return null;
             int  digitNumber=vfields[0].Length;
             string Field = digitNumber.ToString();
@@ -1304,7 +1302,6 @@ namespace FenmeRen
             // XOR lines are moved to the front of the list. Drawing runs from the end of the list,
             // so they are drawn last, over everything else.
             MoveXorToFront();
-            int sum = qlabel.Count;
             // With one label per form the variables are prompted once and the serials stepped once
             // per image. With several, each layout slot gets its own prompt and its own serial
             // step.
@@ -2360,8 +2357,7 @@ namespace FenmeRen
             // Rebuilds a variable as "field,prompt,align,value,mode", the order UpdateVariableFormat
             // reads. A null value gives "0". Any fields after the alignment are dropped.
             if (format == null) return null;
-            string w = format;
-            string[] vfields = w.Split(',');
+            string[] vfields = format.Split(',');
             string pt = "0";
             if (vfields.Length < 2) return null;
             string Field = vfields[0];
@@ -2607,8 +2603,7 @@ namespace FenmeRen
             // Puts the value in the fourth field and the mode back to 0, so the variable will
             // prompt again. Fields after the alignment are dropped.
             if (format == null) return null;
-            string w = format;
-            string[] vfields = w.Split(',');
+            string[] vfields = format.Split(',');
             string pt;
             if (vfields.Length < 2) return null;
             string Field = vfields[0];
@@ -2641,11 +2636,8 @@ namespace FenmeRen
             // Returns the fourth field. A format with only two or three fields gives "0", and
             // fewer than two gives null.
             if (format == null) return null;
-            string w = format;
-            string[] vfields = w.Split(',');
+            string[] vfields = format.Split(',');
             if (vfields.Length < 2) return null;
-            string Field = vfields[0];
-            string FieldStr = vfields[1];
             if (vfields.Length <= 3) return "0";
             return vfields[3];
         }
