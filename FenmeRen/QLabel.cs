@@ -1512,7 +1512,7 @@ namespace FenmeRen
                                 UpdateSerialFormatAll(1);
                                 // This loop already repeats the form st.Number times, so each
                                 // pass prints it once.
-                                PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
+                                PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                             
                             }
                         }
@@ -1524,7 +1524,7 @@ namespace FenmeRen
                         {
                             if (i2 > 0)
                             {
-                                PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
+                                PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                             }
                         }
                     break;
@@ -1631,7 +1631,7 @@ namespace FenmeRen
                                         }
                                     }
                                     UpdateSerialFormatAll(1);
-                                    PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
+                                    PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                                 }
                             }
                         }
@@ -1642,7 +1642,7 @@ namespace FenmeRen
                     {
                         if (i2 > 0)
                         {
-                            PrintJob.SendStringToPrinter("P1," + st.Copy + "" +"\r\n");
+                            PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                         }
                     }
                     break;
