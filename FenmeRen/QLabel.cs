@@ -2481,7 +2481,7 @@ namespace FenmeRen
             // Builds the digits least significant first and reverses them at the end, giving at
             // most 20 digits. For example, 255 in radix 16 builds "FF", and 0 gives "0". Digits
             // above 9 use upper-case letters.
-            string feedback = "";
+            string digits = "";
             int x = 0;
             int t = q;
             for (int i = 0; i < 20; i++)
@@ -2491,20 +2491,20 @@ namespace FenmeRen
                 {
                     t /= radix;
                     if (x <= 9)
-                        feedback += (char)(x + '0');
+                        digits += (char)(x + '0');
                     else
-                        feedback += (char)(x - 10 + 'A');
+                        digits += (char)(x - 10 + 'A');
                 }
                 else
                 {
                     if (t <= 9)
-                        feedback += (char)(t + '0');
+                        digits += (char)(t + '0');
                     else
-                        feedback += (char)(t - 10 + 'A');
+                        digits += (char)(t - 10 + 'A');
                     break;
                 }
             }
-            return Reverse(feedback);
+            return Reverse(digits);
         }
 
         internal  static string HexDecimalAdd(string d1, string s1, int radix)
@@ -2514,7 +2514,7 @@ namespace FenmeRen
             // example, "0099" + "1" in radix 10 gives "0100".
             int c = 0;
             int tmp;
-            string terminus = "";
+            string digits = "";
             var nl = new int[d1.Length];
             var L1 = ReverseHD2Int(d1);
             var L2 = ReverseHD2Int(s1);
@@ -2530,20 +2530,20 @@ namespace FenmeRen
                     c = 1;
                     nl[i] = nl[i] % radix;
                     if (nl[i] <= 9)
-                        terminus += (char)(nl[i] + '0');
+                        digits += (char)(nl[i] + '0');
                     else
-                        terminus += (char)(nl[i] - 10 + 'A');
+                        digits += (char)(nl[i] - 10 + 'A');
                 }
                 else
                 {
                     c = 0;
                     if (nl[i] <= 9)
-                        terminus += (char)(nl[i] + '0');
+                        digits += (char)(nl[i] + '0');
                     else
-                        terminus += (char)(nl[i] - 10 + 'A');
+                        digits += (char)(nl[i] - 10 + 'A');
                 }
             }
-            return Reverse(terminus);
+            return Reverse(digits);
 
         }
 
@@ -2553,7 +2553,7 @@ namespace FenmeRen
             // out of the top digit wraps around, so "0000" - "1" in radix 10 gives "9999".
             int c = 0;
             int tmp;
-            string terminus = "";
+            string digits = "";
             var nl = new int[d1.Length];
             var L1 = ReverseHD2Int(d1);
             var L2 = ReverseHD2Int(s1);
@@ -2569,34 +2569,34 @@ namespace FenmeRen
                     c = 1;
                     nl[i] = nl[i] + radix;
                     if (nl[i] <= 9)
-                        terminus += (char)(nl[i] + '0');
+                        digits += (char)(nl[i] + '0');
                     else
-                        terminus += (char)(nl[i] - 10 + 'A');
+                        digits += (char)(nl[i] - 10 + 'A');
                 }
                 else
                 {
                     c = 0;
                     if (nl[i] <= 9)
-                        terminus += (char)(nl[i] + '0');
+                        digits += (char)(nl[i] + '0');
                     else
-                        terminus += (char)(nl[i] - 10 + 'A');
+                        digits += (char)(nl[i] - 10 + 'A');
                 }
             }
-            return Reverse(terminus);
+            return Reverse(digits);
         }
 
         internal static string ReverseInt2HD(int[] arr)
         {
             int n = arr.Length;
-            string terminus = "";
+            string digits = "";
             for (int i = 0; i < n; i++)
                 if (arr[n - 1 - i] >= 0 && arr[n - 1 - i] <= 9)
-                    terminus += (char)(arr[n - 1 - i] + '0');
+                    digits += (char)(arr[n - 1 - i] + '0');
                 else if (arr[n - 1 - i] >= 10)
-                    terminus += (char)(arr[n - 1 - i] - 10 + 'A');
+                    digits += (char)(arr[n - 1 - i] - 10 + 'A');
                 else return null;
 
-            return terminus;
+            return digits;
         }
         public static String ModifyVariable(string value, string format)
         {
