@@ -1218,14 +1218,14 @@ namespace FenmeRen
                 case '8':
                 case '9':
                 case '0':
-                    // The table has one entry per row, so i1 always stays in bounds. A null table
-                    // can only come from an empty records string, and that would already have
+                    // The table has one entry per row, so rowPosition always stays in bounds. A null
+                    // table can only come from an empty records string, and that would already have
                     // failed at records[0].
                     int[] runtable = runlen_decode(records, DataSource.Rows.Count);
-                    int i1 = 0;
+                    int rowPosition = 0;
                     foreach (DataRow crow in DataSource.Rows)
                     {
-                        if (runtable[i1] == 1)
+                        if (runtable[rowPosition] == 1)
                         {
                             commands.Add("^L");
                             if (DateFormat != null)
@@ -1243,7 +1243,7 @@ namespace FenmeRen
                             }
                             commands.Add("E");
                         }
-                        i1++;
+                        rowPosition++;
                     }
                     break;
             }
@@ -1439,7 +1439,7 @@ namespace FenmeRen
             int sum = qlabel.Count;
             int count = DataSource.Rows.Count;
             GraphicShape item;
-            int i2 = 0;
+            int slot = 0;
             records = records.Trim();
             // Same mode letters as GetDBaseCommand. Each EPL form opens with "N" and the date and
             // time lines and is closed by a "P" line.
@@ -1449,11 +1449,11 @@ namespace FenmeRen
                     foreach (DataRow crow in DataSource.Rows)
                     {
                         // When several labels share a form (number > 1), rows fill the layout
-                        // slots one at a time. i2 counts the slots filled so far, and a form is
+                        // slots one at a time. slot counts the slots filled so far, and a form is
                         // closed with "P1,copies" once all `number` slots are full.
                         if (number > 1)
                         {
-                            if (i2 == 0)
+                            if (slot == 0)
                             {
                                 PrintJob.SendStringToPrinter("\r\nN\r\n"); //each stacking forms start with"N"
                                 if (!string.IsNullOrEmpty(DateFormat))
@@ -1469,14 +1469,14 @@ namespace FenmeRen
                             for (int j = sum - 1; j >= 0; j--)
                             {
                                 item = qlabel[j];
-                                item.PrintToStringDBase(crow, lo[i2].X, lo[i2].Y);
+                                item.PrintToStringDBase(crow, lo[slot].X, lo[slot].Y);
                             }
-                            i2++;
+                            slot++;
                             UpdateSerialFormatAll(1);
-                            if (i2 == number)
+                            if (slot == number)
                             {
                                 PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
-                                i2 = 0;
+                                slot = 0;
                             }
 
                         }
@@ -1522,7 +1522,7 @@ namespace FenmeRen
                         // "P1" as for full forms.
                         if (number > 1)
                         {
-                            if (i2 > 0)
+                            if (slot > 0)
                             {
                                 PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                             }
@@ -1566,17 +1566,17 @@ namespace FenmeRen
                 case '8':
                 case '9':
                 case '0':
-                    // Only rows flagged 1 use up a slot. i1 follows the row position whether or
-                    // not the row is printed, so the table stays lined up with the rows.
+                    // Only rows flagged 1 use up a slot. rowPosition moves on with every row whether
+                    // or not the row is printed, so the table stays lined up with the rows.
                     int[] runtable = runlen_decode(records, DataSource.Rows.Count);
-                    int i1 = 0;
+                    int rowPosition = 0;
                     foreach (DataRow crow in DataSource.Rows)
                     {
-                        if (runtable[i1] == 1)
+                        if (runtable[rowPosition] == 1)
                         {
                             if (number > 1)
                             {
-                                if (i2 == 0)
+                                if (slot == 0)
                                 {
                                     PrintJob.SendStringToPrinter("\r\nN\r\n");
                                     if (!string.IsNullOrEmpty(DateFormat))
@@ -1592,14 +1592,14 @@ namespace FenmeRen
                                 for (int j = sum - 1; j >= 0; j--)
                                 {
                                     item = qlabel[j];
-                                    item.PrintToStringDBase(crow, lo[i2].X, lo[i2].Y);
+                                    item.PrintToStringDBase(crow, lo[slot].X, lo[slot].Y);
                                 }
-                                i2++;
+                                slot++;
                                 UpdateSerialFormatAll(1);
-                                if (i2 == number)
+                                if (slot == number)
                                 {
                                     PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
-                                    i2 = 0;
+                                    slot = 0;
                                 }
 
                             }
@@ -1635,12 +1635,12 @@ namespace FenmeRen
                                 }
                             }
                         }
-                        i1++;
+                        rowPosition++;
                     }
                     // Closes the last form if the selected rows did not fill every slot.
                     if (number > 1)
                     {
-                        if (i2 > 0)
+                        if (slot > 0)
                         {
                             PrintJob.SendStringToPrinter("P1," + st.Copy + "\r\n");
                         }
@@ -1657,7 +1657,7 @@ namespace FenmeRen
             int sum = qlabel.Count;
             int count = DataSource.Rows.Count;
             GraphicShape item;
-            int i2 = 0;
+            int slot = 0;
             records = records.Trim();
             // This is the EZPL form of PrintDBaseCommandEPL: a form opens with "^L" and closes
             // with "E", and there is no copy count on the closing line.
@@ -1668,7 +1668,7 @@ namespace FenmeRen
                     {
                         if (number > 1)
                         {
-                            if (i2 == 0)
+                            if (slot == 0)
                             {
                                 PrintJob.SendStringToPrinter("^L\r\n");
                                 if (!string.IsNullOrEmpty(DateFormat))
@@ -1684,15 +1684,15 @@ namespace FenmeRen
                             for (int j = sum - 1; j >= 0; j--)
                             {
                                 item = qlabel[j];
-                                item.PrintToStringDBase(crow, lo[i2].X, lo[i2].Y);
+                                item.PrintToStringDBase(crow, lo[slot].X, lo[slot].Y);
                             }
 
-                            i2++;
+                            slot++;
                             UpdateSerialFormatAll(1);
-                            if (i2 == number)
+                            if (slot == number)
                             {
                                 PrintJob.SendStringToPrinter("E\r\n");
-                                i2 = 0;
+                                slot = 0;
                             }
                         }
                         else
@@ -1731,7 +1731,7 @@ namespace FenmeRen
                     // Closes a form that only some of the slots reached.
                     if (number > 1)
                     {
-                        if (i2 > 0)
+                        if (slot > 0)
                             PrintJob.SendStringToPrinter("E\r\n");
                     }
                     break;
@@ -1776,14 +1776,14 @@ namespace FenmeRen
                     // The range table lines up row for row with DataSource.Rows, as in the EPL
                     // path.
                     int[] runtable = runlen_decode(records, DataSource.Rows.Count);
-                    int i1 = 0;
+                    int rowPosition = 0;
                     foreach (DataRow crow in DataSource.Rows)
                     {
-                        if (runtable[i1] == 1)
+                        if (runtable[rowPosition] == 1)
                         {
                             if (number > 1)
                             {
-                                if (i2 == 0)
+                                if (slot == 0)
                                 {
                                     PrintJob.SendStringToPrinter("^L\r\n");
                                     if (!string.IsNullOrEmpty(DateFormat))
@@ -1799,15 +1799,15 @@ namespace FenmeRen
                                 for (int j = sum - 1; j >= 0; j--)
                                 {
                                     item = qlabel[j];
-                                    item.PrintToStringDBase(crow, lo[i2].X, lo[i2].Y);
+                                    item.PrintToStringDBase(crow, lo[slot].X, lo[slot].Y);
                                 }
 
-                                i2++;
+                                slot++;
                                 UpdateSerialFormatAll(1);
-                                if (i2 == number)
+                                if (slot == number)
                                 {
                                     PrintJob.SendStringToPrinter("E\r\n");
-                                    i2 = 0;
+                                    slot = 0;
                                 }
                             }
                             else
@@ -1841,11 +1841,11 @@ namespace FenmeRen
                                 }
                             }
                         }
-                        i1++;
+                        rowPosition++;
                     }
                     if (number > 1)
                     {
-                        if (i2 > 0)
+                        if (slot > 0)
                             PrintJob.SendStringToPrinter("E\r\n");
                     }
                     break;
