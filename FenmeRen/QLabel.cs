@@ -278,9 +278,9 @@ namespace FenmeRen
                 {
                     DataRow newrow = newtable.NewRow();
                     cindex = 0;
-                    foreach (Object row in trow.ItemArray)
+                    foreach (Object cell in trow.ItemArray)
                     {
-                        newrow[cindex] = row;
+                        newrow[cindex] = cell;
                         cindex++;
                     }
                     newtable.Rows.Add(newrow);
@@ -2242,9 +2242,9 @@ namespace FenmeRen
             // character returns null.
             char ch;
             bool bFiller = false;
-            char ch1;
-            int nn;
-            string ret = "";
+            char sign;
+            int stepValue;
+            string step = "";
             string ssnumber;
             int radix;
             string[] cfields = f.Split(',');
@@ -2280,7 +2280,7 @@ namespace FenmeRen
             {
                 return null;
             }
-            ch1 = cfields[1][0];
+            sign = cfields[1][0];
             string svalue = cfields[1].Substring(1);
             string prompt;
             if (cfields.Length < 3)
@@ -2289,14 +2289,14 @@ namespace FenmeRen
                 prompt = cfields[2];
             // The step is the digits after the sign times n, taken in the serial's radix. For "+A"
             // in hex with n=2 the step is 10*2=20, which ConvertInt2HD writes as "14".
-            nn = ConvertHD2Int(svalue, radix) * n;
-            ret = ConvertInt2HD(nn, radix);
+            stepValue = ConvertHD2Int(svalue, radix) * n;
+            step = ConvertInt2HD(stepValue, radix);
             // Any sign other than '+' subtracts. The field width is fixed by ssnumber, so a carry
             // past the top digit is dropped: hex "FF" plus "1" gives "00".
-            if (ch1 == '+')
-                ssnumber = HexDecimalAdd(ssnumber, ret, radix);
+            if (sign == '+')
+                ssnumber = HexDecimalAdd(ssnumber, step, radix);
             else
-                ssnumber = HexDecimalSub(ssnumber, ret, radix);
+                ssnumber = HexDecimalSub(ssnumber, step, radix);
             // Padding is reapplied after each step because the arithmetic always writes '0'
             // digits, including where a space stood before.
             if (bFiller)
