@@ -168,7 +168,7 @@ namespace FenmeRen
         /// <summary>
         /// Layout. Be used to set initial value.
         /// </summary>
-        public Layout(Setup ql)
+        public Layout(Setup setup)
         {
             AcrossType = FenmeRen.AcrossType.Copied;
             PageDirection = FenmeRen.PageDirection.Portrait;
@@ -177,7 +177,7 @@ namespace FenmeRen
             HorGap = 0;
             VerGap = 0;
             Shape = 0;
-            owner = ql;
+            owner = setup;
         }
     }
 }
