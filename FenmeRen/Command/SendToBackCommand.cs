@@ -16,7 +16,7 @@ namespace FenmeRen.Command
 
         private System.Collections.Generic.List<GraphicShape> _graphicsList;
 
-        private List<GraphicShape> _objectsBroughtForward;
+        private List<GraphicShape> _objectsSentToBack;
 
         private ArrayList _zOrderBackup;
         #endregion
@@ -28,9 +28,9 @@ namespace FenmeRen.Command
         /// <summary>
         /// SendToBackCommand. Constructor.
         /// </summary>
-        public SendToBackCommand(System.Collections.Generic.List<GraphicShape> graphicsList, System.Collections.Generic.List<GraphicShape> shapesToBringForward)
+        public SendToBackCommand(System.Collections.Generic.List<GraphicShape> graphicsList, System.Collections.Generic.List<GraphicShape> shapesToSendToBack)
         {
-            _objectsBroughtForward = shapesToBringForward;
+            _objectsSentToBack = shapesToSendToBack;
             _graphicsList = graphicsList;
             _zOrderBackup = new ArrayList();
         }
@@ -52,7 +52,7 @@ namespace FenmeRen.Command
             int count1 = _graphicsList.Count;
             for (i = count1 - 1; i >= 0; i--)
             {
-                if (_objectsBroughtForward.Contains(_graphicsList[i]))
+                if (_objectsSentToBack.Contains(_graphicsList[i]))
                 {
                     State s;
                     s.Obj = _graphicsList[i];
