@@ -21,9 +21,8 @@ namespace FenmeRen.Command
 
         public void Execute()
         {
-            int count = _graphicsList.Count;
             // Walks from the end so RemoveAt does not shift the indices of items not yet visited.
-            for (int i = (count-1); i >= 0; i--)
+            for (int i = _graphicsList.Count - 1; i >= 0; i--)
             {
                 if(_selected.Contains(_graphicsList[i]))
                 {

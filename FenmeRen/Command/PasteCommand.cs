@@ -26,10 +26,9 @@ namespace FenmeRen.Command
 
 		public void Execute()
 		{
-            int j = _toBePasted.Count;
             // Walking backwards while inserting at 0 leaves the pasted shapes at the front in
             // their original order.
-            for (int i = j - 1; i >= 0; i--)
+            for (int i = _toBePasted.Count - 1; i >= 0; i--)
             {
                 GraphicShape item = _toBePasted[i];
 				item.Selected = true;
@@ -39,8 +38,7 @@ namespace FenmeRen.Command
 
 		public void UnExecute()
         {
-            int j = _toBePasted.Count;
-			for (int i = j-1; i >= 0; i--) {
+			for (int i = _toBePasted.Count - 1; i >= 0; i--) {
 				_graphicsList.Remove(_toBePasted[i]);
 			}
         }

@@ -49,8 +49,7 @@ namespace FenmeRen.Command
             List<GraphicShape> tempList = new List<GraphicShape>();
 
 
-            int count1 = _graphicsList.Count;
-            for (i = count1 - 1; i >= 0; i--)
+            for (i = _graphicsList.Count - 1; i >= 0; i--)
             {
                 if (_objectsSentToBack.Contains(_graphicsList[i]))
                 {
@@ -66,8 +65,7 @@ namespace FenmeRen.Command
 
             // Adding tempList in reverse keeps the moved shapes in their original relative order
             // at the end of the list.
-            int count = tempList.Count;
-            for (i = count - 1; i >= 0; i--)
+            for (i = tempList.Count - 1; i >= 0; i--)
             {
                 _graphicsList.Add(tempList[i]);
             }
