@@ -43,8 +43,7 @@ namespace FenmeRen
 			{
 				// Throws if the property grid's instance is not a Graphic.
 				System.Collections.Generic.List<string> list = (context.Instance as Graphic).MyList;
-				StandardValuesCollection sv = new StandardValuesCollection(list);
-				return sv;
+				return new StandardValuesCollection(list);
 			}
 		}
 
@@ -207,8 +206,7 @@ namespace FenmeRen
 				// The code value is tested directly, so characters with a code of 256 or more
 				// count as two bytes and the rest as one. For example, "A" followed by one such
 				// wide character gives 1+2 = 3.
-				int num = Convert.ToInt32(((int)c).ToString());
-				if (num < 256)
+				if (c < 256)
 					i = i + 1;
 				else
 					i = i + 2;
