@@ -655,7 +655,7 @@ namespace FenmeRen
 			// The rest of the method reads this data, so a null Data throws here.
 			string data = DataToFill;
 			char[] sArray = data.ToCharArray();
-			string serial = "";
+			string result = "";
 			string[] sSubStringArray;
 			int i, serialNum, varNum;
 			int ivarLen;
@@ -691,18 +691,18 @@ namespace FenmeRen
 							break;
 						case 'D':	// Date
 							if (bformat == false)
-								serial = serial + PrintJob.gQLabel.DateFormat;
+								result = result + PrintJob.gQLabel.DateFormat;
 							else
-								serial = serial + "^D";
+								result = result + "^D";
 							
 							bNext = false;
 							continue;
 						
 						case 'T':
 							if (bformat == false)
-								serial = serial + PrintJob.gQLabel.TimeFormat;
+								result = result + PrintJob.gQLabel.TimeFormat;
 							else
-								serial = serial + "^T";
+								result = result + "^T";
 							
 							bNext = false;
 							continue;
@@ -720,7 +720,7 @@ namespace FenmeRen
 										if (bformat == false)
 										{
 											sSubStringArray = PrintJob.gQLabel.SerialFormat[serialNum].Split(',');
-											serial = serial + getSerial(sSubStringArray[0]);
+											result = result + getSerial(sSubStringArray[0]);
 											// Skips the digit so it is not copied after the serial
 											// text.
 											i++;
@@ -729,7 +729,7 @@ namespace FenmeRen
 											if (bcmd == false)
 											{	// for ok() and get the final data
 												sSubStringArray = PrintJob.gQLabel.SerialFormat[serialNum].Split(',');
-												serial = serial + getSerial(sSubStringArray[0]);
+												result = result + getSerial(sSubStringArray[0]);
 												i++;
 											}
 											else
@@ -737,9 +737,9 @@ namespace FenmeRen
 												// In command mode the placeholder becomes a quoted
 												// reference. For example, "^C3" becomes "C3" in
 												// quotes, so the printer fills it in.
-												serial = serial + "\"";
-												serial = serial + "C" + sArray[i + 1];
-												serial = serial + "\"";
+												result = result + "\"";
+												result = result + "C" + sArray[i + 1];
+												result = result + "\"";
 												i++;
 											}
 										bNext = false;
@@ -748,7 +748,7 @@ namespace FenmeRen
 								
 									// An empty serial slot keeps the literal "^C", and the digit
 									// is then copied as ordinary text on the next pass.
-									serial = serial + "^C";
+									result = result + "^C";
 									bNext = false;
 									continue;
 								}
@@ -775,7 +775,7 @@ namespace FenmeRen
 											if (varNum >= QLabel.MaxVariable)
 											{
 												if (bNext == false)
-													serial = serial + data[i];
+													result = result + data[i];
 												else
 												{
 													if (varNum >= QLabel.MaxVariable)
@@ -797,7 +797,7 @@ namespace FenmeRen
 													// preview the variable always shows as zeros of the
 													// configured width. For example, width 5 gives
 													// "00000".
-													serial = serial + varNum.ToString().PadLeft(ivarLen, '0');
+													result = result + varNum.ToString().PadLeft(ivarLen, '0');
 													i = i + 2;
 												}
 												else
@@ -809,13 +809,13 @@ namespace FenmeRen
 														// 1, and field 3 is the default text. With fewer
 														// than four fields, a single space is output.
 														if (sSubStringArray.Length < 4)
-															serial = serial + " ";
+															result = result + " ";
 														else
 														{
 															ivarLen = Convert.ToInt16(sSubStringArray[0]);
 															slen = sSubStringArray[3].Length;
 															if (slen >= ivarLen)
-																serial = serial + sSubStringArray[3];
+																result = result + sSubStringArray[3];
 															else
 															{
 																if (sSubStringArray[2][1] == 'r')
@@ -823,15 +823,15 @@ namespace FenmeRen
 																	// PadLeft's argument is the total width, not the pad
 																	// count. With width 8 and a 3-char value, PadLeft(8)
 																	// adds 5 spaces.
-																	serial = serial + sSubStringArray[3].PadLeft(ivarLen, ' ');
+																	result = result + sSubStringArray[3].PadLeft(ivarLen, ' ');
 																}
 																else if (sSubStringArray[2][1] == 'c')
 																{	// center
-																	serial = serial + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
+																	result = result + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
 																}
 																else
 																{	// default left align
-																	serial = serial + sSubStringArray[3];
+																	result = result + sSubStringArray[3];
 																}
 															}
 														}
@@ -839,17 +839,17 @@ namespace FenmeRen
 													}
 													else
 													{
-														serial = serial + "\"";
+														result = result + "\"";
 														// Command-mode reference keeps both digits. For
 														// example, "^V12" becomes "V12" in quotes.
-														serial = serial + "V" + sArray[i + 1] + sArray[i + 2];
-														serial = serial + "\"";
+														result = result + "V" + sArray[i + 1] + sArray[i + 2];
+														result = result + "\"";
 														i = i + 2;
 													}
 												bNext = false;
 												continue;
 											}
-											serial = serial + "^V";
+											result = result + "^V";
 											bNext = false;
 											continue;
 										
@@ -865,7 +865,7 @@ namespace FenmeRen
 											sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 											ivarLen = Convert.ToInt16(sSubStringArray[0]);
 											varNum = 0;
-											serial = serial + varNum.ToString().PadLeft(ivarLen, '0');
+											result = result + varNum.ToString().PadLeft(ivarLen, '0');
 											i++;
 										}
 										else
@@ -873,26 +873,26 @@ namespace FenmeRen
 										{	// for ok() and get the final data
 											sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 											if (sSubStringArray.Length < 4)
-												serial = serial + " ";
+												result = result + " ";
 											else
 											{
 												ivarLen = Convert.ToInt16(sSubStringArray[0]);
 												slen = sSubStringArray[3].Length;
 												if (slen >= ivarLen)
-													serial = serial + sSubStringArray[3];
+													result = result + sSubStringArray[3];
 												else
 												{
 													if (sSubStringArray[2][1] == 'r')
 													{	// right
-														serial = serial + sSubStringArray[3].PadLeft(ivarLen, ' ');
+														result = result + sSubStringArray[3].PadLeft(ivarLen, ' ');
 													}
 													else if (sSubStringArray[2][1] == 'c')
 													{	// center
-														serial = serial + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
+														result = result + sSubStringArray[3].PadLeft(slen + (ivarLen - slen) / 2, ' ');
 													}
 													else
 													{	// default left align
-														serial = serial + sSubStringArray[3];
+														result = result + sSubStringArray[3];
 													}
 												}
 											}
@@ -903,16 +903,16 @@ namespace FenmeRen
 											// Command-mode reference with a leading zero, as the
 											// variable is defined. For example, "^V5" becomes "V05"
 											// in quotes.
-											serial = serial + "\"";
-											serial = serial + "V0" + sArray[i + 1];
-											serial = serial + "\"";
+											result = result + "\"";
+											result = result + "V0" + sArray[i + 1];
+											result = result + "\"";
 											i++;
 										}
 										bNext = false;
 										continue;
 									}
 								
-									serial = serial + "^V";
+									result = result + "^V";
 									bNext = false;
 									continue;
 								}	// end of it  is digit
@@ -936,7 +936,7 @@ namespace FenmeRen
 											if (varNum > QLabel.MaxField)
 											{
 												if (bNext == false)
-													serial = serial + data[i];
+													result = result + data[i];
 												else
 												{
 													if (varNum > QLabel.MaxSerial)
@@ -952,7 +952,7 @@ namespace FenmeRen
 												// A missing or failing DataRow entry is swallowed.
 												// The loop continues without advancing i, so the
 												// index digits are then copied literally.
-												serial = serial + QLabel.DataRow[varNum].ToString();
+												result = result + QLabel.DataRow[varNum].ToString();
 											}
 											catch { continue; }
 											i = i + 2;
@@ -962,7 +962,7 @@ namespace FenmeRen
 									}
 									try
 									{
-										serial = serial + QLabel.DataRow[varNum].ToString();
+										result = result + QLabel.DataRow[varNum].ToString();
 									}
 									catch { continue; }
 									i++;
@@ -975,7 +975,7 @@ namespace FenmeRen
 					}
 				}
 				if (bNext == false)
-					serial = serial + sArray[i];
+					result = result + sArray[i];
 				else
 				{
 					bNext = false;
@@ -983,14 +983,14 @@ namespace FenmeRen
 			}	// end of for
 
 			// An empty result becomes a single space, so callers never get an empty string.
-			if (serial == string.Empty)
+			if (result == string.Empty)
 				return " ";
 			else
 			{
 				if (bformat == false)
-					return serial;
+					return result;
 				else
-					return "\"" + serial + "\"";
+					return "\"" + result + "\"";
 			}
 		}	// end of function
 
@@ -1018,7 +1018,7 @@ namespace FenmeRen
 
 			string data = DataToFill;
 			char[] sArray = data.ToCharArray();
-			string serial = "";
+			string result = "";
 			string[] sSubStringArray;
 			int i, serialNum, varNum;
 			int ivarLen;
@@ -1049,18 +1049,18 @@ namespace FenmeRen
 							break;
 						case 'D':	// Date
 							if (bformat == false)
-								serial = serial + PrintJob.gQLabel.DateFormat;
+								result = result + PrintJob.gQLabel.DateFormat;
 							else
-								serial = serial + "^D";
+								result = result + "^D";
 
 							bNext = false;
 							continue;
 
 						case 'T':
 							if (bformat == false)
-								serial = serial + PrintJob.gQLabel.TimeFormat;
+								result = result + PrintJob.gQLabel.TimeFormat;
 							else
-								serial = serial + "^T";
+								result = result + "^T";
 
 							bNext = false;
 							continue;
@@ -1075,25 +1075,25 @@ namespace FenmeRen
 										if (bformat == false)
 										{
 											sSubStringArray = PrintJob.gQLabel.SerialFormat[serialNum].Split(',');
-											serial = serial + getSerial(sSubStringArray[0]);
+											result = result + getSerial(sSubStringArray[0]);
 											i++;
 										}
 										else
 											if (bcmd == false)
 										{	// for ok() and get the final data
 											sSubStringArray = PrintJob.gQLabel.SerialFormat[serialNum].Split(',');
-											serial = serial + getSerial(sSubStringArray[0]);
+											result = result + getSerial(sSubStringArray[0]);
 											i++;
 										}
 										else
 										{
-											serial = serial + "^C";
+											result = result + "^C";
 										}
 										bNext = false;
 										continue;
 									}
 
-									serial = serial + "^C";
+									result = result + "^C";
 									bNext = false;
 									continue;
 								}
@@ -1116,7 +1116,7 @@ namespace FenmeRen
 											if (varNum >= QLabel.MaxVariable)
 											{
 												if (bNext == false)
-													serial = serial + data[i];
+													result = result + data[i];
 												else
 												{
 													if (varNum >= QLabel.MaxVariable)
@@ -1134,7 +1134,7 @@ namespace FenmeRen
 													sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 													ivarLen = Convert.ToInt16(sSubStringArray[0]);
 													varNum = 0;
-													serial = serial + varNum.ToString().PadLeft(ivarLen, '0');
+													result = result + varNum.ToString().PadLeft(ivarLen, '0');
 													i = i + 2;
 												}
 												else
@@ -1142,7 +1142,7 @@ namespace FenmeRen
 												{// for ok() and get the final data
 													sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 													if (sSubStringArray.Length < 4)
-														serial = serial + " ";
+														result = result + " ";
 													else
 													{
 														ivarLen = Convert.ToInt16(sSubStringArray[0]);
@@ -1165,20 +1165,20 @@ namespace FenmeRen
 														}
 														slen = asub.Length;
 														if (slen >= ivarLen)
-															serial = serial + asub;
+															result = result + asub;
 														else
 														{
 															if (sSubStringArray[2][1] == 'r')
 															{	// right
-																serial = serial + asub.PadLeft(ivarLen, ' ');
+																result = result + asub.PadLeft(ivarLen, ' ');
 															}
 															else if (sSubStringArray[2][1] == 'c')
 															{	// center
-																serial = serial + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
+																result = result + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
 															}
 															else
 															{	// default left align
-																serial = serial + asub;
+																result = result + asub;
 															}
 														}
 													}
@@ -1186,12 +1186,12 @@ namespace FenmeRen
 												}
 											else
 											{
-												serial = serial + "^V";
+												result = result + "^V";
 											}
 												bNext = false;
 												continue;
 											}
-											serial = serial + "^V";
+											result = result + "^V";
 											// A two-digit variable with no format keeps the
 											// literal "^V", and the digits are copied as text.
 											bNext = false;
@@ -1207,7 +1207,7 @@ namespace FenmeRen
 											sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 											ivarLen = Convert.ToInt16(sSubStringArray[0]);
 											varNum = 0;
-											serial = serial + varNum.ToString().PadLeft(ivarLen, '0');
+											result = result + varNum.ToString().PadLeft(ivarLen, '0');
 											i++;
 										}
 										else
@@ -1215,7 +1215,7 @@ namespace FenmeRen
 										{	// for ok() and get the final data
 											sSubStringArray = PrintJob.gQLabel.VariableFormat[varNum].Split(',');
 											if (sSubStringArray.Length < 4)
-												serial = serial + " ";
+												result = result + " ";
 											else
 											{
 												ivarLen = Convert.ToInt16(sSubStringArray[0]);
@@ -1233,20 +1233,20 @@ namespace FenmeRen
 												}
 												slen = asub.Length;
 												if (slen >= ivarLen)
-													serial = serial + asub;
+													result = result + asub;
 												else
 												{
 													if (sSubStringArray[2][1] == 'r')
 													{	// right
-														serial = serial + asub.PadLeft(ivarLen, ' ');
+														result = result + asub.PadLeft(ivarLen, ' ');
 													}
 													else if (sSubStringArray[2][1] == 'c')
 													{	// center
-														serial = serial + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
+														result = result + asub.PadLeft(slen + (ivarLen - slen) / 2, ' ');
 													}
 													else
 													{	// default left align
-														serial = serial + asub;
+														result = result + asub;
 													}
 												}
 											}
@@ -1254,13 +1254,13 @@ namespace FenmeRen
 										}
 										else
 										{
-											serial = serial + "^V";
+											result = result + "^V";
 										}
 										bNext = false;
 										continue;
 									}
 
-									serial = serial + "^V";
+									result = result + "^V";
 									bNext = false;
 									continue;
 								}	// end of it  is digit
@@ -1284,7 +1284,7 @@ namespace FenmeRen
 											if (varNum > QLabel.MaxField)
 											{
 												if (bNext == false)
-													serial = serial + data[i];
+													result = result + data[i];
 												else
 												{
 													if (varNum > QLabel.MaxSerial)
@@ -1304,11 +1304,11 @@ namespace FenmeRen
 												{
 													ldatetime = (DateTime)(QLabel.DataRow[varNum]);
 													lday = ldatetime.ToString("yyyy/MM/dd");
-													serial = serial + lday;
+													result = result + lday;
 												}
 												else
 												{
-													serial = serial + QLabel.DataRow[varNum].ToString();
+													result = result + QLabel.DataRow[varNum].ToString();
 												}
 											}
 											catch { continue; }
@@ -1319,7 +1319,7 @@ namespace FenmeRen
 									}
 									try
 									{
-										serial = serial + QLabel.DataRow[varNum].ToString();
+										result = result + QLabel.DataRow[varNum].ToString();
 									}
 									catch { continue; }
 									i++;
@@ -1332,18 +1332,18 @@ namespace FenmeRen
 					}
 				}
 				if (bNext == false)
-					serial = serial + sArray[i];
+					result = result + sArray[i];
 				else
 				{
 					bNext = false;
 				}
 			}	// end of for
 
-			if (serial == string.Empty)
+			if (result == string.Empty)
 				return " ";
 			else
 			{
-				return serial;
+				return result;
 			}
 		}	// end of function
 
