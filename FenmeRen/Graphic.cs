@@ -1268,9 +1268,6 @@ namespace FenmeRen
 							break;
 
 						case 'F':
-							String lday;
-							System.DateTime ldatetime;
-
 							if (i + 1 != data.Length)
 							{
 								if (Char.IsDigit(sArray[i + 1]) == true)
@@ -1302,9 +1299,7 @@ namespace FenmeRen
 												// one-digit path uses the value's ToString.
 												if (QLabel.DataRow[varNum] is DateTime)
 												{
-													ldatetime = (DateTime)(QLabel.DataRow[varNum]);
-													lday = ldatetime.ToString("yyyy/MM/dd");
-													result = result + lday;
+													result = result + ((DateTime)QLabel.DataRow[varNum]).ToString("yyyy/MM/dd");
 												}
 												else
 												{
