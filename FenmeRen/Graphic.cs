@@ -199,7 +199,7 @@ namespace FenmeRen
 		/// </summary>
 		internal int ByteLen()
 		{
-			int i = 0;
+			int length = 0;
 
 			foreach (char c in DispData)
 			{
@@ -207,12 +207,12 @@ namespace FenmeRen
 				// count as two bytes and the rest as one. For example, "A" followed by one such
 				// wide character gives 1+2 = 3.
 				if (c < 256)
-					i = i + 1;
+					length = length + 1;
 				else
-					i = i + 2;
+					length = length + 2;
 			}
 
-			return i;
+			return length;
 		}
 
 
@@ -629,7 +629,7 @@ namespace FenmeRen
 
 		protected string FillPrintingDataEPL(bool bformat, string promptTitle, bool bcmd)
 		{
-			InputBoxResult aParam;
+			InputBoxResult input;
 
 			// When a prompt is set and bformat is true, the user's typed text replaces all
 			// placeholder expansion. An empty entry or a cancelled dialog both give a single
@@ -638,13 +638,13 @@ namespace FenmeRen
 			{
 				if (bformat)
 				{
-					aParam = InputBox.Show(Prompt, promptTitle, this.Data);
-					if (aParam.ReturnCode == DialogResult.OK)
+					input = InputBox.Show(Prompt, promptTitle, this.Data);
+					if (input.ReturnCode == DialogResult.OK)
 					{
-						if (string.IsNullOrEmpty(aParam.Text))
+						if (string.IsNullOrEmpty(input.Text))
 							return " ";
 						else
-							return aParam.Text;
+							return input.Text;
 					}
 					else
 						return " ";
@@ -996,19 +996,19 @@ namespace FenmeRen
 
 		protected string FillPrintingDataEZPL(bool bformat, string promptTitle, bool bcmd)
 		{
-			InputBoxResult aParam;
+			InputBoxResult input;
 
 			if (prompt != "None")
 			{
 				if (bformat)
 				{
-					aParam = InputBox.Show(Prompt, promptTitle, this.Data);
-					if (aParam.ReturnCode == DialogResult.OK)
+					input = InputBox.Show(Prompt, promptTitle, this.Data);
+					if (input.ReturnCode == DialogResult.OK)
 					{
-						if (string.IsNullOrEmpty(aParam.Text))
+						if (string.IsNullOrEmpty(input.Text))
 							return " ";
 						else
-							return aParam.Text;
+							return input.Text;
 					}
 					else
 						return " ";
