@@ -321,7 +321,7 @@ namespace FenmeRen
 
         public virtual PointF GetHandle(int handleNumber)
         {
-            return (PointF)new Point(0, 0);
+            return new PointF(0, 0);
         }
 
         /// <summary>
