@@ -239,12 +239,12 @@ namespace FenmeRen
                     if (rgb[loc1] < 127)
                     {
                         //back
-                        rgb1[loc2] = (byte)((int)rgb1[loc2] & bit1[y]);// 两个数按位与 
+                        rgb1[loc2] = (byte)(rgb1[loc2] & bit1[y]);// 两个数按位与 
                     }
                     else
                     {
                         //fore
-                        rgb1[loc2] = (byte)((int)rgb1[loc2] | bit[y]);// 两个数按位或
+                        rgb1[loc2] = (byte)(rgb1[loc2] | bit[y]);// 两个数按位或
                     }
 
                     z++;
@@ -276,8 +276,8 @@ namespace FenmeRen
             if (image == null)
                 throw new ArgumentNullException("image");
 
-            double srcwidth = (double)image.Width;
-            double srcheight = (double)image.Height;
+            double srcwidth = image.Width;
+            double srcheight = image.Height;
 
             double hudu = angle * System.Math.PI / 180; //将角度转换为弧度
             double hudu2 = hudu;
