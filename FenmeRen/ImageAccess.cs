@@ -98,14 +98,11 @@ namespace FenmeRen
                 return null;
             }
 
-            Pen p = new Pen(System.Drawing.Color.Yellow, 2);
-           
             // GetExtension keeps the dot, so ".pcx" upper-cased puts "PCX" at index 1 and passes
             // the > 0 test. The PCX reader receives the original Dither_Type and AutoDither and
             // applies the same override itself.
             if (Path.GetExtension(FileName).ToUpper().IndexOf("PCX") > 0)
             {
-                p.Dispose();
                 return OpenPCXFileToBitmap(FileName, Dither_Type, AutoDither);
                 
             }
@@ -124,7 +121,6 @@ namespace FenmeRen
                 }
             }
             
-            p.Dispose();
             bmpTemp.Dispose();
   
             return bmp;
@@ -141,9 +137,9 @@ namespace FenmeRen
         {
             int nWidth;
 
-            int bmpSource_Width = bmpSource.Width, bmpSource_Height = bmpSource.Height;
+            int bmpSource_Height = bmpSource.Height;
 
-            nWidth = bmpSource_Width;
+            nWidth = bmpSource.Width;
 
             Bitmap bmp = new Bitmap(nWidth, bmpSource_Height, PixelFormat.Format24bppRgb);
 
@@ -616,8 +612,7 @@ namespace FenmeRen
 
                 // Each palette byte is widened one-to-one into a char, so the string holds the raw
                 // byte values.
-                byte[] temp = new byte[48];
-                temp = br.ReadBytes(48);
+                byte[] temp = br.ReadBytes(48);
                 char[] chars = new char[48];
                 for (int i = 0; i < 48; i++)
                 {
@@ -632,8 +627,7 @@ namespace FenmeRen
                 header.shResolution = br.ReadInt16();
                 header.svResolution = br.ReadInt16();
 
-                byte[] tempFill = new byte[54];
-                tempFill = br.ReadBytes(54);
+                byte[] tempFill = br.ReadBytes(54);
                 char[] charsFill = new char[54];
                 for (int i = 0; i < 54; i++)
                 {
@@ -693,8 +687,7 @@ namespace FenmeRen
                 header.hResolution = br.ReadInt16();
                 header.vResolution = br.ReadInt16();
 
-                byte[] temp = new byte[48];
-                temp = br.ReadBytes(48);
+                byte[] temp = br.ReadBytes(48);
                 char[] chars = new char[48];
                 for (int i = 0; i < 48; i++)
                 {
@@ -709,8 +702,7 @@ namespace FenmeRen
                 header.shResolution = br.ReadInt16();
                 header.svResolution = br.ReadInt16();
 
-                byte[] tempFill = new byte[54];
-                tempFill = br.ReadBytes(54);
+                byte[] tempFill = br.ReadBytes(54);
                 char[] charsFill = new char[54];
                 for (int i = 0; i < 54; i++)
                 {
