@@ -724,12 +724,12 @@ namespace FenmeRen
             int linebyteWidth=header.colorPlanes * header.bytesPerLine;
             int encodedWidth = linebyteWidth;
             int remainder;
-            int quotient = 4;
+            int divisor = 4;
 
-            Math.DivRem(linebyteWidth, quotient, out remainder);
+            Math.DivRem(linebyteWidth, divisor, out remainder);
             if (remainder > 0)
             {
-                linebyteWidth = (linebyteWidth / quotient + 1) * quotient;
+                linebyteWidth = (linebyteWidth / divisor + 1) * divisor;
             }
             long totalBytes = (long)linebyteWidth * bitmapHeght;
             // A product above int.MaxValue, or a negative one from odd bounds, becomes -1 and is
