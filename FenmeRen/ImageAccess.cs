@@ -196,8 +196,8 @@ namespace FenmeRen
 
             /** 用以位于移动的方式由两边转到中间 **/
             byte[] bit = new byte[] { 0x80, 0x40, 0x20, 0x10, 0x8, 0x4, 0x2, 0x1 }; // 原始位 从最左边到最右边
-            // Each bit1[y] is the complement of bit[y]. AND with it clears pixel y of a byte, OR
-            // with bit[y] sets it, and 0x80 is the leftmost pixel.
+            // Each bit1[n] is the complement of bit[n]. AND with it clears pixel n of a byte, OR
+            // with bit[n] sets it, and 0x80 is the leftmost pixel.
             byte[] bit1 = new byte[] { 0x7F, 0xbf, 0xDF, 0xEF, 0xF7, 0XFB, 0xFD, 0xFE }; // 从最左边到最右边
 
             System.Runtime.InteropServices.Marshal.Copy(ptr, rgb, 0, bytes1);//复制内存到数组
@@ -209,42 +209,42 @@ namespace FenmeRen
             int loc1 = 1;// 一值图象的指针
             int loc2 = 0;// 二值图象的指针
 
-            for (int x = 0; x < bmpTemp.Height; x++)
+            for (int row = 0; row < bmpTemp.Height; row++)
             {
                 // Each row starts at its own stride offset, so padding bytes at the end of the
                 // previous row are skipped.
-                loc2 = x * bytes;// bytes 为bitmapdata.stride 也即一行所占的字节数
-                int z = 0;
-                int y = 0;
-                while (z < bmpTemp.Width)
+                loc2 = row * bytes;// bytes 为bitmapdata.stride 也即一行所占的字节数
+                int column = 0;
+                int bitIndex = 0;
+                while (column < bmpTemp.Width)
                 {
-                    // After 8 pixels, moves on to the next output byte. y is the bit index within
+                    // After 8 pixels, moves on to the next output byte. bitIndex is the position within
                     // the current byte.
-                    if (y == 8)
+                    if (bitIndex == 8)
                     {
-                        y = 0;
+                        bitIndex = 0;
                         loc2++;//调到下一个位置
                     }
-                    if (y == 0)
+                    if (bitIndex == 0)
                     {
                         rgb1[loc2] = 0xff; ;//开始位置的位都置成1，解决开始位置反向只有一个字符点子的情况
                     }
                     // Green below 127 clears the bit, which is palette index 0 and black in the
                     // default 1bpp palette. Green of 127 or more sets it, index 1, white. Example:
-                    // green 100 at y = 2 turns 0xFF into 0xDF.
+                    // green 100 at bitIndex 2 turns 0xFF into 0xDF.
                     if (rgb[loc1] < 127)
                     {
                         //back
-                        rgb1[loc2] = (byte)(rgb1[loc2] & bit1[y]);// 两个数按位与 
+                        rgb1[loc2] = (byte)(rgb1[loc2] & bit1[bitIndex]);// 两个数按位与 
                     }
                     else
                     {
                         //fore
-                        rgb1[loc2] = (byte)(rgb1[loc2] | bit[y]);// 两个数按位或
+                        rgb1[loc2] = (byte)(rgb1[loc2] | bit[bitIndex]);// 两个数按位或
                     }
 
-                    z++;
-                    y++;
+                    column++;
+                    bitIndex++;
                     loc1 += 3;// 24位 也即三个字节表示一个点
                 }
                 // Skips the padding at the end of a 24bpp row. Because the width is a multiple of
