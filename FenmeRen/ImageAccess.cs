@@ -821,14 +821,14 @@ namespace FenmeRen
                             byte marker1 = b[cur1++];
                             if (marker1 == 12 && cur1 + 256 * 3 <= fs)
                             {
-                                int r, g1, b1, a;
+                                int red, green, blue, alpha;
                                 for (int i = 0; i < 256 && i < colorPalette.Entries.Length; ++i)
                                 {
-                                    r = b[cur1++];
-                                    g1 = b[cur1++];
-                                    b1 = b[cur1++];
-                                    a = 255;
-                                    colorPalette.Entries[i] = Color.FromArgb(a, r, g1, b1);
+                                    red = b[cur1++];
+                                    green = b[cur1++];
+                                    blue = b[cur1++];
+                                    alpha = 255;
+                                    colorPalette.Entries[i] = Color.FromArgb(alpha, red, green, blue);
                                 }
                             }
 
