@@ -131,8 +131,8 @@ namespace FenmeRen
                         {
                             // size always records the file's native pixel size, which the
                             // BoundRect setter uses for the fixed aspect ratio.
-                            size.Width = (float)_image.Width;
-                            size.Height = (float)_image.Height;
+                            size.Width = _image.Width;
+                            size.Height = _image.Height;
                             justcreated = false;
                             loadfromlabel = true;
                             // Rotation by angle must come first because it replaces CurrentImage
@@ -144,8 +144,8 @@ namespace FenmeRen
                         }
                         else
                         {
-                            size.Width = (float)_image.Width;
-                            size.Height = (float)_image.Height;
+                            size.Width = _image.Width;
+                            size.Height = _image.Height;
                             Rotate2CurrentImage();
                             CurrentImage.RotateFlip(rotationFlip);
                             SetRectangle(X, Y, CurrentImage.Width, CurrentImage.Height);
@@ -263,8 +263,8 @@ namespace FenmeRen
                         {
                             // A property change: the previous image and rectangle sizes are
                             // captured before re-rotating, so the rectangle can keep its zoom.
-                            float iw = (float)CurrentImage.Width;
-                            float ih = (float)CurrentImage.Height;
+                            float iw = CurrentImage.Width;
+                            float ih = CurrentImage.Height;
                             float rw = BoundRect.Width;
                             float rh = BoundRect.Height;
 
@@ -514,11 +514,11 @@ namespace FenmeRen
                 CurrentImage = new Bitmap(100, 100);
             }
             _image = CurrentImage;
-            size.Width = (float) _image.Width;
-            size.Height = (float) _image.Height;
+            size.Width = _image.Width;
+            size.Height = _image.Height;
             FixedAspectRatio = false;
             _fileName = CurrentFileName;
-            BoundRect = new System.Drawing.RectangleF(x, y, (float)_image.Width, (float)_image.Height);
+            BoundRect = new System.Drawing.RectangleF(x, y, _image.Width, _image.Height);
             DitherType = DitherType.Default;
             _reload = false;
         }
