@@ -488,13 +488,10 @@ namespace FenmeRen
         {
             Name = "Y";
             float factor = ConvertFactor(UnitType, Dpi);
-            string s = command;
-            string tmp;
-            string[] sa = s.Split(new char[1] { ',' });
+            string[] sa = command.Split(new char[1] { ',' });
             if (sa.Length < 3)
                 return;
-            tmp = sa[0].Substring(1);
-            X = Convert.ToInt32(tmp) / factor;
+            X = Convert.ToInt32(sa[0].Substring(1)) / factor;
             Y = Convert.ToInt32(sa[1]) / factor;
             Identifier = sa[2];
             // Items read back from a command are marked for recall, so printing sends the
@@ -588,7 +585,6 @@ namespace FenmeRen
         internal override string ToStringDBase(DataRow row)
         {
             QLabel.DataRow = row;
-            float factor = ConvertFactor(UnitType, Dpi);
             if (PrintJob.printerLanguage == PrinterLanguage.EPL)
             {
                 return "GG" + _XInPixel + "," + _YInPixel + ",\"" + Identifier + "\"";
