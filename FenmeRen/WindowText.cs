@@ -181,9 +181,9 @@ namespace FenmeRen
 			Font sf;
 			// Scales the point size from screen DPI to printer DPI. For example, Dpi 203 over DpiX
 			// 96 gives 2.11, so a 24 pt font draws at about 50.8 pt.
-			float scaleFactor = PrintJob.Dpi / (float)g.DpiX;
+			float scaleFactor = PrintJob.Dpi / g.DpiX;
 			SolidBrush blackBrush = new SolidBrush(qColor);
-			float fsize = ((float)Font.Size) * scaleFactor;
+			float fsize = Font.Size * scaleFactor;
 			StringFormat format = new StringFormat(StringFormat.GenericTypographic);
 
             // Some families do not support every style, and the Font constructor throws for those.
@@ -220,7 +220,7 @@ namespace FenmeRen
 				}
 				else
 				{
-					charWidth = (float)g.MeasureString(DispData[i].ToString(), sf, 32767, format).Width;
+					charWidth = g.MeasureString(DispData[i].ToString(), sf, 32767, format).Width;
 					if (charWidth > sizeV.Width)
 					{
 						sizeV.Width = charWidth;
@@ -233,7 +233,7 @@ namespace FenmeRen
 			{
 				maxWidth = width;
 			}
-			unitsize.Width = (float)sizeV.Width;
+			unitsize.Width = sizeV.Width;
 			adjustWidth = 0;
 			actualWidth = 0;
 			charWidth = unitsize.Height;
@@ -313,10 +313,10 @@ namespace FenmeRen
 				DispData = " ";
 			}
 
-			float scaleFactor = PrintJob.Dpi / (float)gbmp.DpiX;
+			float scaleFactor = PrintJob.Dpi / gbmp.DpiX;
 			// The extra 0.5 pt is not in Draw2BmpTTFont. So the bitmap is sized for a slightly
 			// larger font than the one drawn into it.
-			float fsize = ((float)Font.Size) * scaleFactor + 0.5f;
+			float fsize = Font.Size * scaleFactor + 0.5f;
 
             try
             {
@@ -350,7 +350,7 @@ namespace FenmeRen
 				}
 				else
 				{
-					charWidth = (float)gbmp.MeasureString(DispData[i].ToString(), tbmp, 32767, format).Width;
+					charWidth = gbmp.MeasureString(DispData[i].ToString(), tbmp, 32767, format).Width;
 					if (charWidth > sizeV.Width)
 					{
 						sizeV.Width = charWidth;
@@ -364,7 +364,7 @@ namespace FenmeRen
 				maxWidth = width;
 			}
 
-			unitsize.Width = ((float)sizeV.Width);
+			unitsize.Width = sizeV.Width;
 			charWidth = unitsize.Height;
 			sizeV.Width = unitsize.Width * maxLine;
 			// Italic letters lean past their measured box, so a third of the vertical width is
@@ -563,7 +563,7 @@ namespace FenmeRen
 					case Orientation.Angle180:
 						SetRectangle(X - size.Width, Y - size.Height, size.Width, size.Height);
 						this.justcreated = false;
-						advX = (int)0;
+						advX = 0;
 						advY = -((int)tempsize.Height);
 						break;
 					case Orientation.Angle270:
