@@ -468,9 +468,7 @@ namespace FenmeRen
 
 		internal override string MyToString()
 		{
-			string cmd = "";
-
-			return (cmd);
+			return "";
 		}
 		
 
@@ -516,8 +514,7 @@ namespace FenmeRen
             string fmt = "";
 			string styleString = "";
 			styleString += font.FontFamily.Name;
-            float a1 = font.Size;
-            styleString+="," + a1.ToString(CultureInfo.InvariantCulture);
+            styleString+="," + font.Size.ToString(CultureInfo.InvariantCulture);
 			string fontStyle = "";
 			if (font.Bold) fontStyle += "B";
 			if (font.Italic) fontStyle += "I";
@@ -878,7 +875,7 @@ namespace FenmeRen
 			// The print path fills the data through the EZPL variant, not FillPrintingData as Draw
 			// and GetBitmap do.
 			dispdata = this.FillPrintingDataEZPL(true, "Input Text.", false);
-			SizeF tempsize = Render2Bmp();
+			Render2Bmp();
 
             int width, height;
             int width1 = bmp.Width;
