@@ -178,7 +178,7 @@ namespace FenmeRen
 		/// </summary>
 		internal SizeF Draw2BmpTTFont(Graphics g)
 		{
-			Font sf;
+			Font scaledFont;
 			// Scales the point size from screen DPI to printer DPI. For example, Dpi 203 over DpiX
 			// 96 gives 2.11, so a 24 pt font draws at about 50.8 pt.
 			float scaleFactor = PrintJob.Dpi / g.DpiX;
@@ -190,15 +190,15 @@ namespace FenmeRen
             // On failure this falls back to the regular style.
             try
             {
-                sf = new Font(Font.FontFamily, fsize, Font.Style);
+                scaledFont = new Font(Font.FontFamily, fsize, Font.Style);
             }
             catch
             {
-                sf = new Font(Font.FontFamily, fsize);
+                scaledFont = new Font(Font.FontFamily, fsize);
             }
 
-			size = g.MeasureString(DispData, sf, 32767, format);
-			SizeF unitsize = g.MeasureString("H", sf, 32767, format);
+			size = g.MeasureString(DispData, scaledFont, 32767, format);
+			SizeF unitsize = g.MeasureString("H", scaledFont, 32767, format);
 			int rows = 0, width = 0, adjustWidth, actualWidth;
 			// The widest character starts at 1, so a string made only of "\n" still gives a
 			// non-zero cell width.
@@ -220,7 +220,7 @@ namespace FenmeRen
 				}
 				else
 				{
-					charWidth = g.MeasureString(DispData[i].ToString(), sf, 32767, format).Width;
+					charWidth = g.MeasureString(DispData[i].ToString(), scaledFont, 32767, format).Width;
 					if (charWidth > sizeV.Width)
 					{
 						sizeV.Width = charWidth;
@@ -250,7 +250,7 @@ namespace FenmeRen
 				case Orientation.Angle90:
 				case Orientation.Angle180:
 				case Orientation.Angle270:
-					g.DrawString(DispData, sf, blackBrush, 0, 0, format);
+					g.DrawString(DispData, scaledFont, blackBrush, 0, 0, format);
 					break;
 				case Orientation.Angle0_Vertical:
 				case Orientation.Angle90_Vertical:
@@ -273,7 +273,7 @@ namespace FenmeRen
 							// x moves one column per line, and y moves one "H" height per
 							// character. advY is 0 here, so rows add nothing vertically.
 							g.TranslateTransform(actualWidth + rows*advX, adjustWidth + rows*advY + charWidth*width);
-							g.DrawString(DispData[i].ToString(), sf, blackBrush, 0, 0, format);
+							g.DrawString(DispData[i].ToString(), scaledFont, blackBrush, 0, 0, format);
 							g.Restore(gstate);
 							gstate = g.Save();
 							width++;
@@ -282,7 +282,7 @@ namespace FenmeRen
 					break;
 			}
 			blackBrush.Dispose();
-			sf.Dispose();
+			scaledFont.Dispose();
 			format.Dispose();
 
 			g.Restore(gstate);
@@ -304,7 +304,7 @@ namespace FenmeRen
 			Graphics gbmp = Graphics.FromImage(bmp);
 			SolidBrush blackBrush;
 			StringFormat format = new StringFormat(StringFormat.GenericTypographic);
-			Font tbmp;
+			Font scaledFont;
 
 			// Empty text becomes a single space, so measuring gives a non-zero height and the
 			// bitmap can be created.
@@ -320,20 +320,20 @@ namespace FenmeRen
 
             try
             {
-                tbmp = new Font(Font.FontFamily, fsize, Font.Style);
+                scaledFont = new Font(Font.FontFamily, fsize, Font.Style);
             }
             catch
             {
-                tbmp = new Font(Font.FontFamily, fsize);
+                scaledFont = new Font(Font.FontFamily, fsize);
             }
 
 			blackBrush = new SolidBrush(qColor);
 			format.Dispose();
 			format = new StringFormat(StringFormat.GenericTypographic);
-			size = gbmp.MeasureString(DispData, tbmp, 32767, format);
+			size = gbmp.MeasureString(DispData, scaledFont, 32767, format);
 
 			//初始化垂直打印位图尺寸
-            SizeF unitsize = gbmp.MeasureString("H", tbmp, 32767, format);
+            SizeF unitsize = gbmp.MeasureString("H", scaledFont, 32767, format);
             int rows = 0, width = 0, maxWidth = 0;
 			sizeV.Width = 1; //for if data == @"\n", excep: width'size by zero
 			float charWidth = 0;
@@ -350,7 +350,7 @@ namespace FenmeRen
 				}
 				else
 				{
-					charWidth = gbmp.MeasureString(DispData[i].ToString(), tbmp, 32767, format).Width;
+					charWidth = gbmp.MeasureString(DispData[i].ToString(), scaledFont, 32767, format).Width;
 					if (charWidth > sizeV.Width)
 					{
 						sizeV.Width = charWidth;
@@ -370,7 +370,7 @@ namespace FenmeRen
 			// Italic letters lean past their measured box, so a third of the vertical width is
 			// added to both sizes to keep the slant from being clipped. The second line adds a
 			// third of the already enlarged sizeV.Width.
-			if (tbmp.Italic)
+			if (scaledFont.Italic)
 			{
 				sizeV.Width += (sizeV.Width / 3); //in case overlap, too
 				size.Width += (sizeV.Width / 3); //in case overlap, too
@@ -378,7 +378,7 @@ namespace FenmeRen
 			sizeV.Height = charWidth * maxWidth;
 			gbmp.Dispose();
 			bmp.Dispose();
-			tbmp.Dispose();
+			scaledFont.Dispose();
 			blackBrush.Dispose();
 			format.Dispose();
 
