@@ -475,29 +475,29 @@ namespace FenmeRen
 		/// <summary>
 		/// Parses "family,size[,styles]", where styles may hold any of B, I, U and S. For example
 		/// "Arial,12.5,BI" gives a 12.5 pt bold italic font. A string with no comma throws on
-		/// temp[1], and the size is parsed in the invariant culture, so "12,5" is not read as
+		/// values[1], and the size is parsed in the invariant culture, so "12,5" is not read as
 		/// twelve and a half.
 		/// </summary>
 		internal Font StringToFont(string style)
 		{
-			string[] temp = style.Split(',');
-			string fontFamilyName = temp[0];
-			float fontSize = float.Parse(temp[1], CultureInfo.InvariantCulture);
+			string[] values = style.Split(',');
+			string fontFamilyName = values[0];
+			float fontSize = float.Parse(values[1], CultureInfo.InvariantCulture);
 			int fontStyle = 0;
-			if(temp.Length > 2)	{
+			if(values.Length > 2)	{
 				// The bit values are the FontStyle flags: Bold = 1, Italic = 2, Underline = 4,
 				// Strikeout = 8. The first test assigns instead of OR-ing, which is harmless only
 				// because it runs first.
-				if(temp[2].IndexOf("B") >= 0) {
+				if(values[2].IndexOf("B") >= 0) {
 					fontStyle = 1;
 				}
-				if(temp[2].IndexOf("I") >= 0) {
+				if(values[2].IndexOf("I") >= 0) {
 					fontStyle |= 2;
 				}
-				if(temp[2].IndexOf("U") >= 0) {
+				if(values[2].IndexOf("U") >= 0) {
 					fontStyle |= 4;
 				}
-				if(temp[2].IndexOf("S") >= 0) {
+				if(values[2].IndexOf("S") >= 0) {
 					fontStyle |= 8;
 				}
 			}
