@@ -878,12 +878,12 @@ namespace FenmeRen
 			Render2Bmp();
 
             int width, height;
-            int width1 = bmp.Width;
-            int height1 = bmp.Height;
+            int sourceWidth = bmp.Width;
+            int sourceHeight = bmp.Height;
             Bitmap img1 = ImageAccess.AnyBitmapTo1Bits(bmp);
             // This is called before xx and yy are read, because it changes X and Y and so the
             // pixel position.
-            MeasureAdjustPosition(width1);
+            MeasureAdjustPosition(sourceWidth);
 
             int xx = this._XInPixel;
             int yy = this._YInPixel;
@@ -891,18 +891,18 @@ namespace FenmeRen
             {
                 case Orientation.Angle0:
                 case Orientation.Angle0_Vertical:
-                    width = width1;
-                    height = height1;
+                    width = sourceWidth;
+                    height = sourceHeight;
                     break;
                 case Orientation.Angle90:
                 case Orientation.Angle90_Vertical:
-                    width = height1;
-                    height = width1;
+                    width = sourceHeight;
+                    height = sourceWidth;
                     Bitmap img90 = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                     Graphics tmpg90 = Graphics.FromImage(img90);
                     tmpg90.Clear(Color.White);
 
-                    ImageAccess.GraphicsRotation(tmpg90, 90, width1, height1);
+                    ImageAccess.GraphicsRotation(tmpg90, 90, sourceWidth, sourceHeight);
                     tmpg90.DrawImage(bmp, 0, 0);
                     tmpg90.Dispose();
                     img1.Dispose();
@@ -914,12 +914,12 @@ namespace FenmeRen
                     break;
                 case Orientation.Angle180:
                 case Orientation.Angle180_Vertical:
-                    width = width1;
-                    height = height1;
+                    width = sourceWidth;
+                    height = sourceHeight;
                     Bitmap img180 = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                     Graphics tmpg180 = Graphics.FromImage(img180);
                     tmpg180.Clear(Color.White);
-                    ImageAccess.GraphicsRotation(tmpg180, 180, width1, height1);
+                    ImageAccess.GraphicsRotation(tmpg180, 180, sourceWidth, sourceHeight);
                     tmpg180.DrawImage(bmp, 0, 0);
                     tmpg180.Dispose();
                     img1.Dispose();
@@ -930,12 +930,12 @@ namespace FenmeRen
                     break;
                 case Orientation.Angle270:
                 case Orientation.Angle270_Vertical:
-                    width = height1;
-                    height = width1;
+                    width = sourceHeight;
+                    height = sourceWidth;
                     Bitmap img270 = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                     Graphics tmpg270 = Graphics.FromImage(img270);
                     tmpg270.Clear(Color.White);
-                    ImageAccess.GraphicsRotation(tmpg270, 270, width1, height1);
+                    ImageAccess.GraphicsRotation(tmpg270, 270, sourceWidth, sourceHeight);
                     tmpg270.DrawImage(bmp, 0, 0);
                     tmpg270.Dispose();
                     img1.Dispose();
