@@ -122,8 +122,7 @@ namespace FenmeRen {
             }
             // The command letter is removed before X is parsed. For example, "W4411" gives X =
             // 4411 / factor.
-            var tmp = cmds[0].Substring(1);// Name
-            X = Convert.ToInt32(tmp) / factor;
+            X = Convert.ToInt32(cmds[0].Substring(1)) / factor;
             Y = Convert.ToInt32(cmds[1]) / factor;
             Mode = (QREncoding)Convert.ToInt32(cmds[2]);
             Type = Convert.ToInt32(cmds[3]);
@@ -154,12 +153,11 @@ namespace FenmeRen {
                 myBarcode.Symbology = Symbology.QRCode;
             }
             // convert Chinese Unicode "UTF-16" 
-            var utf8 = System.Text.Encoding.Unicode.GetBytes(DispData);
-            var result = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.UTF8, utf8);
+            var utf16 = System.Text.Encoding.Unicode.GetBytes(DispData);
+            var utf8 = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.UTF8, utf16);
             string mybarcodeString = "";
-            foreach (byte r in result) {
-                var codeint = (int)r;
-                var codeuint = Convert.ToUInt32(codeint.ToString());
+            foreach (byte r in utf8) {
+                uint codeuint = r;
                 if (codeuint < 256)
                     mybarcodeString += string.Format("~h{0:x2}", codeuint);
                 else {
@@ -314,15 +312,15 @@ namespace FenmeRen {
         }
 
         internal string Utf8Byte2String(byte[] utf8) {
-            string rtf8 = "@Utf8,";
+            string result = "@Utf8,";
             // An empty array gives null. Otherwise the result is the byte count followed by
             // space-separated hex. For example, {0x41, 0x42} gives "@Utf8,2, 41 42".
             if (utf8.Length <= 0)
                 return null;
-            rtf8 = rtf8 + utf8.Length + ",";
+            result = result + utf8.Length + ",";
             foreach (var x in utf8)
-                rtf8 += $" {x:x2}";
-            return rtf8;
+                result += $" {x:x2}";
+            return result;
         }
 
         //W403,01692,1097,0,2,1,0008,0,0003,0,1,06,11453▲
