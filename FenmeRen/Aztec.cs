@@ -116,8 +116,7 @@ namespace FenmeRen {
             bMenu = false;
             ErrorCorrectionLevel = DefaultErrorCorrectionLevel;
             //[Z],X,Y,Direction,Magnification,ExtendedChannel,MenuSymbol,ErrorCorrectionLevel,data
-            var tmp = cmds[0].Substring(1);// Name
-            X = Convert.ToInt32(tmp) / factor;
+            X = Convert.ToInt32(cmds[0].Substring(1)) / factor;// skip the Name
             Y = Convert.ToInt32(cmds[1]) / factor;
             // In this format the magnification is field 3 and the direction is field 2.
             Multiple = Convert.ToInt32(cmds[3]);
@@ -156,8 +155,7 @@ namespace FenmeRen {
             // raw byte. For example, 'A' (65) becomes "~h41", and U+826F becomes "~h82~h6f".
             foreach (char c in DispData)
             {
-                var codeint = (int)c;
-                var codeuint = Convert.ToUInt32(codeint.ToString());
+                uint codeuint = c;
                 if (codeuint < 256)
                     mybarcodeString += string.Format("~h{0:x2}", codeuint);
                 else
@@ -302,8 +300,7 @@ namespace FenmeRen {
             string mybarcodeString = "";
             foreach (char c in DispData)
             {
-                var codeint = (int)c;
-                var codeuint = Convert.ToUInt32(codeint.ToString());
+                uint codeuint = c;
                 if (codeuint < 256)
                     mybarcodeString += string.Format("~h{0:x2}", codeuint);
                 else
