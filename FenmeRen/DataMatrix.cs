@@ -38,16 +38,15 @@ namespace FenmeRen
             string tmpData = "";
             foreach (char ch in DispData)
             {
-                int ascii = (int)ch;
-                uint dm = Convert.ToUInt32(ascii.ToString());
+                uint code = ch;
                 // Characters below 256 become one escape; wider ones become two, high byte first.
                 // Example: 0x4E2D gives "~h4e~h2d", 'A' gives "~h41".
-                if (dm < 256)
-                    tmpData += String.Format("~h{0:x2}", dm);
+                if (code < 256)
+                    tmpData += String.Format("~h{0:x2}", code);
                 else
                 {
-                    tmpData += String.Format("~h{0:x2}", dm/256);
-                    tmpData += String.Format("~h{0:x2}", dm%256);
+                    tmpData += String.Format("~h{0:x2}", code/256);
+                    tmpData += String.Format("~h{0:x2}", code%256);
                 }
             }
             myBarcode.Code = tmpData;
@@ -161,14 +160,13 @@ namespace FenmeRen
             string tmpData = "";
             foreach (char ch in DispData)
             {
-                int ascii = (int)ch;
-                uint dm = Convert.ToUInt32(ascii.ToString());
-                if (dm < 256)
-                    tmpData += String.Format("~h{0:x2}", dm);
+                uint code = ch;
+                if (code < 256)
+                    tmpData += String.Format("~h{0:x2}", code);
                 else
                 {
-                    tmpData += String.Format("~h{0:x2}", dm / 256);
-                    tmpData += String.Format("~h{0:x2}", dm % 256);
+                    tmpData += String.Format("~h{0:x2}", code / 256);
+                    tmpData += String.Format("~h{0:x2}", code % 256);
                 }
             }
             myBarcode.Code = tmpData;
@@ -252,8 +250,7 @@ namespace FenmeRen
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "XRB";
             myBarcode = new BarcodeProfessional();
-            string cmd = command;
-            String[] words = cmd.Split(',');
+            String[] words = command.Split(',');
             if (words.Length < 5)
                 return;
             for (int i = 0; i < 5; ++i)
@@ -261,8 +258,7 @@ namespace FenmeRen
             IsRect = words[3].EndsWith("R");
             // The first field carries the command name; Substring(3) skips the three-character
             // "XRB".
-            String str1 = words[0].Substring(3);
-            X = Convert.ToInt32(str1) / factor;
+            X = Convert.ToInt32(words[0].Substring(3)) / factor;
             Y = Convert.ToInt32(words[1]) / factor;
             Multiple = Convert.ToInt32(words[2]);
             // A trailing 'R' on the direction field marks the rectangle form; it sets IsRect
@@ -358,8 +354,8 @@ namespace FenmeRen
         internal override bool PrintMyToString(float x, float y)
         {
 
-            string tmp = MyToString(x, y);
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(tmp);
+            string cmd = MyToString(x, y);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(cmd);
             PrintJob.SendByteArrayStreamToPrinter(bytes);
             return PrintJob.SendStringToPrinter("\r\n");
         }
