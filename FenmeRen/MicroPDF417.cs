@@ -19,7 +19,7 @@ namespace FenmeRen
         /// Maps Mode to the engine's version value; Mode must be 0 to 33. Indices 0 to 22 map to 1
         /// to 23, 23 to 32 map to 25 to 34, and 33 maps to 24.
         /// </summary>
-        private int[] mpv = new int[] {1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 
+        private int[] versionByMode = new int[] {1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 
                                       25, 26, 27, 28, 29, 30, 31, 32, 33, 34, 24};
 
         internal int _HeightInPixel;
@@ -40,7 +40,7 @@ namespace FenmeRen
             // defaults 4 and 2 give 2.
             myBarcode.BarWidth = Width / g.DpiX;
             myBarcode.BarRatio = Height / Width;
-            myBarcode.MicroPdf417Version = (Neodynamic.SDK.Barcode.MicroPdf417Version)mpv[Mode];
+            myBarcode.MicroPdf417Version = (Neodynamic.SDK.Barcode.MicroPdf417Version)versionByMode[Mode];
             myBarcode.QuietZoneWidth = 0;
 
 
@@ -134,7 +134,7 @@ namespace FenmeRen
             myBarcode.Pdf417CompactionType = Neodynamic.SDK.Barcode.Pdf417CompactionType.Auto;
             // Bar width, ratio and quiet zone are not set here, so validity uses whatever Draw set
             // last.
-            myBarcode.MicroPdf417Version = (Neodynamic.SDK.Barcode.MicroPdf417Version)mpv[Mode];
+            myBarcode.MicroPdf417Version = (Neodynamic.SDK.Barcode.MicroPdf417Version)versionByMode[Mode];
 
             return myBarcode.IsCodeValid;
         }
@@ -211,15 +211,13 @@ namespace FenmeRen
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
             Name = "PM";
             myBarcode = new BarcodeProfessional();
-            string cmd = command;
-            String[] words = cmd.Split(',');
+            String[] words = command.Split(',');
             // The command needs six fields; a seventh optional field gives the direction, and
             // field 5 is skipped.
             if (words.Length < 6)
                 return;
             // Substring(2) skips the two-character "PM".
-            String str1 = words[0].Substring(2);
-            X = Convert.ToInt32(str1) / factor;
+            X = Convert.ToInt32(words[0].Substring(2)) / factor;
             Y = Convert.ToInt32(words[1]) / factor;
             Width = Convert.ToInt32(words[2]) / factor;
             Height = Convert.ToInt32(words[3]) / factor;
@@ -239,8 +237,8 @@ namespace FenmeRen
 
             // Bar size is converted from shape units to whole dots for the command; the engine
             // sizing above is not used.
-            _HeightInPixel = (int)Math.Round((float)(factor * this.Height), 0);
-            _WidthInPixel = (int)Math.Round((float)(factor * this.Width), 0);
+            _HeightInPixel = (int)Math.Round(factor * this.Height, 0);
+            _WidthInPixel = (int)Math.Round(factor * this.Width, 0);
 
             // Field order: position, bar width, bar height, mode, data byte length, direction,
             // then the data on the next line.
@@ -253,8 +251,8 @@ namespace FenmeRen
             dispdata = FillPrintingData(true);
             float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
 
-            _HeightInPixel = (int)Math.Round((float)(factor * this.Height), 0);
-            _WidthInPixel = (int)Math.Round((float)(factor * this.Width), 0);
+            _HeightInPixel = (int)Math.Round(factor * this.Height, 0);
+            _WidthInPixel = (int)Math.Round(factor * this.Width, 0);
 
             return
                 Name + ((int)x + _XInPixel) + "," + ((int)y + _YInPixel) + "," + _WidthInPixel + "," + _HeightInPixel + "," + Mode + "," + ByteLen() + "," + (int)Direction + "\r\n" + DispData;
