@@ -85,7 +85,7 @@ namespace FenmeRen
             }
             else
             {
-                myBarcode.BarRatio = ((double)(Height));
+                myBarcode.BarRatio = Height;
             }
             myBarcode.Pdf417Rows = Rows;
             myBarcode.Pdf417Columns = Columns;
@@ -277,21 +277,18 @@ namespace FenmeRen
             float factor = ConvertFactor(UnitType,Dpi);
             Name = "P";
             myBarcode = new BarcodeProfessional();
-            string s = command;
-            string tmp;
-            string[] sa = s.Split(new char[1] { ',' });
-            if (sa.Length < 8)
+            string[] words = command.Split(',');
+            if (words.Length < 8)
                 return;
-            tmp = sa[0].Substring(1);
-            X = Convert.ToInt32(tmp) / factor;
-            Y = Convert.ToInt32(sa[1]) / factor;
-            Width = Convert.ToInt32(sa[2]) / factor;
-            Height = Convert.ToInt32(sa[3]) / factor;
-            Rows = Convert.ToInt32(sa[4]);
-            Columns = Convert.ToInt32(sa[5]);
-            ErrorCorrectionLevel = Convert.ToInt32(sa[6]);
-            if (sa.Length >= 9)
-                Direction = (Orientation)Convert.ToInt32(sa[8]);
+            X = Convert.ToInt32(words[0].Substring(1)) / factor;
+            Y = Convert.ToInt32(words[1]) / factor;
+            Width = Convert.ToInt32(words[2]) / factor;
+            Height = Convert.ToInt32(words[3]) / factor;
+            Rows = Convert.ToInt32(words[4]);
+            Columns = Convert.ToInt32(words[5]);
+            ErrorCorrectionLevel = Convert.ToInt32(words[6]);
+            if (words.Length >= 9)
+                Direction = (Orientation)Convert.ToInt32(words[8]);
 
             else
                 Direction = Orientation.Angle0;
