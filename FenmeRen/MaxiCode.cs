@@ -228,32 +228,27 @@ namespace FenmeRen
 		public MaxiCode(string command) : base()
 		{
 			//convert
-			float factor;
-			factor = GraphicShape.ConvertFactor(UnitType, Dpi);
+			float factor = GraphicShape.ConvertFactor(UnitType, Dpi);
 			Name = "M";
-			string strX, fields;
-			string []str;
-			fields = command;
-			str = fields.Split(',');
+			string[] fields = command.Split(',');
 			
 			// Fewer than ten fields leaves the item with base defaults and no barcode object set.
-			if (str.Length < 10) return;
+			if (fields.Length < 10) return;
 			//get x and y
-			strX = str[0].Substring(1);
 			// Command coordinates are in dots; dividing by the factor turns them back into the
 			// item's unit.
-			X = Convert.ToInt32(strX)/factor;
-			Y = Convert.ToInt32(str[1])/factor;
-			SymbolCount = Convert.ToInt32(str[2]);
-			SymbolIndex = Convert.ToInt32(str[3]);
-			Mode = Convert.ToInt32(str[4]);
-			CountryCode = str[5];
-			PostalCode = str[6];
-			Class = str[7];
+			X = Convert.ToInt32(fields[0].Substring(1))/factor;
+			Y = Convert.ToInt32(fields[1])/factor;
+			SymbolCount = Convert.ToInt32(fields[2]);
+			SymbolIndex = Convert.ToInt32(fields[3]);
+			Mode = Convert.ToInt32(fields[4]);
+			CountryCode = fields[5];
+			PostalCode = fields[6];
+			Class = fields[7];
 			// The orientation is stored as its integer value, matching the (int)Direction written
 			// by MyToStringEZPL.
-			Direction = (Orientation)(Convert.ToInt32(str[8]));
-			Data = str[9];
+			Direction = (Orientation)(Convert.ToInt32(fields[8]));
+			Data = fields[9];
 			myBarcode = new Neodynamic.SDK.Barcode.BarcodeProfessional();
 
 		}
