@@ -199,20 +199,9 @@ namespace FenmeRen
 		/// </summary>
 		internal int ByteLen()
 		{
-			int length = 0;
-
-			foreach (char c in DispData)
-			{
-				// The code value is tested directly, so characters with a code of 256 or more
-				// count as two bytes and the rest as one. For example, "A" followed by one such
-				// wide character gives 1+2 = 3.
-				if (c < 256)
-					length = length + 1;
-				else
-					length = length + 2;
-			}
-
-			return length;
+			// Characters with a code of 256 or more count as two bytes and the rest as one. For
+			// example, "A" followed by one such wide character gives 1+2 = 3.
+			return PrintJob.ByteLen(DispData);
 		}
 
 
